@@ -1,0 +1,10 @@
+namespace TeltaVia.Services.UserInteraction
+{
+    /// <summary>
+    /// Contract for showing a short toast message.
+    /// </summary>
+    public interface IToastPresenter
+    {
+        void ShowToast(string text);
+    }
+}

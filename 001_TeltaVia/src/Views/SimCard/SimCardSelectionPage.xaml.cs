@@ -1,0 +1,26 @@
+using MonkeyCache;
+using Rg.Plugins.Popup.Pages;
+using TeltaVia.Common.Localization;
+using TeltaVia.Definitions;
+using TeltaVia.Services;
+using TeltaVia.Services.Commands;
+using TeltaVia.Utilities.Presentation;
+using TeltaVia.ViewModels.SimCard;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using TeltaVia.Models.SimCard;
+using TeltaVia.Models.Car;
+
+namespace TeltaVia.Views.SimCard
+{
+    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
+    public partial class SimCardSelectionPage : PopupPage
+    {
+        public SimCardSelectionPage()
+        {
+            // Builds the XAML tree and fills named fields such as ListView; they stay null until
+            // this call returns.
+            InitializeComponent();
+        }
+    }
+}
