@@ -27,7 +27,7 @@ namespace TeltaVia.Droid.Widget.Services.Api
             _appDataService = appDataService;
             _authenticateUserMethod = new AuthenticateUserMethod(this);
 
-            BaseUrl = "https://api.braredex.example/";
+            BaseUrl = Environment.GetEnvironmentVariable("TELTAVIA_API_URI") ?? "https://api.braredex.example/";
             UserAgent = $"TeltaVia v{VersionTracking.CurrentVersion} Android-Widget";
             Timeout = TimeSpan.FromMinutes(1);
         }

@@ -1,0 +1,22 @@
+namespace TeltaVia.Api.Shared.Settings
+{
+    /// <summary>
+    /// Whether one kind of push notification is sent.
+    /// </summary>
+    public class PushSettingsItem
+    {
+        public string Id { get; set; }
+
+        public string TemplateId { get; set; }
+
+        public string UserId { get; set; }
+
+        public string DeviceId { get; set; }
+
+        public string Title { get; set; }
+
+        public int Order { get; set; }
+
+        public bool Value { get; set; }
+    }
+}

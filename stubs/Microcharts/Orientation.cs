@@ -1,0 +1,8 @@
+// Stand-in for the Microcharts package: how chart labels are laid out.
+namespace Microcharts
+{
+    public enum Orientation
+    {
+        Default
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the Microsoft.AppCenter.Crashes package: crash reporting, which this build sends nowhere.
+namespace Microsoft.AppCenter.Crashes
+{
+    public static class Crashes
+    {
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the Plugin.FirebasePushNotification package: a notification that arrived, with its data.
+using System;
+using System.Collections.Generic;
+
+namespace Plugin.FirebasePushNotification
+{
+    public class FirebasePushNotificationDataEventArgs : EventArgs
+    {
+        public FirebasePushNotificationDataEventArgs(IDictionary<string, object> data)
+        {
+            Data = data;
+        }
+
+        public IDictionary<string, object> Data { get; }
+    }
+}
