@@ -102,7 +102,7 @@ namespace TeltaVia
             await router.RouteAsync(Routes.Home(), CancellationToken.None);
 
             CrossFirebasePushNotification.Current.Subscribe("general");
-            CrossFirebasePushNotification.Current.Subscribe(DeviceInfo.Platform == DevicePlatform.Android ? "general.Android" : "general.iOS");
+            CrossFirebasePushNotification.Current.Subscribe(Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.Android ? "general.Android" : "general.iOS");
             CrossFirebasePushNotification.Current.OnTokenRefresh += async (s, p) =>
             {
                 var notificationService = IoC.Container.Resolve<INotificationService>();
@@ -264,6 +264,8 @@ namespace TeltaVia
 
         string GetAggregatorUri()
         {
+            var apiUri = Environment.GetEnvironmentVariable("TELTAVIA_API_URI");
+            if (!string.IsNullOrEmpty(apiUri)) return apiUri;
             var versionParts = VersionTracking.CurrentVersion.Split('.');
             if (versionParts.Length == 4 && versionParts[3] != "0")
             {

@@ -6,7 +6,6 @@ using TeltaVia.Extensions;
 using TeltaVia.Services.Bluetooth;
 using TeltaVia.Services.Commands;
 using TeltaVia.Services.Device;
-using TeltaVia.Services.Helpers;
 using TeltaVia.Services.Navigation.ViewModelLoader;
 using TeltaVia.ViewModels.Common;
 using Xamarin.Forms.Internals;

@@ -140,8 +140,8 @@ namespace TeltaVia.ViewModels
         {
             if (!HasBleConnection)
             {
-                // The SMS note is added only when App.IsProviderZaltaRia is true.
-                var text = "Нет сети" + (App.IsProviderZaltaRia ? ", только SMS" : "");
+                // The SMS note is added only when App.IsProviderMagicSystems is true.
+                var text = "Нет сети" + (App.IsProviderMagicSystems ? ", только SMS" : "");
                 return ConnectivityHelper.HasInternetConnection() ? null : text;
             }
             // Internet availability is queried again here rather than read from
@@ -155,7 +155,7 @@ namespace TeltaVia.ViewModels
             {
                 // BLE ready but no internet: the no-network text is kept and BLE is appended, for
                 // example "Нет сети, BLE".
-                return "Нет сети" + (App.IsProviderZaltaRia ? ", только SMS" : "") + ", BLE";
+                return "Нет сети" + (App.IsProviderMagicSystems ? ", только SMS" : "") + ", BLE";
             }
         }
     }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using TeltaVia.Api.Extensions;
 using TeltaVia.Api.Shared.User;
 using TeltaVia.Extensions;
 using TeltaVia.Helpers;

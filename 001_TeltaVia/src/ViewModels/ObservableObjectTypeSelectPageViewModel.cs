@@ -1,4 +1,3 @@
-using Logging;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

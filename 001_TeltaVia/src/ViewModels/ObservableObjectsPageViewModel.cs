@@ -1,4 +1,3 @@
-using Logging;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -347,7 +346,7 @@ namespace TeltaVia.ViewModels
 
         /// <summary>
         /// Builds a device row; the type string is compared in lower case, so "beacon" maps to the
-        /// beacon template and every other value to the tag template.
+        /// beacon template and every other value to the device template.
         /// </summary>
         private ObjectOrDeviceViewModel ToObjectOrDeviceViewModel(ExtendedObject obj, ExtendedDevice device)
         {
@@ -362,7 +361,7 @@ namespace TeltaVia.ViewModels
                 IsSelected = device.Id == _activeDevice.DeviceId,
                 OriginalObject = obj,
                 OriginalDevice = device,
-                ObservableObjectTemplatedType = device.Type == beacon.ToLower() ? Views.ObservableObjects.ObservableObjectTemplatedType.Beacon : Views.ObservableObjects.ObservableObjectTemplatedType.Tag
+                ObservableObjectTemplatedType = device.Type == beacon.ToLower() ? Views.ObservableObjects.ObservableObjectTemplatedType.Beacon : Views.ObservableObjects.ObservableObjectTemplatedType.Device
             };
         }
 

@@ -17,6 +17,13 @@ namespace TeltaVia.Views
             InitializeComponent();
         }
 
+        // The layout is built in code by __InitComponentRuntime (AltAuthPage.2.xaml.cs), which
+        // fills these named elements.
+        private Frame Pin0, Pin1, Pin2, Pin3;
+        private Grid Pins;
+
+        private void InitializeComponent() => __InitComponentRuntime();
+
         public AltAuthPageViewModel AltAuthPageViewModel => BindingContext as AltAuthPageViewModel;
 
         protected override void OnAppearing()

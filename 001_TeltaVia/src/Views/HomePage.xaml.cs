@@ -13,7 +13,6 @@ using TeltaVia.Services.Device;
 using TeltaVia.Services.Navigation.Router;
 using TeltaVia.Services.User;
 using TeltaVia.Services.UserInteraction;
-using TeltaVia.Validators;
 using TeltaVia.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,19 +1,11 @@
 using System.Drawing;
-using TeltaVia.Api.Braredex.Monitoring.Models;
-using TeltaVia.Api.Braredex.Monitoring.Services;
-using TeltaVia.Controls;
 using TeltaVia.Helpers;
-using TeltaVia.Resx;
 using TeltaVia.Services;
 using TeltaVia.Services.Commands;
-using TeltaVia.Validation.RuleSets.Settings;
 using TeltaVia.ViewModels;
 using TeltaVia.Views.Common;
-using TeltaVia.Views.Frames;
 using Xamarin.Forms;
 using Color = Xamarin.Forms.Color;
-using PlatformPlugin = Xamarin.Essentials.Platform;
-using IAuthenticateService = TeltaVia.Api.Braredex.Monitoring.Services.IAuthenticateService;
 
 #pragma warning disable SA1600
 
@@ -21,18 +13,7 @@ namespace TeltaVia.Views
 {
     public partial class LoginPage : BaseContentPage<LoginPageViewModel>
     {
-        public LoginPageItem SelectedLoginMethod;
-
         public bool ShowInput = false;
-
-        /// <summary>
-        /// The view model is not assigned here, so every binding below resolves against whatever
-        /// binding context the base page provides.
-        /// </summary>
-        public LoginPage()
-        {
-            Content = CreateContent();
-        }
 
         private View CreateContent()
         {

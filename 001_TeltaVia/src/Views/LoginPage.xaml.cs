@@ -20,6 +20,16 @@ namespace TeltaVia.Views
 			InitializeComponent();
 		}
 
+		// The layout is built in code by CreateContent (LoginPage.2.xaml.cs), which fills
+		// UsernameEntry.
+		private BorderlessEntry UsernameEntry;
+
+		private void InitializeComponent()
+		{
+			Content = CreateContent();
+			UsernameEntry.Focused += OnUsernameEntryFocused;
+		}
+
 		protected override bool OnBackButtonPressed()
 		{
 			// Closes the app through ICloseApp instead of navigating back, so the sign-in screen

@@ -5,15 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TeltaVia.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[XamlFilePath("Views/ObservableObjectsPage.xaml")]
 	public partial class ObservableObjectsPage : Common.BaseContentPage<ObservableObjectsPageViewModel>
 	{
-		public ObservableObjectsPage()
-		{
-			InitializeComponent();
-		}
-
 		private DataTemplate CreateObjectItemTemplate()
 		{
 			// The factory runs once per realized cell, so each row gets its own views and

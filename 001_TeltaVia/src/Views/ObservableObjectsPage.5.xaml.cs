@@ -8,7 +8,6 @@ using TeltaVia.ViewModels;
 
 namespace TeltaVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ObservableObjectsPage : BaseContentPage<ObservableObjectsPageViewModel>
     {
         /// <summary>

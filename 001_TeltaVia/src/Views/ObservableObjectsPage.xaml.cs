@@ -19,9 +19,22 @@ namespace TeltaVia.Views
         public ObservableObjectsPage()
         {
             InitializeComponent();
+            // The device row (LoadDataTemplate) reads its converter from the page resources only.
+            Resources.Add("DeviceSelectedColorConverter", Application.Current.Resources["DeviceSelectedColorConverter"]);
             // Count of one lets only one open sequence run at a time.
             _openSemaphore = new SemaphoreSlim(1);
         }
+
+        // InitializeComponent (ObservableObjectsPage.2.xaml.cs) builds the page in code and fills
+        // these; the three row templates come from the other pieces.
+        private ObservableObjectsPage This;
+        private Image OpenButton;
+
+        private object LoadObjectDataTemplate() => CreateObjectItemTemplate().CreateContent();
+
+        private object LoadDeviceDataTemplate() => LoadDataTemplate();
+
+        private object LoadBeaconDataTemplate() => CreateObjectOrDeviceTemplate().CreateContent();
 
         private async void OnOpenClicked(object sender, EventArgs e)
         {

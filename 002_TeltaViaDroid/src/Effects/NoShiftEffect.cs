@@ -3,6 +3,9 @@ using Google.Android.Material.BottomNavigation;
 using Xamarin.Forms.Platform.Android;
 using static Android.Views.ViewGroup;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("TeltaVia")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(TeltaVia.Droid.Effects.NoShiftEffect), "NoShiftEffect")]
+
 namespace TeltaVia.Droid.Effects
 {
     public class NoShiftEffect : PlatformEffect

@@ -5,6 +5,8 @@ using TeltaVia.Views.State;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TeltaVia.Views.State.HorizontalListView), typeof(TeltaVia.Droid.Renderers.HorizontalListViewRenderer))]
+
 namespace TeltaVia.Droid.Renderers
 {
 	public class HorizontalListViewRenderer : ScrollViewRenderer

@@ -1,6 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TeltaVia.Views.MainPage), typeof(TeltaVia.Droid.Renderers.UNFlyoutPageRenderer))]
+
 namespace TeltaVia.Droid.Renderers
 {
 	public class UNFlyoutPageRenderer : FlyoutPageRenderer

@@ -1,6 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TeltaVia.Views.UNFrame), typeof(TeltaVia.Droid.Renderers.UNFrameRenderer))]
+
 namespace TeltaVia.Droid.Renderers
 {
 	public class UNFrameRenderer : Xamarin.Forms.Platform.Android.AppCompat.FrameRenderer

@@ -5,6 +5,8 @@ using TeltaVia.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TeltaVia.Views.UNListView), typeof(TeltaVia.Droid.Renderers.UNListViewRenderer))]
+
 namespace TeltaVia.Droid.Renderers
 {
 	public class UNListViewRenderer : ListViewRenderer

@@ -10,6 +10,8 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(TeltaVia.Droid.Renderers.UNNavigationBarRenderer))]
+
 namespace TeltaVia.Droid.Renderers
 {
 	public class UNNavigationBarRenderer : NavigationPageRenderer

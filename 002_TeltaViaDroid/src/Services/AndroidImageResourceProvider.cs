@@ -9,10 +9,10 @@ namespace TeltaVia.Droid.Services
     {
         private const string RESOURCES_DRAWABLE_TYPE = "drawable";
 
-        private readonly Resources _resources;
+        private readonly Android.Content.Res.Resources _resources;
         private readonly string _packageName;
 
-        public AndroidImageResourceProvider(Resources resources, string packageName)
+        public AndroidImageResourceProvider(Android.Content.Res.Resources resources, string packageName)
         {
             _resources = resources;
             _packageName = packageName;

@@ -2,6 +2,7 @@ using Android.Gms.Maps.Model;
 using System.Collections.Concurrent;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.GoogleMaps.Android.Factories;
+using BitmapDescriptor = Android.Gms.Maps.Model.BitmapDescriptor;
 
 namespace TeltaVia.Droid.Services
 {

@@ -9,6 +9,7 @@ using System.Linq;
 using TeltaVia.Api.Exceptions;
 using TeltaVia.Droid.Widget.Services;
 using TeltaVia.Droid.Widget.Services.State;
+using GuardState = TeltaVia.Models.DeviceStates.GuardState;
 
 namespace TeltaVia.Droid.Widget
 {

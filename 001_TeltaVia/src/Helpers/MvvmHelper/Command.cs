@@ -1,9 +1,36 @@
 using System;
 using System.Reflection;
+using System.Windows.Input;
 using TeltaVia.Exceptions;
 
 namespace TeltaVia.Helpers.MvvmHelper
 {
+    /// <summary>
+    /// ICommand over an action taking the command parameter; canExecute, when given, decides
+    /// CanExecute, otherwise the command can always run.
+    /// </summary>
+    public class Command : ICommand
+    {
+        readonly Action<object> _execute;
+        readonly Func<object, bool> _canExecute;
+
+        public Command(Action<object> execute)
+        {
+            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+        }
+
+        public Command(Action<object> execute, Func<object, bool> canExecute) : this(execute)
+        {
+            _canExecute = canExecute ?? throw new ArgumentNullException(nameof(canExecute));
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
+
+        public void Execute(object parameter) => _execute(parameter);
+    }
+
     public class Command<T> : Command
     {
         public Command(Action<T> execute)

@@ -48,7 +48,7 @@ namespace TeltaVia.Services.AppActions
 
                 // The lambda does not await SetAsync. Its errors are not seen by this try, and the
                 // outer await finishes before the shortcuts are set.
-                await MainThread.InvokeOnMainThreadAsync(() => { AppActions.SetAsync(appActions); });
+                await MainThread.InvokeOnMainThreadAsync(() => { Xamarin.Essentials.AppActions.SetAsync(appActions); });
             }
             catch (FeatureNotSupportedException)
             {

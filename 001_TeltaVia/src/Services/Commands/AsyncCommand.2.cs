@@ -106,6 +106,8 @@ namespace TeltaVia.Services.Commands
             return _action(parameter, cancellationToken);
         }
 
+        public Task ExecuteAsync() => ExecuteAsync(null, CancellationToken.None);
+
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         private void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {

@@ -75,7 +75,7 @@ namespace TeltaVia.Services.State
                         Value = $"{value}{state.Unit}",
                         Unit = state.Unit,
                         Description = description,
-                        ZaltaRiaType = magiсSystemsType
+                        MagicSystemsType = magiсSystemsType
                     };
                 }
                 return null;
@@ -84,9 +84,9 @@ namespace TeltaVia.Services.State
             ParameterState ToReservedVoltageParameterState(string apiKey, string icon, string description, string magisSystemsType)
             {
                 // "Beacon".ToLower() compares against "beacon", so the device type must already be
-                // lowercase to match. Only that device type under the ZaltaRia provider hides the
+                // lowercase to match. Only that device type under the MagicSystems provider hides the
                 // reserve voltage reading.
-                if (_activeDevice?.Device?.Type == "Beacon".ToLower() && App.IsProviderZaltaRia)
+                if (_activeDevice?.Device?.Type == "Beacon".ToLower() && App.IsProviderMagicSystems)
                 {
                     return null;
                 }
@@ -345,11 +345,11 @@ namespace TeltaVia.Services.State
                 return alarmStatesList.ToArray();
             }
 
-            // For the Drarador provider, the working mode replaces the whole main-state
+            // For the MagicSystems provider, the working mode replaces the whole main-state
             // evaluation. An empty mode or "custom" gives Unknown. An unrecognised mode falls
             // through to the main-state checks below. Note that "custom" is compared
             // case-sensitively, but the modes are compared in lowercase.
-            if (App.IsProviderDrarador)
+            if (App.IsProviderMagicSystems)
             {
                 var workingMode = GetParameterState(additionalStates, "workingMode");
                 if (string.IsNullOrWhiteSpace(workingMode) || workingMode.Equals("custom"))

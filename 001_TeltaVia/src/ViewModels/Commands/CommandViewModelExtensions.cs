@@ -9,7 +9,7 @@ namespace TeltaVia.ViewModels.Commands
         /// Resolves a fresh view model from the container, so the command provider is injected;
         /// quickAccessChanged may be null.
         /// </summary>
-        public static CommandViewModel ToViewModel(this Command command, System.Action quickAccessChanged)
+        public static CommandViewModel ToViewModel(this Command command, System.Action quickAccessChanged = null)
         {
             CommandViewModel viewModel = IoC.Container.Resolve<CommandViewModel>();
 

@@ -20,7 +20,6 @@ using TeltaVia.Services.Tooltip;
 using TeltaVia.Services.UserInteraction;
 using TeltaVia.Services.Widget;
 using TeltaVia.ViewModels.Common;
-using TeltaVia.Views.Commands.ControlTooltips;
 using Xamarin.Essentials;
 
 namespace TeltaVia.ViewModels.Commands
@@ -207,7 +206,7 @@ namespace TeltaVia.ViewModels.Commands
                 if (App.IsProviderStarline && HasBleConnection)
                 {
                     var starlineCommand = _cachingCommandProvider.GetStarlineBleCommand(command.TemplateId);
-                    if (starlineCommand != CommandsEnum.NONE)
+                    if (starlineCommand != CommandsEnum.USER_CMD_NONE)
                     {
                         if (await _starlineBleCommandExecutor.ExecuteAsync(starlineCommand))
                         {
@@ -299,7 +298,7 @@ namespace TeltaVia.ViewModels.Commands
                 if (App.IsProviderStarline && HasBleConnection)
                 {
                     var starlineCommand = _cachingCommandProvider.GetStarlineBleCommand(command.TemplateId);
-                    if (starlineCommand != CommandsEnum.NONE)
+                    if (starlineCommand != CommandsEnum.USER_CMD_NONE)
                     {
                         if (await _starlineBleCommandExecutor.ExecuteAsync(starlineCommand))
                         {

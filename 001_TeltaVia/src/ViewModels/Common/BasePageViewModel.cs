@@ -124,7 +124,7 @@ namespace TeltaVia.ViewModels.Common
         /// <summary>
         /// Text for each state: no BLE and no network gives "Нет сети"; no BLE with network gives
         /// null (no subtitle); BLE with network gives "BLE"; BLE without network gives "Нет сети,
-        /// BLE". When IsProviderZaltaRia is set, ", только SMS" is added after "Нет сети".
+        /// BLE". When IsProviderMagicSystems is set, ", только SMS" is added after "Нет сети".
         /// </summary>
         private string GetConnectivityDescription()
         {
@@ -132,7 +132,7 @@ namespace TeltaVia.ViewModels.Common
             {
                 if (!ConnectivityHelper.HasInternetConnection())
                 {
-                    return "Нет сети" + (App.IsProviderZaltaRia  ? ", только SMS" : "");
+                    return "Нет сети" + (App.IsProviderMagicSystems  ? ", только SMS" : "");
                 }
                 return null;
             }
@@ -141,7 +141,7 @@ namespace TeltaVia.ViewModels.Common
             {
                 return "BLE";
             }
-            return "Нет сети" + (App.IsProviderZaltaRia ? ", только SMS" : "") + ", BLE";
+            return "Нет сети" + (App.IsProviderMagicSystems ? ", только SMS" : "") + ", BLE";
         }
     }
 }

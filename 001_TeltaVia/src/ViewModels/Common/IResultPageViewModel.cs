@@ -1,4 +1,3 @@
-using SharpUtils.Events;
 
 namespace TeltaVia.ViewModels.Common
 {

@@ -8,7 +8,6 @@ using Polly;
 using TeltaVia.Exceptions;
 using TeltaVia.Messages;
 using TeltaVia.Models.Events;
-using TeltaVia.Resources.Localization.BaseText;
 using TeltaVia.Services.Commands;
 using TeltaVia.Services.Device;
 using TeltaVia.Services.Events.EventProvider;

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
+using Map = Xamarin.Forms.GoogleMaps.Map;
 using TeltaVia.Exceptions;
 using TeltaVia.Extensions;
 using TeltaVia.Models.Device;

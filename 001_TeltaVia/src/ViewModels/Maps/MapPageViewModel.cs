@@ -6,7 +6,6 @@ using Xamarin.Forms.GoogleMaps;
 using TeltaVia.Extensions;
 using TeltaVia.Models.Geo;
 using TeltaVia.Resources;
-using TeltaVia.Services.Analytics;
 using TeltaVia.Services.Commands;
 using TeltaVia.Services.Navigation.Router;
 using TeltaVia.Services.Navigation.ViewModelLoader;

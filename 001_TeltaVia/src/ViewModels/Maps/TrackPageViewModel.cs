@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using TeltaVia.Models.Geo;
-using TeltaVia.Resources.Localization.BaseText;
 using TeltaVia.Services.Geo;
 using TeltaVia.Services.Image;
 using TeltaVia.Services.UserInteraction;

@@ -70,7 +70,7 @@ namespace TeltaVia.ViewModels.Settings
                     _currentUser.UserId,
                     _activeDevice.DeviceId,
                     ct,
-                    noWeb: !HasInternetConnection);
+                    getFromCache: !HasInternetConnection);
 
                 // A null result leaves the previously shown list in place rather than clearing it.
                 if (settings == null)

@@ -14,8 +14,6 @@ using TeltaVia.Models.Settings;
 using TeltaVia.Models.Settings.CustomNodes;
 using TeltaVia.Resources;
 using TeltaVia.Services.Commands;
-using TeltaVia.Services.DateTimeLocal;
-using TeltaVia.Services.DateTimeProvider;
 using TeltaVia.Services.Navigation.ViewModelLoader;
 using TeltaVia.Services.Settings;
 using TeltaVia.Services.User;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using TeltaVia.Api.Methods;
-using TeltaVia.Services.Plugin.Logger;
 using TeltaVia.Services.State;
 using TeltaVia.Services.User;
 using TeltaVia.Services.UserInteraction;

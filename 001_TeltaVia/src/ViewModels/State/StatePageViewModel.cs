@@ -276,7 +276,7 @@ namespace TeltaVia.ViewModels.State
                     return;
                 }
 
-                var deviceState = await _deviceStateProvider.GetDeviceStateAsync(_activeDevice.DeviceId, ct);
+                var deviceState = await _deviceStateProvider.GetDeviceStateAsync(_activeDevice.DeviceId, ct, false);
                 // Not awaited (async void), so the freeze check runs alongside the rest of the
                 // refresh and reports its own errors.
                 CheckFreezingDeviceState(deviceState, ct);
@@ -1036,7 +1036,7 @@ namespace TeltaVia.ViewModels.State
                 if (App.IsProviderStarline && HasBleConnection)
                 {
                     var bleCommand = _commandProvider.GetStarlineBleCommand(command.TemplateId);
-                    if (bleCommand != CommandsEnum.Undefined)
+                    if (bleCommand != CommandsEnum.USER_CMD_NONE)
                     {
                         var bleExecute = await _starlineBleCommandExecutor.ExecuteAsync(bleCommand);
                         if (!bleExecute)
@@ -1056,7 +1056,7 @@ namespace TeltaVia.ViewModels.State
                     : _commandTransportSelector.SelectNoInternetTransport(command);
 
                 // Offline with no usable transport, the user is warned and nothing is sent.
-                if (!HasInternetConnection && transport == CommandTransport.Undefined)
+                if (!HasInternetConnection && transport == CommandTransport.None)
                 {
                     await ExecuteCommandWarning();
                     _log.Debug($"ExecuteAsync: No transport in offline mode.");

@@ -17,7 +17,7 @@ namespace TeltaVia.ViewModels.Stats
     public StatsMenuPageViewModel(IRouter router)
     {
       _router = router;
-      IsProviderMagisSystems = App.IsProviderMagicSystems;
+      IsProviderMagicSystems = App.IsProviderMagicSystems;
 
       GoToStatisticsCommand = new AsyncCommand(GoToStatisticsAsync, CanGoToStatisticsCommand);
       GoToParameterMenuCommand = new AsyncCommand(GoToParameterMenuAsync, CanGoToParameterMenu);
@@ -34,15 +34,15 @@ namespace TeltaVia.ViewModels.Stats
       GoToParameterMenuCommand.ChangeCanExecute();
     }
 
-    private bool _isProviderMagisSystems;
+    private bool _isProviderMagicSystems;
 
-    public bool IsProviderMagisSystems
+    public bool IsProviderMagicSystems
     {
-      get => _isProviderMagisSystems;
+      get => _isProviderMagicSystems;
       set
       {
-        _isProviderMagisSystems = value;
-        OnPropertyChanged(nameof(IsProviderMagisSystems));
+        _isProviderMagicSystems = value;
+        OnPropertyChanged(nameof(IsProviderMagicSystems));
       }
     }
 

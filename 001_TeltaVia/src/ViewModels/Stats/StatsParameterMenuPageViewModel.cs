@@ -18,7 +18,7 @@ namespace TeltaVia.ViewModels.Stats
     {
       _viewModelPresenter = viewModelPresenter;
       _deviceStateProvider = deviceStateProvider;
-      IsProviderMagisSystems = App.IsProviderMagicSystems;
+      IsProviderMagicSystems = App.IsProviderMagicSystems;
 
       GoToParameterChartCommand = new AsyncCommand<ParameterState>(GoToParameterChartAsync, CanGoToParameterChart);
     }
@@ -57,15 +57,15 @@ namespace TeltaVia.ViewModels.Stats
       }
     }
 
-    private bool _isProviderMagisSystems;
+    private bool _isProviderMagicSystems;
 
-    public bool IsProviderMagisSystems
+    public bool IsProviderMagicSystems
     {
-      get => _isProviderMagisSystems;
+      get => _isProviderMagicSystems;
       set
       {
-        _isProviderMagisSystems = value;
-        OnPropertyChanged(nameof(IsProviderMagisSystems));
+        _isProviderMagicSystems = value;
+        OnPropertyChanged(nameof(IsProviderMagicSystems));
       }
     }
 

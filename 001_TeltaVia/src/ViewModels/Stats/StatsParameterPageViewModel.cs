@@ -6,7 +6,6 @@ using TeltaVia.ViewModels.Common;
 using Xamarin.Forms;
 using System.Collections.Generic;
 using System.Linq;
-using TeltaVia.Models.Chart;
 using TeltaVia.Models.DeviceStates;
 using TeltaVia.Models.Stats;
 using TeltaVia.Services.Commands;
@@ -91,7 +90,7 @@ namespace TeltaVia.ViewModels.Stats
                 // The window ends one second before the next start, giving 86400 seconds with both
                 // ends included.
                 var to = from.AddDays(1).AddSeconds(-1);
-                StatsParameterItem[] statsParameterItems = await _statsService.GetParameters(ct, ParameterState.ZaltaRiaType, from, to);
+                StatsParameterItem[] statsParameterItems = await _statsService.GetParameters(ct, ParameterState.MagicSystemsType, from, to);
                 StatsParameterItems = new List<StatsParameterItem>(statsParameterItems);
                 // Times are moved back into the user's offset, so they fall on the picked calendar
                 // day again.

@@ -17,7 +17,7 @@ using TeltaVia.ViewModels.Settings;
 using Xamarin.Essentials;
 using System.Collections.Generic;
 
-namespace TeltaVia.ViewModels.Status
+namespace TeltaVia.ViewModels.State
 {
     /// <summary>
     /// Popup that lists quick commands and hands the picked one back through ResultSource; closing

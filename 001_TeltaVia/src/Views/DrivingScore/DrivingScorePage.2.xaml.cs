@@ -11,22 +11,16 @@ using Xamarin.Forms.Xaml;
 
 namespace TeltaVia.Views.DrivingScore;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class DrivingScorePage : BaseContentPage<DrivingScorePageViewModel>
 {
-    public DrivingScorePage()
-    {
-
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds the page in code; every resource key must exist in Application resources first, and
     /// binding paths fail silently if misspelled.
     /// </summary>
     private void InitializeComponent()
     {
-        object FromResources(string key) => Application.Current.Resources[key];
+        // Application fonts and sizes are OnPlatform values; they are read for the current platform.
+        object FromResources(string key) => Application.Current.Resources[key] switch { OnPlatform<string> font => (string)font, OnPlatform<double> size => (double)size, var value => value };
 
         var labelStyle = new Style(typeof(Label));
         labelStyle.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = FromResources("FontSizeMedium") });

@@ -7,7 +7,7 @@ using TeltaVia.Views.Common;
 namespace TeltaVia.Views.Maps
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class TrackPage : BaseContentPage<TrackListMapViewModel>
+	public partial class TrackPage : BaseContentPage<TrackPageViewModel>
 	{
 		/// <summary>
 		/// Page that hosts a recorded route; the map itself is placed into the MapContainer grid by

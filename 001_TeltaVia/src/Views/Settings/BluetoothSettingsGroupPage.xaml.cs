@@ -1,9 +1,6 @@
 using TeltaVia.ViewModels.Settings;
-using TeltaVia.Auth;
-using TeltaVia.Infrastructure;
 using TeltaVia.Models;
 using TeltaVia.Services;
-using TeltaVia.Utils;
 using TeltaVia.ViewModels;
 using TeltaVia.Views.Common;
 using Autofac;

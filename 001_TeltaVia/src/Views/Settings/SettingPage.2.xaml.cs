@@ -7,14 +7,6 @@ namespace TeltaVia.Views.Settings
 {
     public partial class SettingPage : Common.BaseContentPage<ViewModels.Settings.SettingPageViewModel>
     { 
-        private void __InitComponentRuntime()
-        {
-            Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(SettingPage));
-            // Page must be set before the node template is built, since its command binding uses
-            // Page as source.
-            Page = this.FindByName<Common.BaseContentPage<ViewModels.Settings.SettingPageViewModel>>("Page");
-        }
-
         private DataTemplate CreateSettingsNodeTemplate()
         {
             return new DataTemplate(() =>

@@ -6,14 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TeltaVia.Views.Settings
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingPage : BaseContentPage<SettingPageViewModel>
     {
-        public SettingPage()
-        {
-            InitializeComponent();
-        }
-
         private CustomCell CreateBoolParameterCell()
         {
             var nameLabel = new Label

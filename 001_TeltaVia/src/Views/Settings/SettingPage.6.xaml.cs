@@ -1,22 +1,18 @@
 using AiForms.Renderers;
 using FluentValidation;
 using Rg.Plugins.Popup.Services;
-using TeltaVia.Api.Common;
 using TeltaVia.Exceptions;
-using TeltaVia.Models.Thresholds;
 using TeltaVia.Services;
 using TeltaVia.ViewModels.Settings;
 using TeltaVia.Views.Common;
-using TeltaVia.Views.EditPage;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace TeltaVia.Views.Settings
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingPage : BaseContentPage<SettingPageViewModel>
     {
-        private DataTemplate CreatePickerCellTemplate()
+        private DataTemplate CreateListCellTemplate()
         {
             // The factory runs once per created cell, so each cell subscribes its own Tapped
             // handler.

@@ -9,16 +9,9 @@ using TeltaVia.Views.Common;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using TeltaVia.Extensions;
-using TeltaVia.Models.Common;
 using TeltaVia.Models.Settings;
-using TeltaVia.Utils;
-using TeltaVia.Utils.Converters;
-using TeltaVia.ViewModels.Common;
-using TeltaVia.ViewModels.Orders;
-using TeltaVia.Views.Common;
 using Sv = AiForms.Renderers;
 
 namespace TeltaVia.Views.Settings

@@ -1,7 +1,6 @@
 using System;
 
 using AiForms.Renderers;
-using TeltaVia.Ioc;
 using TeltaVia.Models.Settings;
 using TeltaVia.ViewModels.Settings;
 using TeltaVia.Views.Common;
@@ -12,20 +11,8 @@ using Microcharts.Forms;
 
 namespace TeltaVia.Views.Settings
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/Settings/SettingPage.xaml")]
     public partial class SettingPage : BaseContentPage<SettingPageViewModel>
     {
-        public SettingPage()
-        {
-            InitializeComponent();
-
-            // The view model comes from the container, so it is set after InitializeComponent has
-            // built the XAML.
-            BindingContext = Container.IoC.Resolve<SettingPageViewModel>();
-
-        }
-
         private DataTemplate CreateTimerCellTemplate()
         {
             return new DataTemplate(() =>

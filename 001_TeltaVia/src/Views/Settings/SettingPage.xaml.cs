@@ -6,7 +6,6 @@ using TeltaVia.ViewModels.Settings;
 using TeltaVia.Models.Settings;
 using TeltaVia.Views.Common;
 using TeltaVia.Services.Commands;
-using TeltaVia.Services.Platforms.Dependencies;
 using TeltaVia.MarkupExtensions;
 using AiForms.Renderers;
 
@@ -24,6 +23,35 @@ namespace TeltaVia.Views.Settings
         public SettingPage()
         {
             InitializeComponent();
+        }
+
+        // Cell templates for the resources below; their bodies are in the SettingPage.N pieces.
+        private object LoadSettingsNodeTemplate() => CreateSettingsNodeTemplate().CreateContent();
+
+        private object LoadCheckBoxCellTemplate() => CreateBoolParameterCell();
+
+        private object LoadRangeCellTemplate() => new bj { parentValues = new object[] { this } }.LoadDataTemplate();
+
+        private object LoadListCellTemplate() => CreateListCellTemplate().CreateContent();
+
+        private object LoadBitmaskCellTemplate() => CreatePickerCellTemplate().CreateContent();
+
+        private object LoadTextCellTemplate() => CreateEntryCellTemplate().CreateContent();
+
+        private object LoadPhoneCellTemplate() => CreatePhoneParameterTemplate().CreateContent();
+
+        private object LoadEmailCellTemplate() => CreateEmailParameterTemplate().CreateContent();
+
+        private object LoadSettingsSectionTemplate() => CreateSectionTemplate().CreateContent();
+
+        private object LoadSettingsTimerTemplate() => CreateTimerCellTemplate().CreateContent();
+
+        private sealed partial class bj
+        {
+            /// <summary>
+            /// Elements whose resources the range cell searches before the application's.
+            /// </summary>
+            internal object[] parentValues;
         }
 
         /// <summary>

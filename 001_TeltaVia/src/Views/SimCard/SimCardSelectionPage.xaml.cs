@@ -1,15 +1,11 @@
 using MonkeyCache;
 using Rg.Plugins.Popup.Pages;
-using TeltaVia.Common.Localization;
-using TeltaVia.Definitions;
 using TeltaVia.Services;
 using TeltaVia.Services.Commands;
-using TeltaVia.Utilities.Presentation;
 using TeltaVia.ViewModels.SimCard;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TeltaVia.Models.SimCard;
-using TeltaVia.Models.Car;
 
 namespace TeltaVia.Views.SimCard
 {

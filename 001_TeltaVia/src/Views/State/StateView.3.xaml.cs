@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TeltaVia.Views.State
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StateView : Common.BaseContentPage<StatePageViewModel>
     {
         /// <summary>
@@ -58,13 +57,14 @@ namespace TeltaVia.Views.State
 
         /// <summary>
         /// Page resources win over application resources; a missing key in both throws from the
-        /// application dictionary lookup.
+        /// application dictionary lookup. Application fonts and sizes are OnPlatform values and are
+        /// read for the current platform.
         /// </summary>
         private object FindResource(string key)
         {
             if (Resources != null && Resources.TryGetValue(key, out var value))
                 return value;
-            return Application.Current.Resources[key];
+            return Application.Current.Resources[key] switch { OnPlatform<string> font => (string)font, OnPlatform<double> size => (double)size, var resource => resource };
         }
     }
 }

@@ -19,6 +19,9 @@ namespace TeltaVia.Views.State
         public StateView()
         {
             InitializeComponent();
+            // The parameter row is built in code (CreateParameterStateTemplate); the list needs it
+            // before its ItemsSource binding fills it.
+            ParametersListView.ItemTemplate = CreateParameterStateTemplate();
             _page = new QuickAccessControlPage();
         }
 

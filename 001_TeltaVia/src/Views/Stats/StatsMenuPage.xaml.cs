@@ -8,7 +8,7 @@ namespace TeltaVia.Views.Stats
     public partial class StatsMenuPage : BaseContentPage<StatsMenuPageViewModel>
     {
         /// <summary>
-        /// The XAML toggles two sections on IsProviderNorraZo, so exactly one is visible.
+        /// The XAML toggles two sections on IsProviderMagicSystems, so exactly one is visible.
         /// </summary>
         public StatsMenuPage() => InitializeComponent();
     }

@@ -1,5 +1,3 @@
-using TeltaVia.Models.Results;
-using TeltaVia.Resources.Fonts;
 using TeltaVia.ViewModels.Stats;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -5,6 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.SwitchCell), typeof(TeltaVia.Droid.Renderers.Settings.SettingsSwitchCellRenderer))]
+
 namespace TeltaVia.Droid.Renderers.Settings
 {
     public class SettingsSwitchCellRenderer : SwitchCellRenderer

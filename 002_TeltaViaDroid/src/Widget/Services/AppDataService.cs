@@ -42,7 +42,7 @@ namespace TeltaVia.Droid.Widget.Services
 
         public string ObjectName => PreferencesHelper.GetAppProperty<string>(AppActiveDeviceNamespace, null, nameof(ObjectName));
 
-        private readonly static byte[] StrongCipherKey = Encoding.UTF8.GetBytes("<CIPHER_KEY>");
+        private readonly static byte[] StrongCipherKey = Encoding.UTF8.GetBytes("<CIPHER_KEY_PLACEHOLDER>");
         private TeltaVia.Services.Cryptography.ISimpleCryptor _cryptor;
         private TeltaVia.Services.Cryptography.ISimpleCryptor Cryptor
         {

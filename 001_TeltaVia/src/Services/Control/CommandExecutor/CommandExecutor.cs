@@ -8,7 +8,6 @@ using TeltaVia.Services.Control.CommandsProvider;
 using TeltaVia.Services.Device;
 using TeltaVia.Services.Navigation.Router;
 using TeltaVia.ViewModels.Commands;
-using TeltaVia.ViewModels.CCode;
 using Xamarin.Essentials;
 using TeltaVia.Api.Methods;
 

@@ -8,7 +8,7 @@ namespace TeltaVia.Services.Control.CommandExecutor
     {
         /// <summary>
         /// Persisted in preferences and defaults to true. It takes effect only together with
-        /// App.IsProviderZaltaRia.
+        /// App.IsProviderMagicSystems.
         /// </summary>
         public bool IsLongSMSShortInternet
         {
@@ -56,7 +56,7 @@ namespace TeltaVia.Services.Control.CommandExecutor
         /// </summary>
         public CommandTransport SelectTransport(CommandViewModel command, bool isLongClick)
         {
-            if (IsLongSMSShortInternet && App.IsProviderZaltaRia)
+            if (IsLongSMSShortInternet && App.IsProviderMagicSystems)
             {
                 if (!isLongClick)
                     return GetInternetPriorTransport(command);

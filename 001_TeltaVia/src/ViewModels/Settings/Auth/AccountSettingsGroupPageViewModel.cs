@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using TeltaVia.Api.Extensions;
 using TeltaVia.Services.Commands;
-using TeltaVia.Services.Plugin.Logger;
 using TeltaVia.Services.User;
 using TeltaVia.Services.UserInteraction;
 using TeltaVia.ViewModels.Common;
@@ -226,7 +225,7 @@ namespace TeltaVia.ViewModels.Settings.Auth
                         var updatedUser = await _userService.UpdateUserInfo(
                             fullName: FullName,
                             email: Email,
-                            hoursOffset: timeZone?.HoursOffset ?? _currentUser.HoursOffset,
+                            dateTimeOffset: timeZone?.HoursOffset ?? _currentUser.HoursOffset,
                             ct: ct);
 
                         // The local user is updated from the server's reply rather than from the

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using TeltaVia.Api.Extensions;
 using TeltaVia.Extensions;
 using TeltaVia.Helpers;
 using TeltaVia.Resources;

@@ -40,10 +40,10 @@ namespace TeltaVia.ViewModels.Settings.Auth
 
 		private bool _isLoading;
 		private bool _isActiveDeviceProblem;
-		private bool _isProviderZaltaRia;
+		private bool _isProviderMagicSystems;
 		private bool _isBeacon;
-		private bool _isZaltaRiaBeacon;
-		private bool _isZaltaRiaDevice;
+		private bool _isMagicSystemsBeacon;
+		private bool _isMagicSystemsDevice;
 		private string _objectName;
 		private string _deviceLogin;
 		private string _devicePhoneNumber;
@@ -128,19 +128,19 @@ namespace TeltaVia.ViewModels.Settings.Auth
 					return;
 				}
 
-				IsProviderZaltaRia = App.IsProviderZaltaRia;
+				IsProviderMagicSystems = App.IsProviderMagicSystems;
 				// The type is compared with the lower-case form, "beacon"; a type with other
 				// casing does not count as a beacon.
 				IsBeacon = _activeDevice.Device.Type == "Beacon".ToLower();
-				IsZaltaRiaBeacon = IsProviderZaltaRia && IsBeacon;
-				IsZaltaRiaDevice = IsProviderZaltaRia && !IsBeacon;
+				IsMagicSystemsBeacon = IsProviderMagicSystems && IsBeacon;
+				IsMagicSystemsDevice = IsProviderMagicSystems && !IsBeacon;
 
 				ObjectName = _activeDevice?.ObjectName;
 				DeviceLogin = _activeDevice?.Device?.Login;
 
-				// The number is hidden when it is missing or when App.IsProviderDrarador is set;
+				// The number is hidden when it is missing or when App.IsProviderMagicSystems is set;
 				// when hidden, DevicePhoneNumber is not cleared.
-				if (_activeDevice?.PhoneNumber != null && !App.IsProviderDrarador)
+				if (_activeDevice?.PhoneNumber != null && !App.IsProviderMagicSystems)
 				{
 					DevicePhoneNumber = _activeDevice?.PhoneNumber;
 					IsHiddenPhoneNumber = false;
@@ -187,13 +187,13 @@ namespace TeltaVia.ViewModels.Settings.Auth
 			}
 		}
 
-		public bool IsProviderZaltaRia
+		public bool IsProviderMagicSystems
 		{
-			get => _isProviderZaltaRia;
+			get => _isProviderMagicSystems;
 			set
 			{
-				_isProviderZaltaRia = value;
-				OnPropertyChanged(nameof(IsProviderZaltaRia));
+				_isProviderMagicSystems = value;
+				OnPropertyChanged(nameof(IsProviderMagicSystems));
 			}
 		}
 
@@ -207,23 +207,23 @@ namespace TeltaVia.ViewModels.Settings.Auth
 			}
 		}
 
-		public bool IsZaltaRiaBeacon
+		public bool IsMagicSystemsBeacon
 		{
-			get => _isZaltaRiaBeacon;
+			get => _isMagicSystemsBeacon;
 			set
 			{
-				_isZaltaRiaBeacon = value;
-				OnPropertyChanged(nameof(IsZaltaRiaBeacon));
+				_isMagicSystemsBeacon = value;
+				OnPropertyChanged(nameof(IsMagicSystemsBeacon));
 			}
 		}
 
-		public bool IsZaltaRiaDevice
+		public bool IsMagicSystemsDevice
 		{
-			get => _isZaltaRiaDevice;
+			get => _isMagicSystemsDevice;
 			set
 			{
-				_isZaltaRiaDevice = value;
-				OnPropertyChanged(nameof(IsZaltaRiaDevice));
+				_isMagicSystemsDevice = value;
+				OnPropertyChanged(nameof(IsMagicSystemsDevice));
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using GuardState = TeltaVia.Models.DeviceStates.GuardState;
 
 namespace TeltaVia.Droid.Widget.Services.State
 {

@@ -10,6 +10,7 @@ using TeltaVia.Api.Extensions;
 using TeltaVia.Api.Methods;
 using TeltaVia.Api.Services;
 using TeltaVia.Droid.Widget.Services.Api;
+using GuardState = TeltaVia.Models.DeviceStates.GuardState;
 
 namespace TeltaVia.Droid.Widget.Services.State
 {
@@ -75,11 +76,11 @@ namespace TeltaVia.Droid.Widget.Services.State
                 // Webasto is added only when no alarm is active, after any non-alarm guard state.
                 if (!_isAlarmState && GetWebastoState(response.MainStates))
                 {
-                    state.GuardState = state.GuardState.ToList().Concat(new[] { Widget.Services.State.GuardState.Webasto }).ToArray();
+                    state.GuardState = state.GuardState.ToList().Concat(new[] { GuardState.Webasto }).ToArray();
                 }
 
                 // First() is safe here because GetGuardState never returns an empty array.
-                if (state.GuardState.First() == Widget.Services.State.GuardState.Guard && GetCardInsideSate(response.MainStates))
+                if (state.GuardState.First() == GuardState.Guard && GetCardInsideSate(response.MainStates))
                 {
                     state.IsCardInside = true;
                 }

@@ -1,0 +1,9 @@
+namespace TeltaVia.Models.DeviceStates
+{
+    /// <summary>
+    /// Motorbike picture: only the body.
+    /// </summary>
+    public class MotoState : AbstractVehicle
+    {
+    }
+}

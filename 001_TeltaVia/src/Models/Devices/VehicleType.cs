@@ -1,0 +1,11 @@
+namespace TeltaVia.Models.Devices
+{
+    public enum VehicleType
+    {
+        Car,
+        Moto,
+        Quadro,
+        Boat,
+        None
+    }
+}

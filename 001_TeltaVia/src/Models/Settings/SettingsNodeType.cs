@@ -1,0 +1,9 @@
+namespace TeltaVia.Models.Settings
+{
+    public enum SettingsNodeType
+    {
+        None,
+        Category,
+        Section
+    }
+}

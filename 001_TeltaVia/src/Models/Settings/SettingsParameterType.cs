@@ -1,0 +1,14 @@
+namespace TeltaVia.Models.Settings
+{
+    public enum SettingsParameterType
+    {
+        None,
+        Checkbox,
+        Range,
+        List,
+        Bitmask,
+        Text,
+        Phone,
+        Email
+    }
+}

@@ -1,0 +1,9 @@
+// Stands in for Android.App.StartCommandResult (Mono.Android).
+namespace Android.App
+{
+    public enum StartCommandResult
+    {
+        StickyCompatibility = 0,
+        Sticky = 1
+    }
+}

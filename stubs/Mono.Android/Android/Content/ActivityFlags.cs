@@ -1,0 +1,12 @@
+// Stands in for Android.Content.ActivityFlags (Mono.Android).
+using System;
+
+namespace Android.Content
+{
+    [Flags]
+    public enum ActivityFlags
+    {
+        PreviousIsTop = 16777216,
+        SingleTop = 536870912
+    }
+}

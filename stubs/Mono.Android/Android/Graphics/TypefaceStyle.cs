@@ -1,0 +1,8 @@
+// Stands in for Android.Graphics.TypefaceStyle (Mono.Android).
+namespace Android.Graphics
+{
+    public enum TypefaceStyle
+    {
+        Normal = 0
+    }
+}

@@ -1,0 +1,12 @@
+// Stands in for Android.Views.WindowManagerFlags (Mono.Android).
+using System;
+
+namespace Android.Views
+{
+    [Flags]
+    public enum WindowManagerFlags
+    {
+        TranslucentStatus = 67108864,
+        DrawsSystemBarBackgrounds = int.MinValue
+    }
+}

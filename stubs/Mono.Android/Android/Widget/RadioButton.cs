@@ -1,0 +1,31 @@
+// Stands in for Android.Widget.RadioButton (Mono.Android): checking one unchecks the others of its RadioGroup.
+using Android.Content;
+
+namespace Android.Widget
+{
+    public class RadioButton : Button
+    {
+        private bool _checked;
+
+        public RadioButton(Context context) : base(context)
+        {
+        }
+
+        public bool Checked
+        {
+            get => _checked;
+            set
+            {
+                _checked = value;
+                if (!value || !(Parent is RadioGroup group))
+                    return;
+
+                for (var i = 0; i < group.ChildCount; i++)
+                {
+                    if (group.GetChildAt(i) is RadioButton other && other != this)
+                        other._checked = false;
+                }
+            }
+        }
+    }
+}

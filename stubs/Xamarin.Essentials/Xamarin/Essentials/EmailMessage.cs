@@ -1,0 +1,18 @@
+// Stands in for Xamarin.Essentials.EmailMessage.
+using System.Collections.Generic;
+
+namespace Xamarin.Essentials
+{
+    public class EmailMessage
+    {
+        public string Subject { get; set; }
+
+        public string Body { get; set; }
+
+        public List<string> To { get; set; } = new List<string>();
+
+        public List<EmailAttachment> Attachments { get; set; } = new List<EmailAttachment>();
+
+        public override string ToString() => string.Join(",", To) + ": " + Subject;
+    }
+}

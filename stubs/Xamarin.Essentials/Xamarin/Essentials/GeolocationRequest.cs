@@ -1,0 +1,20 @@
+// Stands in for Xamarin.Essentials.GeolocationRequest.
+using System;
+
+namespace Xamarin.Essentials
+{
+    public class GeolocationRequest
+    {
+        public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout)
+        {
+            DesiredAccuracy = accuracy;
+            Timeout = timeout;
+        }
+
+        public TimeSpan Timeout { get; set; }
+
+        public GeolocationAccuracy DesiredAccuracy { get; set; }
+
+        public override string ToString() => DesiredAccuracy + " " + Timeout;
+    }
+}

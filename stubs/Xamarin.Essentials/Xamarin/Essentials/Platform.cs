@@ -1,0 +1,16 @@
+// Stands in for Xamarin.Essentials.Platform (Android build): remembers the activity the app initialised it with.
+using Android.App;
+using Android.OS;
+
+namespace Xamarin.Essentials
+{
+    public static class Platform
+    {
+        public static Activity CurrentActivity { get; private set; }
+
+        public static void Init(Activity activity, Bundle bundle)
+        {
+            CurrentActivity = activity;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stands in for Xamarin.Forms.Platform.Android.ColorExtensions.
+namespace Xamarin.Forms.Platform.Android
+{
+    public static class ColorExtensions
+    {
+        public static global::Android.Graphics.Color ToAndroid(this Color self)
+        {
+            return new global::Android.Graphics.Color((int)(self.R * 255), (int)(self.G * 255), (int)(self.B * 255), (int)(self.A * 255));
+        }
+    }
+}
