@@ -1,4 +1,5 @@
-// Stands in for Xamarin.Essentials.Platform (Android build): remembers the activity the app initialised it with.
+// Stands in for Xamarin.Essentials.Platform (Android build): remembers the activity the app initialised it with. A
+// start of the app's process begins version tracking anew (the launcher starts the app again in the same process).
 using Android.App;
 using Android.OS;
 
@@ -11,6 +12,7 @@ namespace Xamarin.Essentials
         public static void Init(Activity activity, Bundle bundle)
         {
             CurrentActivity = activity;
+            VersionTracking.Track();
         }
     }
 }

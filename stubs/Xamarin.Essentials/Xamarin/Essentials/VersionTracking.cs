@@ -12,13 +12,17 @@ namespace Xamarin.Essentials
 
         private static readonly string SharedName = ActivityLauncher.PackageName + ".xamarinessentials.versiontracking";
 
-        static VersionTracking()
-        {
-            IsFirstLaunchForCurrentVersion = !Seen(VersionsKey, CurrentVersion);
-            Seen(BuildsKey, CurrentBuild);
-        }
+        private static bool? _isFirstLaunchForCurrentVersion;
 
-        public static bool IsFirstLaunchForCurrentVersion { get; }
+        public static bool IsFirstLaunchForCurrentVersion => _isFirstLaunchForCurrentVersion ?? Track();
+
+        /// <summary>Reads the versions seen before, as the app's process starts, and adds the installed one.</summary>
+        internal static bool Track()
+        {
+            _isFirstLaunchForCurrentVersion = !Seen(VersionsKey, CurrentVersion);
+            Seen(BuildsKey, CurrentBuild);
+            return _isFirstLaunchForCurrentVersion.Value;
+        }
 
         public static string CurrentVersion => ActivityLauncher.VersionName;
 
