@@ -1,38 +1,14 @@
-using System.Text.RegularExpressions;
+using TeltaVia.Helpers;
 
 namespace TeltaVia.Api.Extensions
 {
     /// <summary>
-    /// Phone numbers as the API takes them (digits only, a leading 8 read as 7) and as an SMS
-    /// needs them ("+" and those digits).
+    /// Phone numbers as the API takes them and as an SMS needs them, as extensions of PhoneNumberHelper's rules.
     /// </summary>
     public static class PhoneNumberExtensions
     {
-        private static readonly Regex NonDigits = new Regex(@"[^\d]");
+        public static string ToApiPhoneNumber(this string phoneNumber) => PhoneNumberHelper.ToApiPhoneNumber(phoneNumber);
 
-        public static string ToApiPhoneNumber(this string phoneNumber)
-        {
-            if (string.IsNullOrWhiteSpace(phoneNumber))
-            {
-                return null;
-            }
-
-            if (phoneNumber[0] == '8')
-            {
-                phoneNumber = "7" + phoneNumber.Substring(1);
-            }
-
-            return NonDigits.Replace(phoneNumber, "");
-        }
-
-        public static string ToSmsPhoneNumber(this string phoneNumber)
-        {
-            if (string.IsNullOrWhiteSpace(phoneNumber))
-            {
-                return null;
-            }
-
-            return "+" + phoneNumber.ToApiPhoneNumber();
-        }
+        public static string ToSmsPhoneNumber(this string phoneNumber) => PhoneNumberHelper.ToSmsPhoneNumber(phoneNumber);
     }
 }
