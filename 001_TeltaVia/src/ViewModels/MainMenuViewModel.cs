@@ -112,6 +112,13 @@ namespace TeltaVia.ViewModels
                 },
                 new MainMenuItemViewModel()
                 {
+                    Id = DrivingScoreId,
+                    IconPath = "\uF4C5",
+                    Route = "teltavia://drivingscore",
+                    Title = Strings.DrivingScoreTitle
+                },
+                new MainMenuItemViewModel()
+                {
                     Id = AboutId,
                     IconPath = "\uF11D",
                     Route = Routes.About(),

@@ -175,8 +175,6 @@ namespace TeltaVia.ViewModels.SimCard
                     var newGroup = new SimCardDataGroup { ExtendedObject = associatedExtendedObject };
 
                     simCardData.ExtendedObject = associatedExtendedObject;
-                    // Only the card that opens a new group gets this handler; cards added to an
-                    // existing group later do not.
                     simCardData.PropertyChanged += SimCardDataOnPropertyChanged;
 
                     newGroup.Add(simCardData);
@@ -190,6 +188,7 @@ namespace TeltaVia.ViewModels.SimCard
                     if (contains == null)
                     {
                         simCardData.ExtendedObject = associatedExtendedObject;
+                        simCardData.PropertyChanged += SimCardDataOnPropertyChanged;
                         existingGroup.Add(simCardData);
                     }
                 }

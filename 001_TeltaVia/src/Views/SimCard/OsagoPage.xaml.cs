@@ -31,7 +31,7 @@ namespace TeltaVia.Views.SimCard
             }
         }
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             // OnAppearing runs again whenever the page returns to view. Without this flag, each
             // return would add another WebView to the grid.
@@ -41,7 +41,7 @@ namespace TeltaVia.Views.SimCard
                 return;
             }
             _isInitialized = true;
-            Task.Delay(50);
+            await Task.Delay(50);
             // This is null if the view model, the service, its parameters or the key is missing.
             // The page then stays empty.
             var osagoWidget = OsagoPageViewModel?.CurrentSimCardService?.Parameters?.GetValueOrDefault(OsagoWidgetJsContentParameter);
