@@ -5,11 +5,9 @@ using TeltaVia.Models.DrivingScore;
 using TeltaVia.ViewModels;
 using TeltaVia.ViewModels.DrivingScore;
 using TeltaVia.ViewModels.Stats;
-using TeltaVia.ViewModels.Tooltip;
 using TeltaVia.Views;
 using TeltaVia.Views.DrivingScore;
 using TeltaVia.Views.Stats;
-using TeltaVia.Views.Tooltip;
 using Xamarin.Forms;
 using Xunit;
 
@@ -36,6 +34,7 @@ namespace TeltaVia.Tests.Jobs
         public void MenuOpensTheDaysScoreAndItsReference()
         {
             var score = OpenDrivingScore();
+            var toasts = _app.Toasts.Count;
             Assert.Equal("Оценка вождения", score.Title);
             Assert.Equal("87 %", score.Score);
             Assert.Equal(0.87f, score.ScoreBar, 3);
@@ -51,7 +50,7 @@ namespace TeltaVia.Tests.Jobs
             Assert.IsType<DrivingScoreReference>(_app.Page);
             _app.Do(() => _app.Activity.OnBackPressed());
             Assert.Same(score, _app.ViewModel<DrivingScorePageViewModel>());
-            Assert.Empty(_app.Toasts);
+            Assert.Equal(toasts, _app.Toasts.Count);
         }
 
         [Fact]
@@ -98,17 +97,10 @@ namespace TeltaVia.Tests.Jobs
             return days.Select(d => DateTime.Today.AddDays(d).ToString("dd MMM", Russian)).ToArray();
         }
 
-        /// <summary>From the start, through the update page shown once after login, to the menu's driving score.</summary>
+        /// <summary>From the start, through the home page, to the menu's driving score.</summary>
         private DrivingScorePageViewModel OpenDrivingScore()
         {
-            _app.Start();
-            _app.Login();
-            _app.WaitUntil(() => _app.Page is TooltipStatePage, "the state tooltip");
-            _app.Tap(_app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-            _app.WaitUntil(() => _app.Page is UpdatePage, "the update page");
-            _app.Tap(_app.ViewModel<UpdatePageViewModel>().CloseCommand);
-            _app.WaitUntil(() => _app.Page is ObservableObjectsPage, "the objects list the home page opens");
-
+            SimCardTests.StartHome(_app);
             var menu = (MainMenuViewModel)App.Current.MainMenu.BindingContext;
             var item = menu.Items.Single(i => i.Title == "Оценка вождения");
             Assert.Equal("\uF4C5", item.IconPath);

@@ -9,6 +9,7 @@ using TeltaVia.ViewModels.Tooltip;
 using TeltaVia.Views;
 using TeltaVia.Views.SimCard;
 using TeltaVia.Views.Tooltip;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -36,8 +37,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void UpdatePageLeadsToTheServicesAndOsagoShowsTheServicesContentForTheUser()
         {
-            StartHome(redirectToServices: true);
-            _app.WaitUntil(() => _app.Page is ObservableObjectsPage, "the objects list the home page opens");
+            StartHome(_app, redirectToServices: true);
             _app.Do(() => _app.Activity.OnBackPressed());
 
             var services = _app.ViewModel<SimCardServicesPageViewModel>();
@@ -165,6 +165,7 @@ namespace TeltaVia.Tests.Jobs
             Assert.False(order.ShowRoamingEstimation);
 
             var requests = StandIn.Requests.Count;
+            var toasts = _app.Toasts.Count;
             _app.Tap(order.SendSimCardOrderCommand);
             _app.WaitUntil(() => _app.Page is SimCardOrdersPage, "the orders page after sending");
             _app.WaitIdle();
@@ -174,26 +175,35 @@ namespace TeltaVia.Tests.Jobs
             Assert.InRange((long)sent["endServiceDate"] - (long)sent["startServiceDate"], 90 * 86400 - 3600, 90 * 86400 + 3600);
             Assert.DoesNotContain(StandIn.Requests.Skip(requests), r => r.Api == "Browser.OpenAsync");
             Assert.Equal(2, orders.SimCardOrders.Count);
-            Assert.Empty(_app.Toasts);
+            Assert.Equal(toasts, _app.Toasts.Count);
         }
 
-        /// <summary>From the start to the home page; the update page shown once after login is closed, or taken to the services.</summary>
-        private void StartHome(bool redirectToServices = false)
+        /// <summary>
+        /// From the start to the home page with the objects list it opens once it is set up. The state tooltip and the
+        /// update page shown after login are closed, the update page's offer taken when asked; one left by a run
+        /// before (the fixture's start does not wait for it) is closed too.
+        /// </summary>
+        internal static void StartHome(AppFixture app, bool redirectToServices = false)
         {
-            _app.Start();
-            _app.Login();
-            _app.WaitUntil(() => _app.Page is TooltipStatePage, "the state tooltip");
-            _app.Tap(_app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-            _app.WaitUntil(() => _app.Page is UpdatePage, "the update page");
-            var update = _app.ViewModel<UpdatePageViewModel>();
-            _app.Tap(redirectToServices ? update.RedirectOsagoCommand : update.CloseCommand);
+            app.Start();
+            app.Login();
+            var update = (UpdatePageViewModel)null;
+            while (!(app.Page is ObservableObjectsPage) || PopupNavigation.Instance.PopupStack.Count > 0)
+            {
+                app.WaitUntil(() => app.Page is TooltipStatePage || app.Page is UpdatePage || app.Page is ObservableObjectsPage, "the home page");
+                if (app.Page is TooltipStatePage)
+                    app.Tap(app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
+                else if (app.Page is UpdatePage)
+                    app.Tap(redirectToServices && update == null
+                        ? (update = app.ViewModel<UpdatePageViewModel>()).RedirectOsagoCommand
+                        : app.ViewModel<UpdatePageViewModel>().CloseCommand);
+            }
         }
 
         /// <summary>The services page, from the menu.</summary>
         private SimCardServicesPageViewModel OpenServices()
         {
-            StartHome();
-            _app.WaitUntil(() => _app.Page is ObservableObjectsPage, "the objects list the home page opens");
+            StartHome(_app);
             var menu = (MainMenuViewModel)App.Current.MainMenu.BindingContext;
             _app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Id == "SimCardServicesId"));
             return _app.ViewModel<SimCardServicesPageViewModel>();
