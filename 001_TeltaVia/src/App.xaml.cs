@@ -638,7 +638,7 @@ namespace TeltaVia
                 { "^teltavia://map/track$", typeof(TrackPageViewModel) },
                 { "^teltavia://geozones$", typeof(GeozoneListPageViewModel) },
                 { "^teltavia://about$", typeof(AboutPageViewModel) },
-                { "^teltavia://registration/confirm/(?<password>\\w+)$", typeof(ConfirmRegistrationPageViewModel) },
+                { "^teltavia://registration/confirm/(?<password>.+)$", typeof(ConfirmRegistrationPageViewModel) },
                 { "^teltavia://tooltip/state$", typeof(TooltipStatePageViewModel) },
                 { "^teltavia://tooltip/control$", typeof(TooltipControlPageViewModel) },
                 { "^teltavia://tooltip/events$", typeof(TooltipEventsPageViewModel) },
