@@ -49,10 +49,12 @@ namespace TeltaVia.Tests.Jobs
             _app.Start(fresh: false);
 
             WaitForStateOf("Лада Веста");
+            _app.CloseFirstUsePages();
             Assert.Equal(new[] { typeof(HomePage) }, _app.Stack.Select(p => p.GetType()));
             _app.Route(Routes.About());
             Assert.IsType<AboutPage>(_app.Page);
             _app.Do(() => _app.Activity.OnBackPressed());
+            _app.CloseFirstUsePages();
             Assert.IsType<StateView>(_app.Page);
             Assert.Equal(new[] { typeof(HomePage) }, _app.Stack.Select(p => p.GetType()));
         }
