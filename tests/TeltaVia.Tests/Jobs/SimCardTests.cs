@@ -38,7 +38,6 @@ namespace TeltaVia.Tests.Jobs
         public void UpdatePageLeadsToTheServicesAndOsagoShowsTheServicesContentForTheUser()
         {
             StartHome(_app, redirectToServices: true);
-            _app.Do(() => _app.Activity.OnBackPressed());
 
             var services = _app.ViewModel<SimCardServicesPageViewModel>();
             Assert.True(services.HasAvailableServices);
@@ -179,25 +178,23 @@ namespace TeltaVia.Tests.Jobs
         }
 
         /// <summary>
-        /// From the start to the home page with the objects list it opens once it is set up. The state tooltip and the
-        /// update page shown after login are closed, the update page's offer taken when asked; one left by a run
-        /// before (the fixture's start does not wait for it) is closed too.
+        /// A first run signed in with the seed account, on the home page with the first-use pages closed; or, with
+        /// redirectToServices, on the SIM services that "what's new" leads to.
         /// </summary>
         internal static void StartHome(AppFixture app, bool redirectToServices = false)
         {
-            app.Start();
-            app.Login();
-            var update = (UpdatePageViewModel)null;
-            while (!(app.Page is ObservableObjectsPage) || PopupNavigation.Instance.PopupStack.Count > 0)
+            if (!redirectToServices)
             {
-                app.WaitUntil(() => app.Page is TooltipStatePage || app.Page is UpdatePage || app.Page is ObservableObjectsPage, "the home page");
-                if (app.Page is TooltipStatePage)
-                    app.Tap(app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-                else if (app.Page is UpdatePage)
-                    app.Tap(redirectToServices && update == null
-                        ? (update = app.ViewModel<UpdatePageViewModel>()).RedirectOsagoCommand
-                        : app.ViewModel<UpdatePageViewModel>().CloseCommand);
+                app.SignIn();
+                return;
             }
+
+            app.FirstRun();
+            app.Login();
+            app.WaitUntil(() => app.Page is TooltipStatePage, "the state hint");
+            app.Tap(app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
+            app.WaitUntil(() => app.Page is UpdatePage, "what's new");
+            app.Tap(app.ViewModel<UpdatePageViewModel>().RedirectOsagoCommand);
         }
 
         /// <summary>The services page, from the menu.</summary>
