@@ -202,7 +202,8 @@ namespace TeltaVia
 
         public async void OnNotificationOpened(object s, FirebasePushNotificationResponseEventArgs p)
         {
-            if (IsActive == true)
+            // An app whose activity was recreated stays subscribed; only the current one acts.
+            if (IsActive == true || Current != this)
             {
                 return;
             }

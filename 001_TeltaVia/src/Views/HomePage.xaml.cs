@@ -29,8 +29,8 @@ namespace TeltaVia.Views
         private IToastPresenter _toastPresenter;
 
         /// <summary>
-        /// Initialize runs at most once per page instance; later appearances only route to the
-        /// objects view.
+        /// Initialize and the route to the objects view run on the first appearance only; later
+        /// appearances (back from a pushed page) leave the tabs shown.
         /// </summary>
         private bool _initialized;
         /// <summary>
@@ -76,6 +76,11 @@ namespace TeltaVia.Views
                     _initialized = true;
 
                     await Initialize(CancellationToken.None);
+                }
+                else
+                {
+                    _onAppearingExecuting = false;
+                    return;
                 }
 
                 // Это нужно для того, чтобы страница не залипала

@@ -41,9 +41,13 @@ namespace TeltaVia.Views.Events
 		
 		private Xamarin.Forms.GoogleMaps.Map Map { get; set; }
 		
-		protected override void OnAppearing()
+		protected override async void OnAppearing()
 		{
 			base.OnAppearing();
+
+			// Short pause before reading the view model, as on the other map pages: the event is
+			// handed to it after the page is shown.
+			await Task.Delay(50);
 
 			if (EventMapViewModel == null || EventViewModel == null)
 			{

@@ -133,6 +133,8 @@ namespace TeltaVia.Views.Maps
                 return;
             }
 
+            // The list shows the day last picked, also when it was picked on the position view.
+            ((TrackListMapView)Views[typeof(TrackListMapView)]).ViewModel.CurrentDate = CurrentDate ?? DateTime.Now;
             NavigateToMapContentView(typeof(TrackListMapView));
             DevicePositionMapToggleButton = false;
         }
@@ -140,8 +142,8 @@ namespace TeltaVia.Views.Maps
         private void CurrentDateSelected(DateTime selectedDateTime)
         {
             CurrentDate = selectedDateTime;
-            // The date is always stored, but only an active track list is updated and reloaded
-            // through a disappear and appear cycle.
+            // The date is always stored (the track list takes it when shown); an active track list
+            // is updated and reloaded at once through a disappear and appear cycle.
             if (CurrentContentViewType != typeof(TrackListMapView))
             {
                 return;
