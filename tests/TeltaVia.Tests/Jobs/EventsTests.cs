@@ -29,6 +29,7 @@ namespace TeltaVia.Tests.Jobs
         private const string ActiveDeviceKey = "TeltaVia.Services.Device.ActiveDevice.DeviceId";
 
         private readonly AppFixture _app;
+        private int _toastsAtHome;
 
         public EventsTests(AppFixture app)
         {
@@ -38,7 +39,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void AnotherDaysEventIsExpandedAndShownOnTheMap()
         {
-            var home = SignIn(_app);
+            var home = SignIn();
             var events = OpenEvents(home);
             Assert.Equal(new[] { "21:30 Охрана включена", "12:00 Метка обнаружена", "11:20 Двигатель заглушен", "11:05 Двигатель запущен" },
                 Names(events));
@@ -60,13 +61,13 @@ namespace TeltaVia.Tests.Jobs
             var pin = Assert.Single(Find<Map>(page).Pins);
             Assert.Equal("Тверская улица, 1", pin.Label);
             Assert.Equal((55.7558, 37.6173), (pin.Position.Latitude, pin.Position.Longitude));
-            Assert.Empty(_app.Toasts);
+            AssertNoToasts();
         }
 
         [Fact]
         public void OpenedAlertSwitchesToItsDeviceOnTheEventsTab()
         {
-            var home = SignIn(_app);
+            var home = SignIn();
             var launcher = LeaveTheApp();
             OpenNotification(new Dictionary<string, object> { { "deviceId", "d2" }, { "type", "alert" } });
             _app.Do(() => launcher.Finish());                    // the app comes to the front
@@ -78,7 +79,7 @@ namespace TeltaVia.Tests.Jobs
             var events = (EventsPageViewModel)home.CurrentPage.BindingContext;
             _app.WaitUntil(() => events.Events.Count == 1, "the beacon's events");
             Assert.Equal("Нет связи с GSM-сетью", events.Events[0].Name);
-            Assert.Empty(_app.Toasts);
+            AssertNoToasts();
         }
 
         // Opened while the app is in front, or without a device, a notification does nothing; one of another type
@@ -86,7 +87,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void NotificationInFrontWithoutDeviceOrAlertKeepsTheStateTab()
         {
-            var home = SignIn(_app);
+            var home = SignIn();
             OpenNotification(new Dictionary<string, object> { { "deviceId", "d2" }, { "type", "alert" } });
             Assert.Equal("d1", Preferences.Get(ActiveDeviceKey, null));
             Assert.IsType<StateView>(home.CurrentPage);
@@ -106,7 +107,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void TypeTogglesShowAndHideTheirEvents()
         {
-            var events = OpenEvents(SignIn(_app));
+            var events = OpenEvents(SignIn());
             var view = (EventsView)_app.Page;
 
             _app.Do(() => Find<ToggleButton>(view, b => b.Text == Strings.StatusTitle).SendClicked());
@@ -124,7 +125,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void OneEventExpandsAtATimeWithItsSensorsAboveTheAddress()
         {
-            var events = OpenEvents(SignIn(_app));
+            var events = OpenEvents(SignIn());
             var started = events.Events.Single(e => e.Name == "Двигатель запущен");
             var stopped = events.Events.Single(e => e.Name == "Двигатель заглушен");
 
@@ -139,7 +140,7 @@ namespace TeltaVia.Tests.Jobs
 
             _app.Tap(events.SelectEventCommand, stopped);
             Assert.False(stopped.IsExpanded);
-            Assert.Empty(_app.Toasts);
+            AssertNoToasts();
         }
 
         // Offline, a day not loaded before is empty, a loaded day comes from the cache and events don't expand;
@@ -147,7 +148,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void OfflineShowsOnlyLoadedDaysAndTheListReloadsOnReconnect()
         {
-            var events = OpenEvents(SignIn(_app));
+            var events = OpenEvents(SignIn());
             var yesterday = DateTime.Today.AddDays(-1);
             try
             {
@@ -173,22 +174,34 @@ namespace TeltaVia.Tests.Jobs
 
             _app.WaitUntil(() => events.Events.Count == 2, "yesterday's events after the reconnect");
             _app.WaitIdle();
-            Assert.Empty(_app.Toasts);
+            AssertNoToasts();
         }
 
         /// <summary>
-        /// The seed account signed in on a first run, the start-up pages closed and the objects list left with the
-        /// back button: the home page's State tab is shown.
+        /// The seed account signed in on a first run, the start-up pages closed as they come and the objects list
+        /// left with the back button: the home page's State tab is shown. A page that a previous run's app opened
+        /// late (over the login page, or a start-up page that does not close on its button) is closed with the back
+        /// button.
         /// </summary>
         internal static HomePage SignIn(AppFixture app)
         {
             app.Start();
+            app.WaitUntil(() => App.Current.MainPage.Navigation.ModalStack.LastOrDefault() is LoginPage, "the login page");
+            while (!(app.Page is LoginPage))
+                app.Do(() => app.Activity.OnBackPressed());
             app.Login();
-            app.WaitUntil(() => app.Page is TooltipStatePage, "the state tooltip");
-            app.Tap(app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-            app.WaitUntil(() => app.Page is UpdatePage, "the update page");
-            app.Tap(app.ViewModel<UpdatePageViewModel>().CloseCommand);
-            app.WaitUntil(() => app.Page is ObservableObjectsPage, "the objects list");
+            while (!(app.Page is ObservableObjectsPage))
+            {
+                app.WaitUntil(() => app.Page is TooltipStatePage || app.Page is UpdatePage || app.Page is ObservableObjectsPage,
+                    "the start-up pages");
+                var page = app.Page;
+                if (page is TooltipStatePage)
+                    app.Tap(app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
+                else if (page is UpdatePage)
+                    app.Tap(app.ViewModel<UpdatePageViewModel>().CloseCommand);
+                if (app.Page == page && !(page is ObservableObjectsPage))
+                    app.Do(() => app.Activity.OnBackPressed());
+            }
             app.Do(() => app.Activity.OnBackPressed());
             return Assert.IsType<HomePage>(app.Page.Parent);
         }
@@ -207,6 +220,19 @@ namespace TeltaVia.Tests.Jobs
             if (element is T found && (match == null || match(found)))
                 return found;
             return ((IElementController)element).LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(c => c != null);
+        }
+
+        private HomePage SignIn()
+        {
+            var home = SignIn(_app);
+            _toastsAtHome = _app.Toasts.Count;
+            return home;
+        }
+
+        /// <summary>No toast since the home page was reached (an app of a previous run may toast while it stops).</summary>
+        private void AssertNoToasts()
+        {
+            Assert.Empty(_app.Toasts.Skip(_toastsAtHome));
         }
 
         private EventsPageViewModel OpenEvents(HomePage home)

@@ -22,6 +22,7 @@ namespace TeltaVia.Tests.Jobs
     public class MapTests
     {
         private readonly AppFixture _app;
+        private int _toastsAtHome;
 
         public MapTests(AppFixture app)
         {
@@ -31,7 +32,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void MapTabShowsTheCarWithItsAddressAndTheUsersPlaceOnDemand()
         {
-            var home = SignIn(_app);
+            var home = SignIn();
             AllowLocation();
             StandIn.Answer("Geocoding.GetPlacemarksAsync", new[] { new Placemark { Thoroughfare = "Тверская улица", SubThoroughfare = "1" } });
 
@@ -52,26 +53,26 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal((55.75, 37.6), (map.Pins[1].Position.Latitude, map.Pins[1].Position.Longitude));
             _app.Do(() => map.SendMyLocationButtonClicked());
             _app.WaitUntil(() => map.Pins.Count == 1, "the user's pin gone");
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(_app.Toasts.Skip(_toastsAtHome));
         }
 
         [Fact]
         public void UnknownPositionShowsTheEmptyPanel()
         {
-            var home = SignIn(_app);
+            var home = SignIn();
             _app.Server.State().Data["positions"].AsObject().Remove("d1");
 
             var position = OpenMap(home);
             Assert.True(position.IsEmptyDevicePosition);
             Assert.Empty(position.Map.Pins);
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(_app.Toasts.Skip(_toastsAtHome));
         }
 
         // The day is picked while the car's position is shown; the trips then listed are of that day.
         [Fact]
         public void TripOfAnotherDayIsDrawnOnTheMap()
         {
-            var home = SignIn(_app);
+            var home = SignIn();
             OpenMap(home);
             var mapView = (MapView)_app.Page;
             PickDate(_app, mapView.ViewModel.PickDateCommand, DateTime.Today.AddDays(-1));
@@ -88,14 +89,14 @@ namespace TeltaVia.Tests.Jobs
             var line = Assert.Single(track.Map.Polylines);
             Assert.Equal(3, line.Positions.Count);
             Assert.Equal(Color.Green, line.StrokeColor);
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(_app.Toasts.Skip(_toastsAtHome));
         }
 
         // Above 60 km/h a trip turns orange; a day picked on the list reloads it.
         [Fact]
         public void TripIsColouredBySpeedAndTheListFollowsTheDayPickedThere()
         {
-            var home = SignIn(_app);
+            var home = SignIn();
             OpenMap(home);
             var mapView = (MapView)_app.Page;
             var trips = OpenTrips(mapView);
@@ -113,7 +114,14 @@ namespace TeltaVia.Tests.Jobs
             PickDate(_app, mapView.ViewModel.PickDateCommand, DateTime.Today.AddDays(-1));
             _app.WaitUntil(() => trips.Tracks?.Count == 1, "yesterday's trip");
             Assert.Equal("11:00:00", trips.Tracks[0].StartTime);
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(_app.Toasts.Skip(_toastsAtHome));
+        }
+
+        private HomePage SignIn()
+        {
+            var home = EventsTests.SignIn(_app);
+            _toastsAtHome = _app.Toasts.Count;
+            return home;
         }
 
         /// <summary>The user allows the app the phone's location when asked (the phone keeps the answer).</summary>
