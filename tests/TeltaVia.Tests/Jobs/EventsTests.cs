@@ -177,32 +177,10 @@ namespace TeltaVia.Tests.Jobs
             AssertNoToasts();
         }
 
-        /// <summary>
-        /// The seed account signed in on a first run, the start-up pages closed as they come and the objects list
-        /// left with the back button: the home page's State tab is shown. A page that a previous run's app opened
-        /// late (over the login page, or a start-up page that does not close on its button) is closed with the back
-        /// button.
-        /// </summary>
+        /// <summary>The seed account signed in on a first run, the start-up pages closed: the home page's State tab.</summary>
         internal static HomePage SignIn(AppFixture app)
         {
-            app.Start();
-            app.WaitUntil(() => App.Current.MainPage.Navigation.ModalStack.LastOrDefault() is LoginPage, "the login page");
-            while (!(app.Page is LoginPage))
-                app.Do(() => app.Activity.OnBackPressed());
-            app.Login();
-            while (!(app.Page is ObservableObjectsPage))
-            {
-                app.WaitUntil(() => app.Page is TooltipStatePage || app.Page is UpdatePage || app.Page is ObservableObjectsPage,
-                    "the start-up pages");
-                var page = app.Page;
-                if (page is TooltipStatePage)
-                    app.Tap(app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-                else if (page is UpdatePage)
-                    app.Tap(app.ViewModel<UpdatePageViewModel>().CloseCommand);
-                if (app.Page == page && !(page is ObservableObjectsPage))
-                    app.Do(() => app.Activity.OnBackPressed());
-            }
-            app.Do(() => app.Activity.OnBackPressed());
+            SignInSteps.SignIn(app);
             return Assert.IsType<HomePage>(app.Page.Parent);
         }
 
