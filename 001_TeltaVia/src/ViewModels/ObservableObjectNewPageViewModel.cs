@@ -379,8 +379,8 @@ namespace TeltaVia.ViewModels
 
             if (type == UserRequiredAction.UserActionTypeEnum.MultidevicesOrSelectToAdd)
             {
-                // ToDictionary throws if two devices share an ExternalId.
-                var values = model.Devices.ToDictionary(x => x.ExternalId, y => y.Name);
+                // ToDictionary throws if two devices share a name.
+                var values = model.Devices.ToDictionary(x => x.Name, y => y.ExternalId);
 
                 var externalDeviceId = await _viewModelPresenter.OpenViewModelAsync<string>(
                     typeof(SelectionPageViewModel),
