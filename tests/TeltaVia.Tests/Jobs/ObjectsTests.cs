@@ -269,16 +269,18 @@ namespace TeltaVia.Tests.Jobs
             _app.Start();
             _app.Server.State().Data["objects"].AsArray().Clear();
             _app.Login();
-            _app.WaitUntil(() => _app.Page is ObservableObjectTypeSelectPage, "the type selection");
-            var types = _app.ViewModel<ObservableObjectTypeSelectPageViewModel>();
+            // Read from the stack: a hint the run before left on its way may land on top.
+            _app.WaitUntil(() => _app.Stack.Any(p => p is ObservableObjectTypeSelectPage), "the type selection");
+            var types = (ObservableObjectTypeSelectPageViewModel)_app.Stack.OfType<ObservableObjectTypeSelectPage>().Single().BindingContext;
 
             _app.Answer("Отмена");
             _app.Tap(types.CloseCommand);
-            Assert.IsType<ObservableObjectTypeSelectPage>(_app.Page);
+            Assert.Contains(_app.Stack, p => p is ObservableObjectTypeSelectPage);
             _app.Answer("Выход");
             _app.Tap(types.CloseCommand);
 
-            _app.WaitUntil(() => _app.Page is LoginPage, "the login page");
+            _app.WaitUntil(() => _app.Stack.Any(p => p is LoginPage), "the login page");
+            Assert.DoesNotContain(_app.Stack, p => p is ObservableObjectTypeSelectPage);
             Assert.Equal(2, _app.Lines.Count(l => l.StartsWith("[alert] Внимание: Не выбрано ни одного устройства.")));
         }
 
@@ -343,9 +345,14 @@ namespace TeltaVia.Tests.Jobs
         {
             _app.Start();
             _app.Login();
+            // The state hint (and one the run before left on its way) closed as they come, then what's new.
             _app.WaitUntil(() => _app.Page is TooltipStatePage, "the state tooltip");
-            _app.Tap(_app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-            _app.WaitUntil(() => _app.Page is UpdatePage, "what's new");
+            while (_app.Page is TooltipStatePage)
+            {
+                _app.Tap(_app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
+                _app.WaitUntil(() => _app.Page is UpdatePage || _app.Page is TooltipStatePage, "what's new");
+            }
+
             _app.Tap(_app.ViewModel<UpdatePageViewModel>().CloseCommand);
             _app.WaitUntil(() => _app.Page is StateView, "the State tab");
         }
