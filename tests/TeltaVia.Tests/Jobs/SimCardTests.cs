@@ -38,7 +38,6 @@ namespace TeltaVia.Tests.Jobs
         public void UpdatePageLeadsToTheServicesAndOsagoShowsTheServicesContentForTheUser()
         {
             StartHome(_app, redirectToServices: true);
-            _app.Do(() => _app.Activity.OnBackPressed());
 
             var services = _app.ViewModel<SimCardServicesPageViewModel>();
             Assert.True(services.HasAvailableServices);
@@ -179,7 +178,7 @@ namespace TeltaVia.Tests.Jobs
         }
 
         /// <summary>
-        /// From the start to the home page with the objects list it opens once it is set up. The state tooltip and the
+        /// From the start to the home page (or the services the update page's offer opens). The state tooltip and the
         /// update page shown after login are closed, the update page's offer taken when asked; one left by a run
         /// before (the fixture's start does not wait for it) is closed too.
         /// </summary>
@@ -188,15 +187,20 @@ namespace TeltaVia.Tests.Jobs
             app.Start();
             app.Login();
             var update = (UpdatePageViewModel)null;
-            while (!(app.Page is ObservableObjectsPage) || PopupNavigation.Instance.PopupStack.Count > 0)
+            var closed = false;
+            while (!closed || PopupNavigation.Instance.PopupStack.Count > 0)
             {
-                app.WaitUntil(() => app.Page is TooltipStatePage || app.Page is UpdatePage || app.Page is ObservableObjectsPage, "the home page");
+                app.WaitUntil(() => app.Page is TooltipStatePage || app.Page is UpdatePage
+                                    || closed && PopupNavigation.Instance.PopupStack.Count == 0, "the home page");
                 if (app.Page is TooltipStatePage)
                     app.Tap(app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
                 else if (app.Page is UpdatePage)
+                {
                     app.Tap(redirectToServices && update == null
                         ? (update = app.ViewModel<UpdatePageViewModel>()).RedirectOsagoCommand
                         : app.ViewModel<UpdatePageViewModel>().CloseCommand);
+                    closed = true;
+                }
             }
         }
 
