@@ -16,6 +16,8 @@ using Xunit;
 
 namespace TeltaVia.Tests.Jobs
 {
+    using static SettingsSteps;
+
     /// <summary>
     /// Device settings from the main menu: the server's settings tree with its cells and timers.
     /// </summary>
@@ -32,9 +34,9 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void ChangedCellsOfEachKindAreSavedOnTheServer()
         {
-            SignIn();
-            OpenSettings();
-            OpenNode("Охрана");
+            _app.SignIn();
+            _app.OpenSettings();
+            _app.OpenCell("Охрана");
 
             var cells = Cells(_app.Page);
             _app.Do(() =>
@@ -52,7 +54,7 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal("60", Value("guard_auto_delay"));
 
             _app.Do(() => _app.Activity.OnBackPressed());
-            OpenNode("Автозапуск");
+            _app.OpenCell("Автозапуск");
             var list = Cell<PickerCell>(Cells(_app.Page), "Режим автозапуска");
             _app.Do(() => list.SelectedValue(((IEnumerable<SettingsListItem>)list.ItemsSource).Single(i => i.Name == "По температуре")));
             Save();
@@ -63,9 +65,9 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void AutostartTimerAddedAndSeedTimerDeletedAreSavedInServerTime()
         {
-            SignIn();
-            OpenSettings();
-            OpenNode("Автозапуск");
+            _app.SignIn();
+            _app.OpenSettings();
+            _app.OpenCell("Автозапуск");
             var settings = _app.Page;
             var seedTimer = Cell<CommandCell>(Cells(settings), "10:30");   // 07:30 on the server, the user at GMT+3
             Assert.Equal("Ежедневно", seedTimer.Description);
@@ -101,82 +103,17 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal("Time", (string)saved["type"]);
         }
 
-        // The seed account signed in on a first run, the start-up pages closed: the objects list is shown.
-        private void SignIn(string login = AppFixture.SeedLogin, string password = AppFixture.SeedPassword)
-        {
-            _app.Start();
-            _app.Login(login, password);
-            _app.WaitUntil(() => _app.Page is Views.Tooltip.TooltipStatePage, "the state tooltip");
-            _app.Tap(_app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-            _app.WaitUntil(() => _app.Page.BindingContext is UpdatePageViewModel, "the update page");
-            _app.Tap(_app.ViewModel<UpdatePageViewModel>().CloseCommand);
-            _app.WaitUntil(() => _app.Page is ObservableObjectsPage, "the objects list");
-        }
-
-        private void OpenSettings()
-        {
-            var menu = (MainMenuViewModel)App.Current.MainPage.Flyout.BindingContext;
-            _app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Title == Strings.SettingsTitle));
-            WaitLoaded();
-        }
-
-        private void OpenNode(string title)
-        {
-            var page = _app.Page;
-            _app.Do(() => Cell<CommandCell>(Cells(page), title).SendTapped());
-            _app.WaitUntil(() => _app.Page != page, title);
-            WaitLoaded();
-        }
-
-        private void WaitLoaded()
-        {
-            _app.WaitUntil(() => _app.Page is SettingPage && !_app.ViewModel<SettingPageViewModel>().IsRefreshViewLoading, "the settings");
-        }
-
         // The toolbar's save, confirmed.
         private void Save()
         {
             _app.Answer(Strings.OkText);
             _app.Tap(_app.Page.ToolbarItems.Single().Command);
-            WaitLoaded();
+            _app.WaitSettingsLoaded();
         }
 
         private string Value(string code)
         {
             return (string)_app.Server.State().Data["settings"]["d1"].AsArray().Single(s => (string)s["code"] == code)["value"];
-        }
-
-        internal static List<Cell> Cells(Page page)
-        {
-            var view = Find<SettingsView>((Element)page);
-            return view.Root.SelectMany(section => section).ToList();
-        }
-
-        internal static T Cell<T>(IEnumerable<Cell> cells, string title) where T : CellBase
-        {
-            return cells.OfType<T>().Single(cell => cell.Title == title);
-        }
-
-        // The control of a custom cell whose label reads the title.
-        private static T Content<T>(IEnumerable<Cell> cells, string title) where T : View
-        {
-            var cell = cells.OfType<CustomCell>().Single(c => Find<Label>(c.Content, l => l.Text == title) != null);
-            return Find<T>(cell.Content);
-        }
-
-        internal static T Find<T>(Element element, System.Func<T, bool> match = null) where T : Element
-        {
-            if (element is T found && (match == null || match(found)))
-                return found;
-            var children = element switch
-            {
-                ContentPage p => new Element[] { p.Content },
-                RefreshView r => new Element[] { r.Content },
-                ContentView c => new Element[] { c.Content },
-                Layout<View> l => l.Children.ToArray<Element>(),
-                _ => new Element[0]
-            };
-            return children.Where(c => c != null).Select(c => Find(c, match)).FirstOrDefault(c => c != null);
         }
     }
 }

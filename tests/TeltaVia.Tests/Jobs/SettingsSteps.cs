@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AiForms.Renderers;
+using TeltaVia.Resources;
+using TeltaVia.ViewModels;
+using TeltaVia.ViewModels.Settings;
+using TeltaVia.ViewModels.Tooltip;
+using TeltaVia.Views;
+using TeltaVia.Views.Settings;
+using TeltaVia.Views.Tooltip;
+using Xamarin.Forms;
+
+namespace TeltaVia.Tests.Jobs
+{
+    /// <summary>
+    /// What the settings jobs share: signing in, the main menu's settings, the cells of a settings page.
+    /// </summary>
+    internal static class SettingsSteps
+    {
+        /// <summary>A first run signed in, the start-up pages closed: the objects list is shown.</summary>
+        public static void SignIn(this AppFixture app, string login = AppFixture.SeedLogin, string password = AppFixture.SeedPassword)
+        {
+            app.Start();
+            app.Login(login, password);
+            app.WaitUntil(() => app.Page is TooltipStatePage, "the state tooltip");
+            app.Tap(app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
+            app.WaitUntil(() => app.Page.BindingContext is UpdatePageViewModel, "the update page");
+            app.Tap(app.ViewModel<UpdatePageViewModel>().CloseCommand);
+            app.WaitUntil(() => app.Page is ObservableObjectsPage, "the objects list");
+        }
+
+        /// <summary>Main menu, "Settings": the root of the settings tree.</summary>
+        public static void OpenSettings(this AppFixture app)
+        {
+            var menu = (MainMenuViewModel)App.Current.MainPage.Flyout.BindingContext;
+            app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Title == Strings.SettingsTitle));
+            app.WaitSettingsLoaded();
+        }
+
+        /// <summary>Taps the command cell with the title and waits for the page it opens.</summary>
+        public static void OpenCell(this AppFixture app, string title)
+        {
+            var page = app.Page;
+            app.Do(() => Cell<CommandCell>(Cells(page), title).SendTapped());
+            app.WaitUntil(() => app.Page != page, title);
+            if (app.Page is SettingPage)
+                app.WaitSettingsLoaded();
+        }
+
+        public static void WaitSettingsLoaded(this AppFixture app)
+        {
+            app.WaitUntil(() => app.Page is SettingPage && !app.ViewModel<SettingPageViewModel>().IsRefreshViewLoading, "the settings");
+        }
+
+        /// <summary>The cells of the page's settings list, section by section.</summary>
+        public static List<Cell> Cells(Page page)
+        {
+            return Find<SettingsView>(page).Root.SelectMany(section => section).ToList();
+        }
+
+        public static T Cell<T>(IEnumerable<Cell> cells, string title) where T : CellBase
+        {
+            return cells.OfType<T>().Single(cell => cell.Title == title);
+        }
+
+        /// <summary>The control in the custom cell whose label reads the title.</summary>
+        public static T Content<T>(IEnumerable<Cell> cells, string title) where T : View
+        {
+            var cell = cells.OfType<CustomCell>().Single(c => Find<Label>(c.Content, l => l.Text == title) != null);
+            return Find<T>(cell.Content);
+        }
+
+        public static T Find<T>(Element element, Func<T, bool> match = null) where T : Element
+        {
+            if (element is T found && (match == null || match(found)))
+                return found;
+            var children = element switch
+            {
+                ContentPage p => new Element[] { p.Content },
+                RefreshView r => new Element[] { r.Content },
+                ContentView c => new Element[] { c.Content },
+                Layout<View> l => l.Children.ToArray<Element>(),
+                _ => new Element[0]
+            };
+            return children.Where(c => c != null).Select(c => Find(c, match)).FirstOrDefault(c => c != null);
+        }
+    }
+}
