@@ -1,8 +1,12 @@
 using System.Linq;
+using System.Threading.Tasks;
+using Autofac;
 using System.Text.Json.Nodes;
 using AiForms.Renderers;
 using Server;
 using TeltaVia.Resources;
+using TeltaVia.Services.CCode;
+using TeltaVia.ViewModels;
 using TeltaVia.ViewModels.Settings.Auth;
 using TeltaVia.Views.Settings.Auth;
 using Xunit;
@@ -90,6 +94,68 @@ namespace TeltaVia.Tests.Jobs
             Assert.IsType<AuthSettingsGroupPage>(_app.Page);
             Assert.Equal(new[] { "Пароль устройства изменён успешно" }, _app.Toasts);
             Assert.Equal("9876", (string)Device("d1")["_password"]);
+        }
+
+        [Fact]
+        public void ControlPhoneAndMainPhoneAreSetUpBySms()
+        {
+            OpenAuthSettings();
+            var cells = Cells(_app.Page);
+            var sections = Find<SettingsView>(_app.Page).Root.Where(s => s.Title == Strings.AuthSettingsSectionMsTitle).ToList();
+            Assert.Equal(new[] { true, false }, sections.Select(s => s.IsVisible));   // the car's section, not the beacon's
+
+            _app.Do(() => Cell<CommandCell>(sections[0], Strings.AuthSettingsSectionMsAddPhoneText).SendTapped());
+            var add = _app.ViewModel<AddControlPhonePageViewModel>();
+            _app.Do(() => add.PhoneNumber = "8 999 555-00-11");
+            _app.Tap(add.OkCommand);
+            Assert.IsType<AuthSettingsGroupPage>(_app.Page);
+            Assert.Contains("[request] Sms.ComposeAsync +79991112233: NEW USER +79995550011", _app.Lines);
+
+            _app.Do(() => Cell<CommandCell>(sections[0], Strings.AuthSettingsSectionMsInitPhoneText).SendTapped());
+            EnterCCode("123456");
+            Assert.Contains("[request] Sms.ComposeAsync +79991112233: 123456", _app.Lines);
+            // The second SMS follows 10 s after the first.
+            _app.WaitUntil(() => _app.Lines.Contains("[request] Sms.ComposeAsync +79991112233: 123456 INIT"), "the INIT SMS");
+            Assert.Empty(_app.Toasts);
+        }
+
+        [Fact]
+        public void CCodeIsChangedBySmsThenReset()
+        {
+            OpenAuthSettings();
+            var cells = Cells(_app.Page);
+
+            _app.Answer("OK");
+            _app.Do(() => Cell<CommandCell>(cells, Strings.AuthSettingsSectionMsChangeCcodeText).SendTapped());
+            Assert.Equal(Strings.OldCCodeText, _app.ViewModel<CCodePageViewModel>().Title);
+            EnterCCode("123456");
+            _app.WaitUntil(() => _app.Page.BindingContext is CCodePageViewModel, "the new C-code");
+            Assert.Equal(Strings.NewCCodeText, _app.ViewModel<CCodePageViewModel>().Title);
+            EnterCCode("654321");
+            _app.WaitUntil(() => StoredCCode() == "654321", "the new C-code stored");
+            Assert.Contains("[request] Sms.ComposeAsync +79991112233: CHANGE C 123456 654321", _app.Lines);
+
+            _app.Answer("OK");
+            _app.Do(() => Cell<CommandCell>(cells, Strings.AuthSettingsSectionMsResetCcodeText).SendTapped());
+            EnterCCode("111111");
+            Assert.Equal("111111", StoredCCode());
+            Assert.Equal(new[] { "Предыдущий C-код сброшен. Новый C-код сохранен" }, _app.Toasts);
+            Assert.DoesNotContain(_app.Lines, l => l.Contains("CHANGE C 654321"));
+        }
+
+        private void EnterCCode(string code)
+        {
+            _app.WaitUntil(() => _app.Page.BindingContext is CCodePageViewModel, "the C-code page");
+            var page = _app.Page;
+            var ccode = _app.ViewModel<CCodePageViewModel>();
+            _app.Do(() => ccode.CCode = code);
+            _app.Tap(ccode.OkCommand);
+            _app.WaitUntil(() => _app.Page != page, "the C-code page to close");
+        }
+
+        private string StoredCCode()
+        {
+            return Task.Run(() => IoC.Container.Resolve<ICcodeService>().GetCcodeAsync()).GetAwaiter().GetResult();
         }
 
         private void OpenAuthSettings(string login = AppFixture.SeedLogin, string password = AppFixture.SeedPassword)
