@@ -1,23 +1,23 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json.Nodes;
 using AiForms.Renderers;
-using TeltaVia.Models.Settings;
-using TeltaVia.Resources;
-using TeltaVia.ViewModels;
-using TeltaVia.ViewModels.Settings;
-using TeltaVia.ViewModels.Tooltip;
-using TeltaVia.Views;
-using TeltaVia.Views.Settings;
+using Android.App;
 using Server;
-using Xamarin.Forms;
-using EntryCell = AiForms.Renderers.EntryCell;
+using TeltaVia.Models.Settings;
+using TeltaVia.Droid.Widget;
+using TeltaVia.Resources;
+using TeltaVia.ViewModels.Settings;
+using TeltaVia.Views.Settings;
+using Xamarin.Essentials;
 using Xunit;
+using static TeltaVia.Tests.Jobs.SettingsSteps;
+using EntryCell = AiForms.Renderers.EntryCell;
+using Slider = Xamarin.Forms.Slider;
+using Switch = Xamarin.Forms.Switch;
+using ViewCell = Xamarin.Forms.ViewCell;
 
 namespace TeltaVia.Tests.Jobs
 {
-    using static SettingsSteps;
-
     /// <summary>
     /// Device settings from the main menu: the server's settings tree with its cells and timers.
     /// </summary>
@@ -25,6 +25,7 @@ namespace TeltaVia.Tests.Jobs
     public class SettingsTests
     {
         private readonly AppFixture _app;
+        private readonly int _requestsAtStart = StandIn.Requests.Count;
 
         public SettingsTests(AppFixture app)
         {
@@ -101,6 +102,106 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal(1, (int)saved["dayOfWeek"]);
             Assert.Equal("EveryWeek", (string)saved["period"]);
             Assert.Equal("Time", (string)saved["type"]);
+        }
+
+        [Fact]
+        public void PushSwitchesComeFromTheServerAndGoBackOnLeaving()
+        {
+            _app.SignIn();
+            _app.OpenSettings();
+            _app.OpenCell(Strings.PushSettingsText);
+            var cells = Cells(_app.Page).OfType<SwitchCell>().ToList();
+            Assert.Equal(new[] { "Тревоги", "Постановка и снятие с охраны", "Запуск и остановка двигателя" }, cells.Select(c => c.Title));
+            Assert.Equal(new[] { true, true, false }, cells.Select(c => c.On));
+
+            _app.Do(() =>
+            {
+                cells[0].On = false;
+                cells[2].On = true;
+            });
+            _app.Do(() => _app.Activity.OnBackPressed());
+
+            Assert.IsType<SettingPage>(_app.Page);
+            var saved = _app.Server.State().List("pushSettings").Where(p => (string)p["deviceId"] == "d1")
+                .ToDictionary(p => (string)p["templateId"], p => (bool)p["value"]);
+            Assert.Equal(new Dictionary<string, bool> { ["alarm"] = false, ["guard"] = true, ["engine"] = true }, saved);
+            Assert.Empty(_app.Toasts);
+        }
+
+        [Fact]
+        public void WidgetThemeOpacityAndParametersAreSetOnAFirstVisit()
+        {
+            _app.SignIn();
+            var widget = ActivityLauncher.AddWidget<Widget>();
+            try
+            {
+                _app.OpenSettings();
+                _app.OpenCell(Strings.WidgetSettingsText);
+                var settings = _app.ViewModel<WidgetSettingsGroupPageViewModel>();
+                Assert.Equal(settings.WidgetThemeLight, settings.WidgetTheme);   // none stored: the widget's own default
+                var cells = Cells(_app.Page);
+                var parameters = cells.OfType<SwitchCell>().ToList();
+                Assert.Equal(5, parameters.Count(c => c.On));   // none chosen: the first five
+                Assert.True(parameters.Where(c => !c.On).All(c => !c.IsEnabled));
+
+                _app.Do(() =>
+                {
+                    Cell<RadioCell>(cells, "Темный фон").SendTapped();
+                    Find<Slider>(cells.OfType<ViewCell>().Single().View).Value = 100;
+                    parameters[0].On = false;
+                });
+                Assert.True(parameters.All(c => c.IsEnabled));
+                _app.Do(() => parameters[6].On = true);
+                _app.Do(() => _app.Activity.OnBackPressed());
+
+                Assert.Empty(_app.Toasts);
+                _app.WaitUntil(() => ActivityLauncher.WidgetViews(widget)?.LayoutId == TeltaVia.Droid.Resource.Layout.WidgetDark
+                                     && ActivityLauncher.WidgetViews(widget).GetInt(TeltaVia.Droid.Resource.Id.background, "setAlpha") == 155,
+                    "the dark widget, its background at opacity 100");
+                var chosen = parameters.Select(c => c.On).ToList();
+                _app.OpenCell(Strings.WidgetSettingsText);   // the next visit shows what was chosen
+                Assert.Equal(settings.WidgetThemeDark, _app.ViewModel<WidgetSettingsGroupPageViewModel>().WidgetTheme);
+                Assert.Equal(chosen, Cells(_app.Page).OfType<SwitchCell>().Select(c => c.On));
+            }
+            finally
+            {
+                ActivityLauncher.DeleteWidget(widget);
+            }
+        }
+
+        [Fact]
+        public void ChosenCommandsBecomeLauncherShortcutsUpToFour()
+        {
+            _app.SignIn();
+            _app.OpenSettings();
+            _app.OpenCell(Strings.AppActionsPageTitle);
+            _app.WaitUntil(() => !_app.ViewModel<AppActionsSettingsPageViewModel>().IsRefreshViewLoading, "the commands");
+            var commands = Cells(_app.Page).OfType<SwitchCell>().ToList();
+            Assert.True(commands.Count > 4);
+            Assert.DoesNotContain(commands, c => c.On);
+
+            _app.Do(() =>
+            {
+                foreach (var command in commands.Take(4))
+                    command.On = true;
+            });
+
+            Assert.True(commands.Skip(4).All(c => !c.IsEnabled));   // no more than four
+            _app.WaitUntil(() => Shortcuts().Count == 4, "four shortcuts");
+            Assert.Equal(commands.Take(4).Select(c => c.Title), Shortcuts().Select(a => a.Title));
+
+            _app.Do(() => commands[1].On = false);
+            Assert.True(commands.All(c => c.IsEnabled));
+            _app.WaitUntil(() => Shortcuts().Count == 3, "three shortcuts");
+            Assert.DoesNotContain(commands[1].Title, Shortcuts().Select(a => a.Title));
+            Assert.Empty(_app.Toasts);
+        }
+
+        // The shortcuts the app set last in this test.
+        private List<AppAction> Shortcuts()
+        {
+            return (List<AppAction>)StandIn.Requests.Skip(_requestsAtStart).LastOrDefault(r => r.Api == "AppActions.SetAsync")?.Argument
+                   ?? new List<AppAction>();
         }
 
         // The toolbar's save, confirmed.

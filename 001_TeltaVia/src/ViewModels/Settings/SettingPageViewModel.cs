@@ -296,6 +296,16 @@ namespace TeltaVia.ViewModels.Settings
                 IsEnabled = true
             });
 
+            customNodes.Add(new AppActionsSettingsNode
+            {
+                Id = Guid.Empty.ToString(),
+                Type = SettingsNodeType.Category,
+                Title = Strings.AppActionsPageTitle,
+                Order = 992,
+                Icon = "settings_3",
+                IsEnabled = true
+            });
+
             if (!App.IsProviderAutofon)
             {
                 customNodes.Add(new PushSettingsNode

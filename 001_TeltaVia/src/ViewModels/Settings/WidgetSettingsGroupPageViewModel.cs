@@ -68,9 +68,9 @@ namespace TeltaVia.ViewModels.Settings
 
         private async Task RefreshAsync()
         {
-            // Any stored theme other than the light name is shown as dark, and the setter writes
-            // that value back to the user.
-            WidgetTheme = _currentUser.WidgetTheme.Equals(WidgetThemeLight) ? WidgetThemeLight : WidgetThemeDark;
+            // Any stored theme other than the dark name, none included, is shown as light, as the
+            // widget draws it, and the setter writes that value back to the user.
+            WidgetTheme = WidgetThemeDark.Equals(_currentUser.WidgetTheme) ? WidgetThemeDark : WidgetThemeLight;
             WidgetBackgroundOpacity = _currentUser.WidgetBackgroundOpacity;
 
             GetDeviceStateMethod.Response deviceStateResponse = await _deviceStateProvider.GetDeviceStateResponseFromCacheAsync(CancellationToken.None);
