@@ -68,7 +68,8 @@ namespace TeltaVia.Tests.Jobs
 
             _app.Do(() => phoneCell.SendTapped());
             var change = _app.ViewModel<ChangeDevicePhoneNumberPageViewModel>();
-            _app.Do(() => change.PhoneNumber = "+7 999 111-22-77");
+            _app.Type("+79991112277");
+            Assert.Equal("+7(999)111-22-77", change.PhoneNumber);
             _app.Tap(change.OkCommand);
 
             Assert.IsType<AuthSettingsGroupPage>(_app.Page);
@@ -97,6 +98,46 @@ namespace TeltaVia.Tests.Jobs
         }
 
         [Fact]
+        public void UnchangedSimNumberIsNotSent()
+        {
+            OpenAuthSettings(NivaLogin, NivaPassword);
+            _app.Do(() => Cell<CommandCell>(Cells(_app.Page), Strings.AuthSettingsSectionDevicePhoneNumberText).SendTapped());
+            var change = _app.ViewModel<ChangeDevicePhoneNumberPageViewModel>();
+            _app.Type("+79991112266");
+            _app.Tap(change.OkCommand);
+
+            Assert.Same(change, _app.Page.BindingContext);
+            Assert.Equal(new[] { "Номера телефона активного устройства не изменился, попробуйте еще раз" }, _app.Toasts);
+            Assert.Equal("79991112266", (string)Device("d4")["phoneNumbers"][0]["number"]);
+        }
+
+        [Fact]
+        public void DevicePasswordIsNotChangedWhenAFieldIsMissingOrWrong()
+        {
+            OpenAuthSettings();
+            _app.Do(() => Cell<CommandCell>(Cells(_app.Page), Strings.AuthSettingsSectionDeviceChangePassText).SendTapped());
+            var change = _app.ViewModel<ChangeDeviceLoginAndPassPageViewModel>();
+            _app.Do(() => change.NewPassword = "9876");
+            _app.Tap(change.OkCommand);
+            _app.Do(() =>
+            {
+                change.OldPassword = "1234";
+                change.ConfirmNewPassword = "9875";
+            });
+            _app.Tap(change.OkCommand);
+            _app.Do(() =>
+            {
+                change.OldPassword = "4321";
+                change.ConfirmNewPassword = "9876";
+            });
+            _app.Tap(change.OkCommand);
+
+            Assert.Equal(new[] { "Не заполнены обязательные поля", "Пароли не совпадают", "Неверный текущий пароль устройства" }, _app.Toasts);
+            Assert.Same(change, _app.Page.BindingContext);
+            Assert.Equal("1234", (string)Device("d1")["_password"]);
+        }
+
+        [Fact]
         public void ControlPhoneAndMainPhoneAreSetUpBySms()
         {
             OpenAuthSettings();
@@ -106,7 +147,7 @@ namespace TeltaVia.Tests.Jobs
 
             _app.Do(() => Cell<CommandCell>(sections[0], Strings.AuthSettingsSectionMsAddPhoneText).SendTapped());
             var add = _app.ViewModel<AddControlPhonePageViewModel>();
-            _app.Do(() => add.PhoneNumber = "8 999 555-00-11");
+            _app.Type("89995550011");
             _app.Tap(add.OkCommand);
             Assert.IsType<AuthSettingsGroupPage>(_app.Page);
             Assert.Contains("[request] Sms.ComposeAsync +79991112233: NEW USER +79995550011", _app.Lines);
@@ -141,6 +182,26 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal("111111", StoredCCode());
             Assert.Equal(new[] { "Предыдущий C-код сброшен. Новый C-код сохранен" }, _app.Toasts);
             Assert.DoesNotContain(_app.Lines, l => l.Contains("CHANGE C 654321"));
+        }
+
+        [Fact]
+        public void CCodeOfAnotherFormIsRefused()
+        {
+            OpenAuthSettings();
+            _app.Answer("OK");
+            _app.Do(() => Cell<CommandCell>(Cells(_app.Page), Strings.AuthSettingsSectionMsChangeCcodeText).SendTapped());
+            _app.WaitUntil(() => _app.Page.BindingContext is CCodePageViewModel, "the C-code page");
+            var ccode = _app.ViewModel<CCodePageViewModel>();
+            _app.Do(() => ccode.CCode = "12345");
+            _app.Answer("OK");
+            _app.Tap(ccode.OkCommand);
+
+            Assert.Contains(_app.Lines, l => l.StartsWith("[alert] " + Strings.ErrorTitle + ": " + Strings.InvalidCCodeText));
+            Assert.Same(ccode, _app.Page.BindingContext);
+            _app.Tap(ccode.CancelCommand);
+            Assert.IsType<AuthSettingsGroupPage>(_app.Page);
+            Assert.True(string.IsNullOrEmpty(StoredCCode()));
+            Assert.DoesNotContain(_app.Lines, l => l.Contains("Sms.ComposeAsync"));
         }
 
         private void EnterCCode(string code)

@@ -71,6 +71,12 @@ namespace TeltaVia.Tests.Jobs
             return Find<T>(cell.Content);
         }
 
+        /// <summary>Types the text into the page's text field.</summary>
+        public static void Type(this AppFixture app, string text)
+        {
+            app.Do(() => Find<MaterialEntry>(app.Page).EntryField.Text = text);
+        }
+
         public static T Find<T>(Element element, Func<T, bool> match = null) where T : Element
         {
             if (element is T found && (match == null || match(found)))
@@ -80,6 +86,7 @@ namespace TeltaVia.Tests.Jobs
                 ContentPage p => new Element[] { p.Content },
                 RefreshView r => new Element[] { r.Content },
                 ContentView c => new Element[] { c.Content },
+                ScrollView s => new Element[] { s.Content },
                 Layout<View> l => l.Children.ToArray<Element>(),
                 _ => new Element[0]
             };

@@ -64,6 +64,35 @@ namespace TeltaVia.Tests.Jobs
         }
 
         [Fact]
+        public void PhoneInAnotherFormatIsLeftOutOfTheSaveWithItsHint()
+        {
+            _app.SignIn();
+            _app.OpenSettings();
+            // No widget placed, no Bluetooth for a MagicSystems car: the server's categories among the app's own pages.
+            Assert.Equal(new[] { Strings.AuthorizedText, "Охрана", "Автозапуск", Strings.ControlCommandText, Strings.PushSettingsText, Strings.AppActionsPageTitle },
+                Cells(_app.Page).OfType<CommandCell>().Where(c => c.Title != Strings.AddTimerText).Select(c => c.Title));
+            _app.OpenCell("Охрана");
+            var save = _app.Page.ToolbarItems.Single().Command;
+            Assert.False(save.CanExecute(null));   // nothing changed yet
+
+            var cells = Cells(_app.Page);
+            var delay = Content<Slider>(cells, "Задержка автопостановки");
+            var phone = Cell<EntryCell>(cells, "Телефон владельца");
+            Assert.True(delay.IsEnabled);
+            _app.Do(() =>
+            {
+                Content<Switch>(cells, "Автопостановка в охрану").IsToggled = false;
+                phone.ValueText = "89995554433";
+            });
+            Assert.False(delay.IsEnabled);   // the delay depends on the switch
+            Assert.Equal("Введите номер телефона в формате +71234567890", phone.HintText);
+
+            Save();
+            Assert.Equal("false", Value("guard_auto"));
+            Assert.Equal("+79990001122", Value("owner_phone"));
+        }
+
+        [Fact]
         public void AutostartTimerAddedAndSeedTimerDeletedAreSavedInServerTime()
         {
             _app.SignIn();
