@@ -50,7 +50,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Answer("Да");
             _app.Tap(account.SaveAccountChangesCommand);
 
-            Assert.Equal(new[] { "Изменения сохранены" }, _app.Toasts);
+            Assert.Equal(new[] { "Изменения сохранены" }, _app.ToastsSinceSignIn());
             var user = User("u1");
             Assert.Equal("Иван Сидоров", (string)user["fullName"]);
             Assert.Equal("sidorov@example.com", (string)user["email"]);
@@ -75,7 +75,7 @@ namespace TeltaVia.Tests.Jobs
             Assert.IsType<AuthSettingsGroupPage>(_app.Page);
             Assert.Equal("79991112277", phoneCell.Description);
             Assert.Equal("79991112277", (string)Device("d4")["phoneNumbers"][0]["number"]);
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(_app.ToastsSinceSignIn());
         }
 
         [Fact]
@@ -93,7 +93,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(change.OkCommand);
 
             Assert.IsType<AuthSettingsGroupPage>(_app.Page);
-            Assert.Equal(new[] { "Пароль устройства изменён успешно" }, _app.Toasts);
+            Assert.Equal(new[] { "Пароль устройства изменён успешно" }, _app.ToastsSinceSignIn());
             Assert.Equal("9876", (string)Device("d1")["_password"]);
         }
 
@@ -107,7 +107,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(change.OkCommand);
 
             Assert.Same(change, _app.Page.BindingContext);
-            Assert.Equal(new[] { "Номера телефона активного устройства не изменился, попробуйте еще раз" }, _app.Toasts);
+            Assert.Equal(new[] { "Номера телефона активного устройства не изменился, попробуйте еще раз" }, _app.ToastsSinceSignIn());
             Assert.Equal("79991112266", (string)Device("d4")["phoneNumbers"][0]["number"]);
         }
 
@@ -132,7 +132,7 @@ namespace TeltaVia.Tests.Jobs
             });
             _app.Tap(change.OkCommand);
 
-            Assert.Equal(new[] { "Не заполнены обязательные поля", "Пароли не совпадают", "Неверный текущий пароль устройства" }, _app.Toasts);
+            Assert.Equal(new[] { "Не заполнены обязательные поля", "Пароли не совпадают", "Неверный текущий пароль устройства" }, _app.ToastsSinceSignIn());
             Assert.Same(change, _app.Page.BindingContext);
             Assert.Equal("1234", (string)Device("d1")["_password"]);
         }
@@ -157,7 +157,7 @@ namespace TeltaVia.Tests.Jobs
             Assert.Contains("[request] Sms.ComposeAsync +79991112233: 123456", _app.Lines);
             // The second SMS follows 10 s after the first.
             _app.WaitUntil(() => _app.Lines.Contains("[request] Sms.ComposeAsync +79991112233: 123456 INIT"), "the INIT SMS");
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(_app.ToastsSinceSignIn());
         }
 
         [Fact]
@@ -180,7 +180,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Do(() => Cell<CommandCell>(cells, Strings.AuthSettingsSectionMsResetCcodeText).SendTapped());
             EnterCCode("111111");
             Assert.Equal("111111", StoredCCode());
-            Assert.Equal(new[] { "Предыдущий C-код сброшен. Новый C-код сохранен" }, _app.Toasts);
+            Assert.Equal(new[] { "Предыдущий C-код сброшен. Новый C-код сохранен" }, _app.ToastsSinceSignIn());
             Assert.DoesNotContain(_app.Lines, l => l.Contains("CHANGE C 654321"));
         }
 

@@ -19,7 +19,8 @@ using ViewCell = Xamarin.Forms.ViewCell;
 namespace TeltaVia.Tests.Jobs
 {
     /// <summary>
-    /// Device settings from the main menu: the server's settings tree with its cells and timers.
+    /// Device settings from the main menu: the server's settings tree with its cells and timers, push, widget and
+    /// launcher shortcut settings.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class SettingsTests
@@ -60,7 +61,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Do(() => list.SelectedValue(((IEnumerable<SettingsListItem>)list.ItemsSource).Single(i => i.Name == "По температуре")));
             Save();
             Assert.Equal("1", Value("az_mode"));
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(_app.ToastsSinceSignIn());
         }
 
         [Fact]
@@ -154,7 +155,7 @@ namespace TeltaVia.Tests.Jobs
             var saved = _app.Server.State().List("pushSettings").Where(p => (string)p["deviceId"] == "d1")
                 .ToDictionary(p => (string)p["templateId"], p => (bool)p["value"]);
             Assert.Equal(new Dictionary<string, bool> { ["alarm"] = false, ["guard"] = true, ["engine"] = true }, saved);
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(_app.ToastsSinceSignIn());
         }
 
         [Fact]
@@ -183,7 +184,7 @@ namespace TeltaVia.Tests.Jobs
                 _app.Do(() => parameters[6].On = true);
                 _app.Do(() => _app.Activity.OnBackPressed());
 
-                Assert.Empty(_app.Toasts);
+                Assert.Empty(_app.ToastsSinceSignIn());
                 _app.WaitUntil(() => ActivityLauncher.WidgetViews(widget)?.LayoutId == TeltaVia.Droid.Resource.Layout.WidgetDark
                                      && ActivityLauncher.WidgetViews(widget).GetInt(TeltaVia.Droid.Resource.Id.background, "setAlpha") == 155,
                     "the dark widget, its background at opacity 100");
@@ -223,7 +224,7 @@ namespace TeltaVia.Tests.Jobs
             Assert.True(commands.All(c => c.IsEnabled));
             _app.WaitUntil(() => Shortcuts().Count == 3, "three shortcuts");
             Assert.DoesNotContain(commands[1].Title, Shortcuts().Select(a => a.Title));
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(_app.ToastsSinceSignIn());
         }
 
         // The shortcuts the app set last in this test.
