@@ -1,0 +1,250 @@
+using System.Collections.Generic;
+using System.Linq;
+using AiForms.Renderers;
+using Android.App;
+using Server;
+using TeltaVia.Models.Settings;
+using TeltaVia.Droid.Widget;
+using TeltaVia.Resources;
+using TeltaVia.ViewModels.Settings;
+using TeltaVia.Views.Settings;
+using Xamarin.Essentials;
+using Xunit;
+using static TeltaVia.Tests.Jobs.SettingsSteps;
+using EntryCell = AiForms.Renderers.EntryCell;
+using Slider = Xamarin.Forms.Slider;
+using Switch = Xamarin.Forms.Switch;
+using ViewCell = Xamarin.Forms.ViewCell;
+
+namespace TeltaVia.Tests.Jobs
+{
+    /// <summary>
+    /// Device settings from the main menu: the server's settings tree with its cells and timers, push, widget and
+    /// launcher shortcut settings.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class SettingsTests
+    {
+        private readonly AppFixture _app;
+        private readonly int _requestsAtStart = StandIn.Requests.Count;
+
+        public SettingsTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        [Fact]
+        public void ChangedCellsOfEachKindAreSavedOnTheServer()
+        {
+            _app.SignIn();
+            _app.OpenSettings();
+            _app.OpenCell("Охрана");
+
+            var cells = Cells(_app.Page);
+            _app.Do(() =>
+            {
+                Content<Switch>(cells, "Автопостановка в охрану").IsToggled = false;
+                Content<Slider>(cells, "Чувствительность датчика удара").Value = 8;
+                Cell<EntryCell>(cells, "Телефон владельца").ValueText = "+79995554433";
+                Cell<EntryCell>(cells, "Подпись в SMS").ValueText = "Моя Веста";
+            });
+            Save();
+            Assert.Equal("false", Value("guard_auto"));
+            Assert.Equal("8", Value("shock_sens"));
+            Assert.Equal("+79995554433", Value("owner_phone"));
+            Assert.Equal("Моя Веста", Value("sms_sign"));
+            Assert.Equal("60", Value("guard_auto_delay"));
+
+            _app.Do(() => _app.Activity.OnBackPressed());
+            _app.OpenCell("Автозапуск");
+            var list = Cell<PickerCell>(Cells(_app.Page), "Режим автозапуска");
+            _app.Do(() => list.SelectedValue(((IEnumerable<SettingsListItem>)list.ItemsSource).Single(i => i.Name == "По температуре")));
+            Save();
+            Assert.Equal("1", Value("az_mode"));
+            Assert.Empty(_app.ToastsSinceSignIn());
+        }
+
+        [Fact]
+        public void PhoneInAnotherFormatIsLeftOutOfTheSaveWithItsHint()
+        {
+            _app.SignIn();
+            _app.OpenSettings();
+            // No widget placed, no Bluetooth for a MagicSystems car: the server's categories among the app's own pages.
+            Assert.Equal(new[] { Strings.AuthorizedText, "Охрана", "Автозапуск", Strings.ControlCommandText, Strings.PushSettingsText, Strings.AppActionsPageTitle },
+                Cells(_app.Page).OfType<CommandCell>().Where(c => c.Title != Strings.AddTimerText).Select(c => c.Title));
+            _app.OpenCell("Охрана");
+            var save = _app.Page.ToolbarItems.Single().Command;
+            Assert.False(save.CanExecute(null));   // nothing changed yet
+
+            var cells = Cells(_app.Page);
+            var delay = Content<Slider>(cells, "Задержка автопостановки");
+            var phone = Cell<EntryCell>(cells, "Телефон владельца");
+            Assert.True(delay.IsEnabled);
+            _app.Do(() =>
+            {
+                Content<Switch>(cells, "Автопостановка в охрану").IsToggled = false;
+                phone.ValueText = "89995554433";
+            });
+            Assert.False(delay.IsEnabled);   // the delay depends on the switch
+            Assert.Equal("Введите номер телефона в формате +71234567890", phone.HintText);
+
+            Save();
+            Assert.Equal("false", Value("guard_auto"));
+            Assert.Equal("+79990001122", Value("owner_phone"));
+        }
+
+        [Fact]
+        public void AutostartTimerAddedAndSeedTimerDeletedAreSavedInServerTime()
+        {
+            _app.SignIn();
+            _app.OpenSettings();
+            _app.OpenCell("Автозапуск");
+            var settings = _app.Page;
+            var seedTimer = Cell<CommandCell>(Cells(settings), "10:30");   // 07:30 on the server, the user at GMT+3
+            Assert.Equal("Ежедневно", seedTimer.Description);
+
+            _app.Do(() => Cell<CommandCell>(Cells(settings), Strings.AddTimerText).SendTapped());
+            var timer = _app.ViewModel<SettingsTimerViewModel>();
+            var cells = Cells(_app.Page);
+            _app.Do(() =>
+            {
+                Cell<TimePickerCell>(cells, "Время").Time = new System.TimeSpan(1, 15, 0);
+                var period = Cell<PickerCell>(cells, "Повторять");
+                period.SelectedValue(timer.SettingsTimerPeriodList.Single(p => p.Name == "Еженедельно"));
+            });
+            var day = Cell<PickerCell>(cells, "День недели");
+            Assert.True(day.IsEnabled);
+            _app.Do(() => day.SelectedValue(timer.SettingsTimerDayOfWeekList.Single(d => d.Name == "Среда")));
+            _app.Tap(timer.OkCommand);
+            Assert.Same(settings, _app.Page);
+            Assert.Equal("Еженедельно, Среда", Cell<CommandCell>(Cells(settings), "01:15").Description);
+
+            _app.Do(() => seedTimer.SendTapped());
+            _app.Answer(Strings.OkText);
+            _app.Tap(_app.ViewModel<SettingsTimerViewModel>().DeleteCommand);
+            Assert.DoesNotContain(Cells(settings).OfType<CommandCell>(), c => c.Title == "10:30");
+
+            Save();
+            var saved = _app.Server.State().Data["timers"]["d1"].AsArray().Single();
+            // 01:15 on Wednesday at GMT+3 is 22:15 on Tuesday on the server.
+            Assert.Equal(22, (int)saved["hours"]);
+            Assert.Equal(15, (int)saved["minutes"]);
+            Assert.Equal(1, (int)saved["dayOfWeek"]);
+            Assert.Equal("EveryWeek", (string)saved["period"]);
+            Assert.Equal("Time", (string)saved["type"]);
+        }
+
+        [Fact]
+        public void PushSwitchesComeFromTheServerAndGoBackOnLeaving()
+        {
+            _app.SignIn();
+            _app.OpenSettings();
+            _app.OpenCell(Strings.PushSettingsText);
+            var cells = Cells(_app.Page).OfType<SwitchCell>().ToList();
+            Assert.Equal(new[] { "Тревоги", "Постановка и снятие с охраны", "Запуск и остановка двигателя" }, cells.Select(c => c.Title));
+            Assert.Equal(new[] { true, true, false }, cells.Select(c => c.On));
+
+            _app.Do(() =>
+            {
+                cells[0].On = false;
+                cells[2].On = true;
+            });
+            _app.Do(() => _app.Activity.OnBackPressed());
+
+            Assert.IsType<SettingPage>(_app.Page);
+            var saved = _app.Server.State().List("pushSettings").Where(p => (string)p["deviceId"] == "d1")
+                .ToDictionary(p => (string)p["templateId"], p => (bool)p["value"]);
+            Assert.Equal(new Dictionary<string, bool> { ["alarm"] = false, ["guard"] = true, ["engine"] = true }, saved);
+            Assert.Empty(_app.ToastsSinceSignIn());
+        }
+
+        [Fact]
+        public void WidgetThemeOpacityAndParametersAreSetOnAFirstVisit()
+        {
+            _app.SignIn();
+            var widget = ActivityLauncher.AddWidget<Widget>();
+            try
+            {
+                _app.OpenSettings();
+                _app.OpenCell(Strings.WidgetSettingsText);
+                var settings = _app.ViewModel<WidgetSettingsGroupPageViewModel>();
+                Assert.Equal(settings.WidgetThemeLight, settings.WidgetTheme);   // none stored: the widget's own default
+                var cells = Cells(_app.Page);
+                var parameters = cells.OfType<SwitchCell>().ToList();
+                Assert.Equal(5, parameters.Count(c => c.On));   // none chosen: the first five
+                Assert.True(parameters.Where(c => !c.On).All(c => !c.IsEnabled));
+
+                _app.Do(() =>
+                {
+                    Cell<RadioCell>(cells, "Темный фон").SendTapped();
+                    Find<Slider>(cells.OfType<ViewCell>().Single().View).Value = 100;
+                    parameters[0].On = false;
+                });
+                Assert.True(parameters.All(c => c.IsEnabled));
+                _app.Do(() => parameters[6].On = true);
+                _app.Do(() => _app.Activity.OnBackPressed());
+
+                Assert.Empty(_app.ToastsSinceSignIn());
+                _app.WaitUntil(() => ActivityLauncher.WidgetViews(widget)?.LayoutId == TeltaVia.Droid.Resource.Layout.WidgetDark
+                                     && ActivityLauncher.WidgetViews(widget).GetInt(TeltaVia.Droid.Resource.Id.background, "setAlpha") == 155,
+                    "the dark widget, its background at opacity 100");
+                var chosen = parameters.Select(c => c.On).ToList();
+                _app.OpenCell(Strings.WidgetSettingsText);   // the next visit shows what was chosen
+                Assert.Equal(settings.WidgetThemeDark, _app.ViewModel<WidgetSettingsGroupPageViewModel>().WidgetTheme);
+                Assert.Equal(chosen, Cells(_app.Page).OfType<SwitchCell>().Select(c => c.On));
+            }
+            finally
+            {
+                ActivityLauncher.DeleteWidget(widget);
+            }
+        }
+
+        [Fact]
+        public void ChosenCommandsBecomeLauncherShortcutsUpToFour()
+        {
+            _app.SignIn();
+            _app.OpenSettings();
+            _app.OpenCell(Strings.AppActionsPageTitle);
+            _app.WaitUntil(() => !_app.ViewModel<AppActionsSettingsPageViewModel>().IsRefreshViewLoading, "the commands");
+            var commands = Cells(_app.Page).OfType<SwitchCell>().ToList();
+            Assert.True(commands.Count > 4);
+            Assert.DoesNotContain(commands, c => c.On);
+
+            _app.Do(() =>
+            {
+                foreach (var command in commands.Take(4))
+                    command.On = true;
+            });
+
+            Assert.True(commands.Skip(4).All(c => !c.IsEnabled));   // no more than four
+            _app.WaitUntil(() => Shortcuts().Count == 4, "four shortcuts");
+            Assert.Equal(commands.Take(4).Select(c => c.Title), Shortcuts().Select(a => a.Title));
+
+            _app.Do(() => commands[1].On = false);
+            Assert.True(commands.All(c => c.IsEnabled));
+            _app.WaitUntil(() => Shortcuts().Count == 3, "three shortcuts");
+            Assert.DoesNotContain(commands[1].Title, Shortcuts().Select(a => a.Title));
+            Assert.Empty(_app.ToastsSinceSignIn());
+        }
+
+        // The shortcuts the app set last in this test.
+        private List<AppAction> Shortcuts()
+        {
+            return (List<AppAction>)StandIn.Requests.Skip(_requestsAtStart).LastOrDefault(r => r.Api == "AppActions.SetAsync")?.Argument
+                   ?? new List<AppAction>();
+        }
+
+        // The toolbar's save, confirmed.
+        private void Save()
+        {
+            _app.Answer(Strings.OkText);
+            _app.Tap(_app.Page.ToolbarItems.Single().Command);
+            _app.WaitSettingsLoaded();
+        }
+
+        private string Value(string code)
+        {
+            return (string)_app.Server.State().Data["settings"]["d1"].AsArray().Single(s => (string)s["code"] == code)["value"];
+        }
+    }
+}
