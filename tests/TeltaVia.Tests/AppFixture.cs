@@ -15,7 +15,9 @@ using Server;
 using TeltaVia.Droid;
 using TeltaVia.Services.Navigation.Router;
 using TeltaVia.ViewModels;
+using TeltaVia.ViewModels.Tooltip;
 using TeltaVia.Views;
+using TeltaVia.Views.Tooltip;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -42,6 +44,8 @@ namespace TeltaVia.Tests
         private int _runs;
         private int _linesAtStart;
         private int _crashesAtStart;
+        private int _toastsAtSignIn;
+        private readonly List<WebApplication> _servers = new List<WebApplication>();
 
         public AppFixture()
         {
@@ -85,19 +89,27 @@ namespace TeltaVia.Tests
         {
             if (Activity != null)
             {
-                ActivityLauncher.RunOnMainThread(() =>
+                ActivityLauncher.RunOnMainThread(() => Activity.FinishAffinity());
+                // The closed app's late work (hints and pages it routes a second or two after its last load) lands on
+                // the popup stack, which is the process's: it is let come and taken off until none has come for 2 s.
+                var quiet = Stopwatch.StartNew();
+                while (quiet.ElapsedMilliseconds < 2000)
                 {
-                    Activity.FinishAffinity();
-                    PopupNavigation.Instance.PopAllAsync(false);
-                });
-                ActivityLauncher.WaitIdle();
+                    ActivityLauncher.WaitIdle();
+                    if (PopupNavigation.Instance.PopupStack.Count > 0)
+                    {
+                        ActivityLauncher.RunOnMainThread(() => PopupNavigation.Instance.PopAllAsync(false));
+                        quiet.Restart();
+                    }
+                    Thread.Sleep(50);
+                }
             }
 
             if (fresh || Server == null)
             {
-                var old = Server;
+                // A closed app's server stays up to the end, so that the closed app's late requests don't fail.
                 (Server, var url) = Task.Run(() => TelematicsServer.StartAsync()).GetAwaiter().GetResult();
-                Task.Run(async () => { if (old != null) await old.DisposeAsync(); }).GetAwaiter().GetResult();
+                _servers.Add(Server);
                 Environment.SetEnvironmentVariable("TELTAVIA_API_URI", url);
                 Environment.SetEnvironmentVariable(StandIn.DataDirectoryVariable, Path.Combine(_root, "data" + ++_runs));
                 // The app names the barrel's folder on its first start; the temp folder holds no cache before.
@@ -123,6 +135,51 @@ namespace TeltaVia.Tests
                 viewModel.Password = password;
             });
             Tap(viewModel.LoginCommand);
+        }
+
+        /// <summary>
+        /// A first run signed in (the seed account unless another is given), the first-use pages closed as a user
+        /// closes them when they come (the state hint, "what's new"): the home page's State tab is shown.
+        /// </summary>
+        public void SignIn(string login = SeedLogin, string password = SeedPassword, bool rememberPassword = false)
+        {
+            Start();
+            WaitUntil(() => Page is LoginPage, "the login page");
+            Do(() => ViewModel<LoginPageViewModel>().RememberPassword = rememberPassword);
+            Login(login, password);
+            WaitUntil(() => Page is TooltipStatePage, "the state hint");
+            CloseFirstUsePages();
+            _toastsAtSignIn = Toasts.Count;
+        }
+
+        /// <summary>
+        /// Closes the state hint and "what's new" as a user does when they come (each a second after the last), until
+        /// none has come for 1.5 s.
+        /// </summary>
+        public void CloseFirstUsePages()
+        {
+            var quiet = Stopwatch.StartNew();
+            while (quiet.ElapsedMilliseconds < 1500)
+            {
+                var viewModel = Page?.BindingContext;
+                if (viewModel is TooltipStatePageViewModel hint)
+                    Tap(hint.TooltipOkCommand);
+                else if (viewModel is UpdatePageViewModel update)
+                    Tap(update.CloseCommand);
+                else
+                {
+                    Thread.Sleep(50);
+                    continue;
+                }
+
+                quiet.Restart();
+            }
+        }
+
+        /// <summary>The toasts since the last sign-in.</summary>
+        public List<string> ToastsSinceSignIn()
+        {
+            return Toasts.Skip(_toastsAtSignIn).ToList();
         }
 
         /// <summary>The view model bound to the page shown.</summary>
@@ -197,7 +254,8 @@ namespace TeltaVia.Tests
             if (Activity != null)
                 ActivityLauncher.RunOnMainThread(() => Activity.FinishAffinity());
             ActivityLauncher.WaitIdle();
-            Task.Run(async () => { if (Server != null) await Server.DisposeAsync(); }).GetAwaiter().GetResult();
+            foreach (var server in _servers)
+                Task.Run(async () => await server.DisposeAsync()).GetAwaiter().GetResult();
             _httpListener.Dispose();
             Directory.Delete(_root, true);
         }

@@ -180,7 +180,7 @@ namespace TeltaVia.Tests.Jobs
         /// <summary>The seed account signed in on a first run, the start-up pages closed: the home page's State tab.</summary>
         internal static HomePage SignIn(AppFixture app)
         {
-            SignInSteps.SignIn(app);
+            app.SignIn();
             return Assert.IsType<HomePage>(app.Page.Parent);
         }
 

@@ -44,7 +44,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void ChoosingADeviceInTheListMakesItActiveOnEveryTab()
         {
-            SignIn();
+            _app.SignIn();
             var list = OpenCars();
             Assert.Equal(new[] { "Мотоцикл", "Мотосигнализация", "Лада Веста", "Сигнализация", "Маяк" },
                 list.ObjectOrDevices.Select(r => r.Name));
@@ -74,7 +74,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void TheStateTabSwitchesToTheNextDeviceOfTheObjectAndWrapsRound()
         {
-            SignIn();
+            _app.SignIn();
             var state = _app.ViewModel<StatePageViewModel>();
             _app.WaitUntil(() => state.HasNextDevice && state.SwitchToNextDevice.CanExecute(null), "the next-device button");
 
@@ -92,7 +92,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void AddingACarAsksForTheTextedCodeThenTheCarIsActive()
         {
-            SignIn();
+            _app.SignIn();
             var form = OpenNewObjectForm("Car");
             Assert.Equal("Новый автомобиль", form.Title);
             _app.Do(() =>
@@ -120,7 +120,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void AddingAMotorbikeAsksForTheProviderThenTheCaptcha()
         {
-            SignIn();
+            _app.SignIn();
             var form = OpenNewObjectForm("Moto");
             Assert.Equal("Новый мотоцикл", form.Title);
             _app.Do(() =>
@@ -162,7 +162,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void AddingABeaconToAnObjectSendsTheChosenDevicesId()
         {
-            SignIn();
+            _app.SignIn();
             _app.Answer("Да");
             var form = OpenNewObjectForm("Beacon");
             Assert.True(form.IsBeaconOfObservableObject);
@@ -192,7 +192,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void RenamingTheActiveObjectRefusesAnEmptyNameThenRenamesItEverywhere()
         {
-            SignIn();
+            _app.SignIn();
             var list = OpenCars();
             _app.Tap(list.EditObjectCommand, Object(list, "o1"));
             var rename = _app.ViewModel<ChangeObjectNamePageViewModel>();
@@ -215,7 +215,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void DeletingADeviceThenAnObjectRemovesThemFromTheServerAndTheList()
         {
-            SignIn();
+            _app.SignIn();
             var list = OpenCars();
 
             _app.Answer("OK");
@@ -223,7 +223,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Answer("OK");
             _app.Tap(list.DeleteObjectCommand, Object(list, "o2"));
 
-            var objects = _app.Server.State().Data["objects"].AsArray();
+            var objects = _app.Server.State().Data["objects"].AsArray().Where(o => (string)o["_userId"] == "u1").ToList();
             Assert.Equal("o1", (string)Assert.Single(objects)["id"]);
             Assert.Equal("d1", (string)Assert.Single(objects[0]["devices"].AsArray())["id"]);
             Assert.Equal(new[] { "Лада Веста", "Сигнализация" }, list.ObjectOrDevices.Select(r => r.Name));
@@ -233,7 +233,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void DeletingTheLastDeviceOfAnObjectDeletesTheObjectToo()
         {
-            SignIn();
+            _app.SignIn();
             var list = OpenCars();
 
             _app.Answer("OK");
@@ -246,7 +246,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void TheActiveDeviceAndItsObjectCannotBeDeletedAndACancelledDeleteKeepsTheDevice()
         {
-            SignIn();
+            _app.SignIn();
             var list = OpenCars();
 
             _app.Tap(list.DeleteObjectCommand, Object(list, "o1"));
@@ -259,7 +259,7 @@ namespace TeltaVia.Tests.Jobs
                 "[alert] Ошибка: Нельзя удалить устройство, которое сейчас выбрано [OK] -> OK",
                 "[alert] Удаление устройства: Удалить Маяк? [OK|Отмена] -> Отмена"
             }, _app.Lines.Where(l => l.StartsWith("[alert] ")).TakeLast(3));
-            Assert.Equal(3, _app.Server.State().Data["objects"].AsArray().Sum(o => o["devices"].AsArray().Count));
+            Assert.Equal(3, _app.Server.State().Data["objects"].AsArray().Where(o => (string)o["_userId"] == "u1").Sum(o => o["devices"].AsArray().Count));
             Assert.Equal(5, list.ObjectOrDevices.Count);
         }
 
@@ -289,7 +289,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void PreferCacheKeepsTheCachedListWhileUpdateFetchesAndRewritesIt()
         {
-            SignIn();
+            _app.SignIn();
             _app.Server.State().Data["objects"][0]["name"] = "Веста с другого телефона";
 
             Sync(ActiveDeviceSynchronizeType.PreferCache).GetAwaiter().GetResult();
@@ -304,7 +304,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void AnActiveDeviceGoneFromTheServerFallsBackToTheFirstObjectWithDevices()
         {
-            SignIn();
+            _app.SignIn();
             var objects = _app.Server.State().Data["objects"].AsArray();
             objects[0]["devices"].AsArray().RemoveAt(0);
             objects.Insert(0, new JsonObject
@@ -323,7 +323,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void OfflineTheCachedListServesAndWithoutItTheSyncThrows()
         {
-            SignIn();
+            _app.SignIn();
             try
             {
                 StandIn.NetworkAccess = NetworkAccess.None;
@@ -338,23 +338,6 @@ namespace TeltaVia.Tests.Jobs
             {
                 StandIn.NetworkAccess = NetworkAccess.Internet;
             }
-        }
-
-        /// <summary>Signs in with the seed account and closes the first-run hints: the State tab shows.</summary>
-        private void SignIn()
-        {
-            _app.Start();
-            _app.Login();
-            // The state hint (and one the run before left on its way) closed as they come, then what's new.
-            _app.WaitUntil(() => _app.Page is TooltipStatePage, "the state tooltip");
-            while (_app.Page is TooltipStatePage)
-            {
-                _app.Tap(_app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-                _app.WaitUntil(() => _app.Page is UpdatePage || _app.Page is TooltipStatePage, "what's new");
-            }
-
-            _app.Tap(_app.ViewModel<UpdatePageViewModel>().CloseCommand);
-            _app.WaitUntil(() => _app.Page is StateView, "the State tab");
         }
 
         /// <summary>Menu "Cars".</summary>

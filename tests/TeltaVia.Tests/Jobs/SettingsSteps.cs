@@ -18,37 +18,6 @@ namespace TeltaVia.Tests.Jobs
     /// </summary>
     internal static class SettingsSteps
     {
-        private static int _toastsAtSignIn;
-
-        /// <summary>A first run signed in, the start-up pages closed: the objects list is shown.</summary>
-        public static void SignIn(this AppFixture app, string login = AppFixture.SeedLogin, string password = AppFixture.SeedPassword)
-        {
-            app.Start();
-            app.Login(login, password);
-            // The state tooltip (it may come twice) and "what's new" come first, then the objects list.
-            var closed = 0;
-            while (closed < 2 || !(app.Page is ObservableObjectsPage))
-            {
-                app.WaitUntil(() => app.Page is TooltipStatePage || app.Page.BindingContext is UpdatePageViewModel
-                                    || (closed >= 2 && app.Page is ObservableObjectsPage), "the start-up pages");
-                if (app.Page.BindingContext is TooltipStatePageViewModel tooltip)
-                    app.Tap(tooltip.TooltipOkCommand);
-                else if (app.Page.BindingContext is UpdatePageViewModel update)
-                    app.Tap(update.CloseCommand);
-                closed++;
-            }
-            _toastsAtSignIn = app.Toasts.Count;
-        }
-
-        /// <summary>
-        /// The toasts since the sign-in: the late work of an earlier run's app (against its server, gone) can toast
-        /// while this run signs in.
-        /// </summary>
-        public static List<string> ToastsSinceSignIn(this AppFixture app)
-        {
-            return app.Toasts.Skip(_toastsAtSignIn).ToList();
-        }
-
         /// <summary>Main menu, "Settings": the root of the settings tree.</summary>
         public static void OpenSettings(this AppFixture app)
         {

@@ -51,7 +51,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void PlacingTheWidgetStoresThemeAndOpacityAndTheWidgetIsDrawnWithThem()
         {
-            SignIn();
+            _app.SignIn();
             var id = ActivityLauncher.AddWidget<Widget>();
             try
             {
@@ -100,7 +100,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void ASecondWidgetShowsTheLimitDialogAndBothAreRemoved()
         {
-            SignIn();
+            _app.SignIn();
             var first = ActivityLauncher.AddWidget<Widget>();
             var second = ActivityLauncher.AddWidget<Widget>();
             try
@@ -128,7 +128,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void TheWidgetShowsTheActiveCarAndItsSyncTimeTapRefreshesIt()
         {
-            SignIn();
+            _app.SignIn();
             var id = ActivityLauncher.AddWidget<Widget>();
             try
             {
@@ -175,7 +175,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void ACommandSentFromTheControlTabRefreshesTheWidget()
         {
-            SignIn();
+            _app.SignIn();
             var id = ActivityLauncher.AddWidget<Widget>();
             try
             {
@@ -204,7 +204,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void TheReadingsChosenInTheAppsWidgetSettingsAreTheOnesTheWidgetShows()
         {
-            SignIn();
+            _app.SignIn();
             var id = ActivityLauncher.AddWidget<Widget>();
             try
             {
@@ -273,7 +273,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void OfflineTheWidgetShowsARetryThatFillsItOnceOnlineAndLaterFailuresKeepTheLastView()
         {
-            SignIn();
+            _app.SignIn();
             var id = ActivityLauncher.AddWidget<Widget>();
             try
             {
@@ -302,7 +302,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void AnAlarmIsShownAsAnAlertAndTheCardInsideUnderGuardAsANote()
         {
-            SignIn();
+            _app.SignIn();
             var id = ActivityLauncher.AddWidget<Widget>();
             try
             {
@@ -361,21 +361,6 @@ namespace TeltaVia.Tests.Jobs
             Assert.DoesNotContain(ActivityLauncher.Services, s => s is WidgetService);
             Assert.False(ActivityLauncher.Notifications.ContainsKey(1));
             Assert.Empty(ActivityLauncher.Alarms);
-        }
-
-        /// <summary>
-        /// Starts the app, signs in with the seed account and closes what a first run shows over the State tab: the
-        /// first-use hint, the PIN offer (cancelled) and the "what's new" page.
-        /// </summary>
-        private void SignIn()
-        {
-            _app.Start();
-            _app.Login();
-            _app.WaitUntil(() => _app.Page is StateView, "the State tab");
-            CloseHint();
-            _app.WaitUntil(() => _app.Page is UpdatePage, "the what's new page");
-            _app.Do(() => _app.Activity.OnBackPressed());
-            _app.WaitUntil(() => _app.Page is StateView, "the State tab");
         }
 
         /// <summary>Waits for the first-use hint the page shows and closes it as the user does.</summary>
