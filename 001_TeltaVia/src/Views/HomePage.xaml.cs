@@ -30,7 +30,7 @@ namespace TeltaVia.Views
 
         /// <summary>
         /// Initialize runs at most once per page instance; later appearances only route to the
-        /// objects view.
+        /// objects view, while no device is active.
         /// </summary>
         private bool _initialized;
         /// <summary>
@@ -81,11 +81,10 @@ namespace TeltaVia.Views
                 // Это нужно для того, чтобы страница не залипала
                 if (_activeDevice.DeviceId == null)
 				{
-                    // The wait happens only when no device is active yet.
+                    // Only with no active device yet, after a short wait, does the objects view open.
                     await Task.Delay(100);
+                    await _router.RouteAsync(Routes.ObservableObjects(), CancellationToken.None);
 				}
-
-                await _router.RouteAsync(Routes.ObservableObjects(), CancellationToken.None);
 
                 // Это нужно для того, чтобы страница не залипала
                 await Task.Delay(100);

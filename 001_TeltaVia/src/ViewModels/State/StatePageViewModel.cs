@@ -517,10 +517,10 @@ namespace TeltaVia.ViewModels.State
             try
             {
                 // The freeze label is set only for an offline device whose phone number matches a
-                // "freezing" SIM order.
+                // "freeze" SIM order.
                 if (!deviceState.IsOnline)
                 {
-                    var simCardOrders = (await _simCardProvider.GetCurrentUserSimCardOrdersAsync("freezing", ct))
+                    var simCardOrders = (await _simCardProvider.GetCurrentUserSimCardOrdersAsync("freeze", ct))
                         .Where(order => order.Number.ToApiPhoneNumber().Equals(_activeDevice.PhoneNumber.ToApiPhoneNumber()))
                         .ToList();
 
