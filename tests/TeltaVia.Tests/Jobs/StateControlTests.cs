@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Server;
 using TeltaVia.Models.DeviceStates;
+using TeltaVia.Models.Settings.CustomNodes;
 using TeltaVia.Resources;
 using TeltaVia.ViewModels;
 using TeltaVia.ViewModels.Commands;
@@ -55,11 +56,11 @@ namespace TeltaVia.Tests.Jobs
             return (HomePage)app.Page.Parent;
         }
 
-        /// <summary>Taps the Control tab and closes its tooltip when one comes (MagicSystems).</summary>
-        internal static ControlPageViewModel OpenControlTab(AppFixture app, HomePage home)
+        /// <summary>Taps the Control tab and closes its tooltip on the first visit (MagicSystems only).</summary>
+        internal static ControlPageViewModel OpenControlTab(AppFixture app, HomePage home, bool firstVisit = true)
         {
             app.Do(() => home.CurrentPage = home.Children.OfType<ControlView>().Single());
-            if (App.IsProviderMagicSystems)
+            if (firstVisit && App.IsProviderMagicSystems)
             {
                 app.WaitUntil(() => app.Page is TooltipControlPage, "the control tooltip");
                 app.Tap(app.ViewModel<TooltipControlPageViewModel>().TooltipOkCommand);
@@ -143,6 +144,174 @@ namespace TeltaVia.Tests.Jobs
             Assert.False(state.DeviceState.IsOnline);
             _app.WaitUntil(() => state.IsFreezeDevice, "the freeze label");
             Assert.Equal($"Заморозка с {today.AddDays(-1):d} по {today.AddDays(9):d}", state.FreezingText);
+        }
+
+        [Fact]
+        public void ControlTabSendsOverTheInternetWithTheCCodeAndBySmsOnALongPress()
+        {
+            var home = OpenHome(_app);
+            var control = OpenControlTab(_app, home);
+
+            // A tap on "Снять с охраны" (it needs the C-code): the C-code page asks for it.
+            _app.Tap(control.ExecuteCommand, Command(control, "c202"));
+            _app.WaitUntil(() => _app.Page is CCodePage, "the C-code page");
+            var ccode = _app.ViewModel<CCodePageViewModel>();
+            _app.Do(() => ccode.CCode = "123456");
+            _app.Tap(ccode.OkCommand);
+
+            _app.WaitUntil(() => SentCommands(_app).Contains("c202"), "the command on the server");
+            var server = _app.Server.State();
+            lock (server)
+            {
+                Assert.False((bool)MainStates("d1")["guard"]);
+                Assert.Equal("Охрана выключена", (string)server.List("events").Last()["provider"]["message"]);
+            }
+            _app.WaitUntil(() => _app.Toasts.Contains(Strings.CommandSentMessage), "the sent toast");
+
+            var state = OpenStateTab(_app, home);
+            _app.WaitUntil(() => !state.GuardState.IsVisible, "the disarmed car");
+            Assert.Equal("car_white", ((CarState)state.DeviceState.VehicleState).Body);
+
+            // A long press on "Запросить баланс" (it has an SMS form): the SMS app opens with its text to the device.
+            control = OpenControlTab(_app, home, false);
+            var composed = ComposedSms().Length;
+            _app.Tap(control.ExecuteLongClickCommand, Command(control, "c5"));
+            _app.WaitUntil(() => ComposedSms().Length > composed, "the SMS composer");
+            var sms = ComposedSms().Last();
+            Assert.Equal("BALANCE", sms.Body);
+            Assert.Equal(new[] { "+79991112233" }, sms.Recipients);
+            Assert.DoesNotContain("c5", SentCommands(_app));
+        }
+
+        [Fact]
+        public void CCodePromptRefusesAnInvalidCodeAndTheSavedCodeIsNotAskedAgain()
+        {
+            var control = OpenControlTab(_app, OpenHome(_app));
+
+            _app.Tap(control.ExecuteCommand, Command(control, "c202"));
+            _app.WaitUntil(() => _app.Page is CCodePage, "the C-code page");
+            var ccode = _app.ViewModel<CCodePageViewModel>();
+            _app.Do(() => ccode.CCode = "12345");
+            _app.Tap(ccode.OkCommand);
+            Assert.Contains(_app.Lines, l => l.StartsWith("[alert] ") && l.Contains(Strings.InvalidCCodeText));
+            Assert.IsType<CCodePage>(_app.Page);
+            Assert.Empty(SentCommands(_app));
+
+            _app.Do(() => ccode.CCode = "123456");
+            _app.Tap(ccode.OkCommand);
+            _app.WaitUntil(() => SentCommands(_app).Length == 1, "the disarm command");
+
+            // Armed again and disarmed: the stored C-code goes with the command, no page asks for it.
+            _app.Tap(control.ExecuteCommand, Command(control, "c201"));
+            _app.Tap(control.ExecuteCommand, Command(control, "c202"));
+            _app.WaitUntil(() => SentCommands(_app).Length == 3, "the second disarm command");
+            Assert.Equal(new[] { "c202", "c201", "c202" }, SentCommands(_app));
+            Assert.Single(_app.Lines, l => l == "[page] CCodePage");
+            var server = _app.Server.State();
+            lock (server)
+                Assert.False((bool)MainStates("d1")["guard"]);
+        }
+
+        [Fact]
+        public void QuickAccessAsksForGroupsFirstThenSendsTheCommandTheStateCallsFor()
+        {
+            var home = OpenHome(_app);
+            var state = _app.ViewModel<StatePageViewModel>();
+
+            // No group chosen yet: the app offers the command settings.
+            _app.Answer(Strings.YesText);
+            _app.Tap(state.RouteQuickAccessControlCommand);
+            _app.WaitUntil(() => _app.Page is ControlCommandSettingsPage, "the command settings");
+            Assert.Contains(_app.Lines, l => l.StartsWith("[alert] ") && l.Contains(Strings.QuickCommandsNotFound));
+            var settings = _app.ViewModel<ControlCommandSettingsPageViewModel>();
+            _app.WaitUntil(() => settings.GroupsCommand != null, "the command groups");
+            _app.Do(() => settings.GroupsCommand.Single(g => g.Key == "engine").IsQuickAccess = true);
+            _app.Do(() => _app.Activity.OnBackPressed());
+            _app.WaitUntil(() => _app.Page is StateView, "the State tab");
+
+            // The engine is off, so the engine group offers "Запустить двигатель".
+            _app.Tap(state.RouteQuickAccessControlCommand);
+            _app.WaitUntil(() => _app.Page is QuickAccessControlPage, "the quick-access commands");
+            var quick = _app.ViewModel<QuickAccessControlPageViewModel>();
+            _app.WaitUntil(() => quick.Commands.Count > 0, "the quick-access commands");
+            var start = Assert.Single(quick.Commands);
+            Assert.Equal("c101", start.Id);
+            _app.Tap(quick.ExecuteCommand, start);
+
+            _app.WaitUntil(() => SentCommands(_app).Contains("c101"), "the command on the server");
+            Assert.IsType<StateView>(_app.Page);
+            _app.WaitUntil(() => state.GuardState.Text == GuardState.AutoStart.Name, "the started engine");
+        }
+
+        [Fact]
+        public void CommandSettingsLimitTheGroupsToFiveAndThePressModeSwapsTapAndLongPress()
+        {
+            var home = OpenHome(_app, server =>
+            {
+                var groups = (JsonArray)server.Map("commandGroups")["MagicSystems"];
+                var commands = (JsonArray)server.Map("commands")["MagicSystems"];
+                foreach (var key in new[] { "light", "service" })
+                {
+                    groups.Add(new JsonObject { ["key"] = key, ["title"] = key });
+                    commands.Add(new JsonObject
+                    {
+                        ["id"] = "c-" + key, ["description"] = key, ["shortTitle"] = key, ["format"] = "",
+                        ["provider"] = "MagicSystems", ["smsFormat"] = "", ["templateId"] = "3", ["call"] = "",
+                        ["group"] = key, ["visible"] = true, ["order"] = 10
+                    });
+                }
+            });
+
+            _app.Route("teltavia://settings");
+            var root = _app.ViewModel<SettingPageViewModel>();
+            _app.WaitUntil(() => root.SettingsNodes?.Any(n => n is ControlCommandsNode) == true, "the settings");
+            _app.Tap(root.GoToSettingsNodeCommand, root.SettingsNodes.Single(n => n is ControlCommandsNode));
+            var settings = _app.ViewModel<ControlCommandSettingsPageViewModel>();
+            _app.WaitUntil(() => settings.GroupsCommand?.Count == 6, "the six command groups");
+            Assert.True(settings.IsProviderMagicSystems);
+
+            foreach (var group in settings.GroupsCommand.Take(5))
+                _app.Do(() => group.IsQuickAccess = true);
+            Assert.True(settings.GroupsCommand[5].IsDisabled);
+            _app.Do(() => settings.GroupsCommand[0].IsQuickAccess = false);
+            Assert.DoesNotContain(settings.GroupsCommand, g => g.IsDisabled);
+
+            // SMS by a tap, the internet by a long press.
+            Assert.True(settings.IsLongSMSShortInternet);
+            _app.Do(() => settings.IsLongSMSShortInternet = false);
+            _app.Do(() => _app.Activity.OnBackPressed());
+            _app.Do(() => _app.Activity.OnBackPressed());
+            var control = OpenControlTab(_app, home);
+            var composed = ComposedSms().Length;
+            _app.Tap(control.ExecuteCommand, Command(control, "c5"));
+            _app.WaitUntil(() => ComposedSms().Length > composed, "the SMS composer");
+            Assert.Empty(SentCommands(_app));
+            _app.Tap(control.ExecuteLongClickCommand, Command(control, "c5"));
+            _app.WaitUntil(() => SentCommands(_app).Contains("c5"), "the command on the server");
+            Assert.Equal(composed + 1, ComposedSms().Length);
+        }
+
+        [Fact]
+        public void OfflineCommandsGoBySmsAndOneWithoutAnSmsFormShowsTheWarning()
+        {
+            var control = OpenControlTab(_app, OpenHome(_app));
+            var composed = ComposedSms().Length;
+            try
+            {
+                _app.Do(() => StandIn.NetworkAccess = NetworkAccess.None);
+
+                _app.Tap(control.ExecuteCommand, Command(control, "c5"));
+                _app.Tap(control.ExecuteLongClickCommand, Command(control, "c5"));
+                _app.WaitUntil(() => ComposedSms().Length == composed + 2, "two SMS composers");
+
+                _app.Tap(control.ExecuteCommand, Command(control, "c201"));
+                Assert.Contains(_app.Lines, l => l.StartsWith("[alert] ") && l.Contains("Нет возможности выполнить команду без Интернет-соединения"));
+            }
+            finally
+            {
+                _app.Do(() => StandIn.NetworkAccess = NetworkAccess.Internet);
+            }
+            Assert.Empty(SentCommands(_app));
         }
     }
 }
