@@ -241,6 +241,8 @@ namespace TeltaVia.Tests.Jobs
             _app.WaitUntil(() => SentCommands(_app).Contains("c101"), "the command on the server");
             Assert.IsType<StateView>(_app.Page);
             _app.WaitUntil(() => state.GuardState.Text == GuardState.AutoStart.Name, "the started engine");
+            _app.WaitUntil(() => state.IsEnableAutostartTimer, "the engine's countdown");
+            Assert.True(state.CountdownTimer > TimeSpan.Zero);
         }
 
         [Fact]
