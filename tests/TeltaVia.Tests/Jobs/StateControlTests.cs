@@ -35,7 +35,7 @@ namespace TeltaVia.Tests.Jobs
         }
 
         /// <summary>
-        /// A first run up to the State tab: login, the state tooltip and the update page closed. The arrangement runs
+        /// A first run up to the State tab: login, the state tooltips and the update page closed. The arrangement runs
         /// on the fresh server before login.
         /// </summary>
         internal static HomePage OpenHome(AppFixture app, Action<ServerState> arrange = null)
@@ -48,12 +48,23 @@ namespace TeltaVia.Tests.Jobs
                     arrange(server);
             }
             app.Login();
-            app.WaitUntil(() => app.Page is TooltipStatePage, "the state tooltip");
-            app.Tap(app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-            app.WaitUntil(() => app.Page is UpdatePage, "the update page");
-            app.Tap(app.ViewModel<UpdatePageViewModel>().CloseCommand);
-            app.WaitUntil(() => app.Page is StateView, "the State tab");
-            return (HomePage)app.Page.Parent;
+            // A poll while the state tooltip is open can open it a second time; the update page comes last.
+            var updateClosed = false;
+            while (true)
+            {
+                app.WaitUntil(() => app.Page is TooltipStatePage || app.Page is UpdatePage || updateClosed && app.Page is StateView,
+                    "the start-up popups");
+                var page = app.Page;
+                if (page is TooltipStatePage)
+                    app.Tap(((TooltipStatePageViewModel)page.BindingContext).TooltipOkCommand);
+                else if (page is UpdatePage)
+                {
+                    app.Tap(((UpdatePageViewModel)page.BindingContext).CloseCommand);
+                    updateClosed = true;
+                }
+                else if (page is StateView)
+                    return (HomePage)page.Parent;
+            }
         }
 
         /// <summary>Taps the Control tab and closes its tooltip on the first visit (MagicSystems only).</summary>
