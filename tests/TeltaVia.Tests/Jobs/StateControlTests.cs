@@ -55,6 +55,8 @@ namespace TeltaVia.Tests.Jobs
                 app.WaitUntil(() => app.Page is TooltipStatePage || app.Page is UpdatePage || updateClosed && app.Page is StateView,
                     "the start-up popups");
                 var page = app.Page;
+                if (page is StateView && updateClosed)
+                    return (HomePage)page.Parent;
                 if (page is TooltipStatePage)
                     app.Tap(((TooltipStatePageViewModel)page.BindingContext).TooltipOkCommand);
                 else if (page is UpdatePage)
@@ -62,8 +64,7 @@ namespace TeltaVia.Tests.Jobs
                     app.Tap(((UpdatePageViewModel)page.BindingContext).CloseCommand);
                     updateClosed = true;
                 }
-                else if (page is StateView)
-                    return (HomePage)page.Parent;
+                app.WaitUntil(() => app.Page != page, "the popup to close");
             }
         }
 
