@@ -29,8 +29,8 @@ namespace TeltaVia.Views
         private IToastPresenter _toastPresenter;
 
         /// <summary>
-        /// Initialize runs at most once per page instance; later appearances only route to the
-        /// objects view.
+        /// Initialize runs at most once per page instance; later appearances route to the
+        /// objects view only while no device is active.
         /// </summary>
         private bool _initialized;
         /// <summary>
@@ -81,11 +81,10 @@ namespace TeltaVia.Views
                 // Это нужно для того, чтобы страница не залипала
                 if (_activeDevice.DeviceId == null)
 				{
-                    // The wait happens only when no device is active yet.
+                    // Only with no active device yet: the objects page then routes to type selection.
                     await Task.Delay(100);
+                    await _router.RouteAsync(Routes.ObservableObjects(), CancellationToken.None);
 				}
-
-                await _router.RouteAsync(Routes.ObservableObjects(), CancellationToken.None);
 
                 // Это нужно для того, чтобы страница не залипала
                 await Task.Delay(100);

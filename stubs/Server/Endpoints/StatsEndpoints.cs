@@ -9,21 +9,24 @@ namespace Server
     {
         public static void Map(WebApplication app, ServerState state)
         {
-            // GetStatsSummaryMethod: one item per day with trips; within a single day, one per trip.
+            // GetStatsSummaryMethod: over more than one calendar month, one item per month with trips (the part of
+            // the month in the period); else one per day with trips, From and To both the day (no finer period).
             app.On(state, "GET", "stats/summary", call =>
             {
-                var from = call.Date("from");
-                var to = call.Date("to");
-                var oneDay = (to - from).TotalDays <= 1;
+                var from = call.Date("from").Date;
+                var to = call.Date("to").Date;
+                var byMonth = from.Year != to.Year || from.Month != to.Month;
                 var trips = GeoEndpoints.TracksOf(state, (string)call.DeviceOfInput()["id"])
-                    .Select(t => (Start: FromUnix((long)t["startTimestamp"]), Track: t))
-                    .Where(t => oneDay ? t.Start >= from && t.Start <= to : t.Start.Date >= from.Date && t.Start.Date <= to.Date)
+                    .Select(t => (Day: FromUnix((long)t["startTimestamp"]).Date, Track: t))
+                    .Where(t => t.Day >= from && t.Day <= to)
                     .ToList();
 
-                var items = oneDay
-                    ? trips.Select(t => Summary(t.Start, FromUnix((long)t.Track["finishTimestamp"]), new[] { t.Track }))
-                    : trips.GroupBy(t => t.Start.Date)
-                        .Select(day => Summary(day.Key, day.Key.AddDays(1).AddSeconds(-1), day.Select(t => t.Track)));
+                var items = trips.GroupBy(t => byMonth ? new DateTime(t.Day.Year, t.Day.Month, 1) : t.Day)
+                    .Select(period =>
+                    {
+                        var last = byMonth ? period.Key.AddMonths(1).AddDays(-1) : period.Key;
+                        return Summary(period.Key < from ? from : period.Key, last > to ? to : last, period.Select(t => t.Track));
+                    });
                 return new JsonArray(items.ToArray());
             });
 

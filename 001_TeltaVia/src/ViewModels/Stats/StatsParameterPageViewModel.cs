@@ -84,9 +84,9 @@ namespace TeltaVia.ViewModels.Stats
                 HasData = false;
                 IsLoading = true;
                 var from = new DateTime(OccurredAt.Year, OccurredAt.Month, OccurredAt.Day);
-                // The day is shifted by the user's hour offset before the request; with offset 3,
-                // a pick of 5 March asks from 03:00 on 5 March to 02:59:59 on 6 March.
-                from = from.AddHours(_currentUser.HoursOffset);
+                // The user's day is asked in server time, back by the user's hour offset; with
+                // offset 3, a pick of 5 March asks from 21:00 on 4 March to 20:59:59 on 5 March.
+                from = from.AddHours(-_currentUser.HoursOffset);
                 // The window ends one second before the next start, giving 86400 seconds with both
                 // ends included.
                 var to = from.AddDays(1).AddSeconds(-1);

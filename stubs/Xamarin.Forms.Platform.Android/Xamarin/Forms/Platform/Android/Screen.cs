@@ -116,8 +116,13 @@ namespace Xamarin.Forms.Platform.Android
                     foreach (var page in shown)
                     {
                         page.IsPlatformEnabled = true;
+                        foreach (var view in page.Descendants().OfType<View>())
+                            view.IsPlatformEnabled = true;
                         if (Watched.Add(page))
+                        {
                             page.PropertyChanged += OnPropertyChanged;
+                            page.DescendantAdded += OnDescendantAdded;
+                        }
                     }
                     foreach (var page in Enumerable.Reverse(old).Where(p => !shown.Contains(p)))
                         page.SendDisappearing();
@@ -166,6 +171,14 @@ namespace Xamarin.Forms.Platform.Android
             if (e.PropertyName == nameof(Application.MainPage) || e.PropertyName == nameof(FlyoutPage.Detail)
                 || e.PropertyName == nameof(NavigationPage.CurrentPage))
                 Refresh();
+        }
+
+        /// <summary>A view on a page shown has its renderer, as the views put in it later do: they can be measured
+        /// and laid out.</summary>
+        private static void OnDescendantAdded(object sender, ElementEventArgs e)
+        {
+            if (e.Element is View view)
+                view.IsPlatformEnabled = true;
         }
 
         private static void OnModalChanged(object sender, ModalEventArgs e)
