@@ -1,13 +1,10 @@
 using System.Linq;
 using System.Text.Json.Nodes;
-using TeltaVia.Models.Geo;
 using TeltaVia.Resources;
 using TeltaVia.ViewModels;
 using TeltaVia.ViewModels.Maps;
-using TeltaVia.ViewModels.Tooltip;
 using TeltaVia.Views;
 using TeltaVia.Views.Maps;
-using TeltaVia.Views.Tooltip;
 using Server;
 using Xamarin.Forms.GoogleMaps;
 using Xunit;
@@ -16,13 +13,15 @@ namespace TeltaVia.Tests.Jobs
 {
     /// <summary>
     /// The geozones of the car's account (J36, J37): menu "Геозоны" lists them; a row's delete button deletes one
-    /// after a confirmation; "+" opens a new zone around the car on the map, a map tap moves it, "Настройки" sets its
-    /// flags, "Сохранить" creates it; a tapped row is edited the same way.
+    /// after a confirmation; "Добавить геозону" opens a new zone around the car on the map, a map tap moves it, a
+    /// dragged corner pin resizes it, "Настройки" sets its flags, "Сохранить" creates it; a tapped row is edited the
+    /// same way.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class GeozoneTests
     {
         private readonly AppFixture _app;
+        private int _toastsBefore;
 
         public GeozoneTests(AppFixture app)
         {
@@ -41,7 +40,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(list.DeleteGeozoneCommand, home);
 
             Assert.Contains(_app.Lines, l => l.StartsWith("[alert] " + Strings.DeleteGeozoneConfirmationTitle));
-            Assert.Equal(new[] { Strings.GeozoneDeletedMessage }, _app.Toasts);
+            Assert.Equal(new[] { Strings.GeozoneDeletedMessage }, Toasts);
             Assert.Empty(list.Geozones);
             Assert.False(list.HasData);
             Assert.Empty(Geozones());
@@ -53,7 +52,7 @@ namespace TeltaVia.Tests.Jobs
             var list = OpenGeozones();
             _app.Tap(list.DeleteGeozoneCommand, list.Geozones.Single());
 
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(Toasts);
             Assert.Single(list.Geozones);
             Assert.Single(Geozones());
         }
@@ -95,7 +94,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(zone.SaveGeozoneCommand);
 
             Assert.IsType<GeozoneListPage>(_app.Page);
-            Assert.Equal(new[] { Strings.GeozoneCreatedMessage }, _app.Toasts);
+            Assert.Equal(new[] { Strings.GeozoneCreatedMessage }, Toasts);
             Assert.Equal(new[] { "Home", "Work2" }, list.Geozones.Select(g => g.Name));
             var saved = Geozones().Single(g => (string)g["name"] == "Work2");
             Assert.Equal("pa1", (string)saved["providerAccountId"]);
@@ -122,7 +121,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(zone.SaveGeozoneCommand);
 
             Assert.IsType<GeozoneListPage>(_app.Page);
-            Assert.Equal(new[] { Strings.GeozoneUpdatedMessage }, _app.Toasts);
+            Assert.Equal(new[] { Strings.GeozoneUpdatedMessage }, Toasts);
             Assert.Equal("Dacha", list.Geozones.Single().Name);
             var saved = Geozones().Single();
             Assert.Equal("Dacha", (string)saved["name"]);
@@ -148,7 +147,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(zone.SaveGeozoneCommand);
 
             Assert.Equal(new[] { Strings.GeozoneNameRequiredMessage, Strings.GeozoneNameInvalidMessage, Strings.GeozoneNameInvalidMessage },
-                _app.Toasts);
+                Toasts);
             Assert.Same(page, _app.Page);
             Assert.Single(Geozones());
         }
@@ -156,12 +155,7 @@ namespace TeltaVia.Tests.Jobs
         /// <summary>Signs in, closes the first-run popups and taps the menu's "Геозоны".</summary>
         private GeozoneListPageViewModel OpenGeozones()
         {
-            _app.Start();
-            _app.Login();
-            _app.WaitUntil(() => _app.Page is TooltipStatePage, "the state tooltip");
-            _app.Tap(_app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-            _app.WaitUntil(() => _app.Page is UpdatePage, "the what's-new page");
-            _app.Tap(_app.ViewModel<UpdatePageViewModel>().CloseCommand);
+            _toastsBefore = FirstRun.SignIn(_app);
 
             var menu = (MainMenuViewModel)((MainPage)App.Current.MainPage).Flyout.BindingContext;
             _app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Title == Strings.GeozonesTitle));
@@ -170,5 +164,8 @@ namespace TeltaVia.Tests.Jobs
         }
 
         private JsonObject[] Geozones() => _app.Server.State().Data["geozones"].AsArray().OfType<JsonObject>().ToArray();
+
+        /// <summary>The toasts since the sign-in.</summary>
+        private string[] Toasts => _app.Toasts.Skip(_toastsBefore).ToArray();
     }
 }

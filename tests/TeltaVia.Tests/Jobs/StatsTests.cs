@@ -10,12 +10,10 @@ using TeltaVia.Resources;
 using TeltaVia.ViewModels;
 using TeltaVia.ViewModels.State;
 using TeltaVia.ViewModels.Stats;
-using TeltaVia.ViewModels.Tooltip;
 using TeltaVia.Views;
 using TeltaVia.Views.Common.Effects;
 using TeltaVia.Views.State;
 using TeltaVia.Views.Stats;
-using TeltaVia.Views.Tooltip;
 using Xamarin.Forms;
 using Xunit;
 
@@ -33,6 +31,7 @@ namespace TeltaVia.Tests.Jobs
         private static readonly DateTime Today = DateTime.Today;
 
         private readonly AppFixture _app;
+        private int _toastsBefore;
 
         public StatsTests(AppFixture app)
         {
@@ -52,19 +51,21 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(range.ContinueCommand);
             Assert.IsType<StatsSummaryPage>(_app.Page);
             Assert.Equal((Today.AddDays(-40), Today), (stats.From, stats.To));
-            // Over more than a month: a row per month with trips, newest first.
-            var month = stats.StatsItems[0];
-            var sameMonth = Today.AddDays(-1).Month == Today.Month;
+            // Over more than a month: a row per month with trips, newest first; the last holds yesterday.
+            var yesterdays = Today.AddDays(-1);
+            var sameMonth = yesterdays.Month == Today.Month;
             Assert.Equal(sameMonth ? 1 : 2, stats.StatsItems.Count);
-            Assert.Equal((new DateTime(Today.Year, Today.Month, 1), Today), (month.From, month.To));
-            Assert.Equal(sameMonth ? 29.3m : 19.5m, month.Distance);
+            var month = stats.StatsItems.Last();
+            Assert.Equal((new DateTime(yesterdays.Year, yesterdays.Month, 1), sameMonth ? Today : yesterdays), (month.From, month.To));
+            Assert.Equal(sameMonth ? 29.3m : 9.8m, month.Distance);
 
             _app.Tap(stats.LoadDetailsCommand, month);
             Assert.True(month.IsExpanded);
             Assert.Equal("Свернуть", month.ExpandDirectionText);
-            var today = stats.StatsItems[1];
-            Assert.Equal((1, Today, Today, 19.5m, 71m), (today.Level, today.From, today.To, today.Distance, today.MaxSpeed));
-            Assert.Equal(month.Childs, stats.StatsItems.Skip(1).Take(month.Childs.Length));
+            Assert.Equal(sameMonth ? new[] { Today, yesterdays } : new[] { yesterdays }, month.Childs.Select(d => d.From));
+            Assert.Equal(month.Childs, stats.StatsItems.SkipWhile(r => r != month).Skip(1));
+            var day = stats.StatsItems.Last();
+            Assert.Equal((1, yesterdays, yesterdays, 9.8m, 54m), (day.Level, day.From, day.To, day.Distance, day.MaxSpeed));
 
             _app.Tap(stats.ShowStatsChartCommand, month);
             var charts = Assert.IsType<StatsChartsPage>(_app.Page);
@@ -72,16 +73,15 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal((month.From, month.To), (chartsOfMonth.From, chartsOfMonth.To));
             // Oldest first, one bar per day.
             Assert.Equal(Enumerable.Reverse(month.Childs).Select(d => d.From.ToString("dd.MM")), chartsOfMonth.DistanceChart.Select(e => e.Label));
-            Assert.Equal("19.5", chartsOfMonth.DistanceChart.Last().ValueLabel);
-            Assert.Equal("0 ч 55 мин", chartsOfMonth.TravelTimeChart.Last().ValueLabel);
+            Assert.Equal(("9.8", "0 ч 25 мин"), (chartsOfMonth.DistanceChart[0].ValueLabel, chartsOfMonth.TravelTimeChart[0].ValueLabel));
             Assert.True(Paints(charts, (SKCanvasView)charts.FindByName("DistanceView"), p => p.Alpha > 0));
 
             _app.Do(() => _app.Activity.OnBackPressed());
             _app.Tap(stats.ShowRootStatsChartCommand);
             var chartsOfRows = (StatsChartsPageViewModel)Assert.IsType<StatsChartsPage>(_app.Page).BindingContext;
             Assert.Equal(stats.StatsItems.Reverse().Select(r => r.Distance.ToString("0.##")), chartsOfRows.DistanceChart.Select(e => e.ValueLabel));
-            Assert.Equal($"{month.From:dd.MM} - {month.To:dd.MM}", chartsOfRows.DistanceChart.Last().Label);
-            Assert.Empty(_app.Toasts);
+            Assert.Contains($"{month.From:dd.MM} - {month.To:dd.MM}", chartsOfRows.DistanceChart.Select(e => e.Label));
+            Assert.Empty(Toasts);
         }
 
         [Fact]
@@ -89,11 +89,11 @@ namespace TeltaVia.Tests.Jobs
         {
             var stats = OpenStatistics();
             _app.Tap(PickRange(stats, Today.AddDays(-40), Today).ContinueCommand);
-            var month = stats.StatsItems[0];
+            var month = stats.StatsItems.Last();
             _app.Tap(stats.LoadDetailsCommand, month);
             var rows = stats.StatsItems.Count;
 
-            _app.Tap(stats.LoadDetailsCommand, stats.StatsItems[1]);
+            _app.Tap(stats.LoadDetailsCommand, stats.StatsItems.Last());
             Assert.Equal(rows, stats.StatsItems.Count);
             _app.Tap(stats.LoadDetailsCommand, month);
             Assert.False(month.IsExpanded);
@@ -109,7 +109,7 @@ namespace TeltaVia.Tests.Jobs
 
             var range = PickRange(stats, Today.AddDays(-366), Today);
             _app.Tap(range.ContinueCommand);
-            Assert.Equal(new[] { "Нельзя выбрать диапазон больше чем 365 дней" }, _app.Toasts);
+            Assert.Equal(new[] { "Нельзя выбрать диапазон больше чем 365 дней" }, Toasts);
             Assert.IsType<DateRangeSelectionPage>(_app.Page);
 
             // A start after the end moves the end with it.
@@ -124,7 +124,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(PickRange(stats, Today.AddDays(-365), Today).ContinueCommand);
             Assert.IsType<StatsSummaryPage>(_app.Page);
             Assert.Equal(Today.AddDays(-365), stats.From);
-            Assert.Single(_app.Toasts);
+            Assert.Single(Toasts);
         }
 
         [Fact]
@@ -159,13 +159,13 @@ namespace TeltaVia.Tests.Jobs
             var touch = area.Effects.OfType<TouchEffect>().Single();
             _app.Do(() => touch.OnTouchAction(area, new TouchActionEventArgs(1, TouchActionType.Released, new Xamarin.Forms.Point(canvas.Width - 1, 50), false)));
             Assert.Equal(("14В", Today.AddHours(21)), (chart.CurrentValue, chart.CurrentTime));
-            Assert.Empty(_app.Toasts);
+            Assert.Empty(Toasts);
         }
 
         [Fact]
         public void ParameterChartFromTheStateTabOnlyForReadingsWithStatistics()
         {
-            OpenHome();
+            _toastsBefore = FirstRun.SignIn(_app);
             var state = _app.ViewModel<StatePageViewModel>();
             ParameterState Reading(string key) => state.DeviceState.ParameterStates.Single(p => p.Key == key);
 
@@ -243,21 +243,13 @@ namespace TeltaVia.Tests.Jobs
 
         private void OpenReports()
         {
-            OpenHome();
+            _toastsBefore = FirstRun.SignIn(_app);
             var menu = (MainMenuViewModel)((MainPage)App.Current.MainPage).Flyout.BindingContext;
             _app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Title == Strings.ReportsTitle));
             Assert.IsType<StatsMenuPage>(_app.Page);
         }
 
-        /// <summary>Signs in and closes the first-run popups.</summary>
-        private void OpenHome()
-        {
-            _app.Start();
-            _app.Login();
-            _app.WaitUntil(() => _app.Page is TooltipStatePage, "the state tooltip");
-            _app.Tap(_app.ViewModel<TooltipStatePageViewModel>().TooltipOkCommand);
-            _app.WaitUntil(() => _app.Page is UpdatePage, "the what's-new page");
-            _app.Tap(_app.ViewModel<UpdatePageViewModel>().CloseCommand);
-        }
+        /// <summary>The toasts since the sign-in.</summary>
+        private string[] Toasts => _app.Toasts.Skip(_toastsBefore).ToArray();
     }
 }

@@ -70,11 +70,12 @@ namespace TeltaVia.ViewModels.Maps
             try
             {
                 // A null geozone means create mode: a new zone with no id, an empty name, SMS and
-                // active on, centred on the car.
+                // active on, centred on the car. The page resumes twice on appearing (its base and
+                // itself); the first zone made stays, the one the map is then drawn from.
                 if (_geozone == null)
                 {
                     var position = await _geoProvider.GetCurrentDevicePosition(CancellationToken.None);
-                    _geozone = new Geozone(id: null,
+                    _geozone ??= new Geozone(id: null,
                         string.Empty,
                         _activeDevice.ProviderAccountId,
                         GetDefaultBound(new Coordinate(position.Latitude, position.Longitude)),
