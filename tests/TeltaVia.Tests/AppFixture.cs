@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -10,6 +11,8 @@ using Android.App;
 using Autofac;
 using Microsoft.AspNetCore.Builder;
 using MonkeyCache.FileStore;
+using Plugin.BLE;
+using Plugin.FirebasePushNotification;
 using Rg.Plugins.Popup.Services;
 using Server;
 using TeltaVia.Droid;
@@ -102,6 +105,17 @@ namespace TeltaVia.Tests
                         quiet.Restart();
                     }
                     Thread.Sleep(50);
+                }
+                // The process ends with its app: what the closed app subscribed to (messages, the network, Bluetooth,
+                // push) tells it nothing of the next one.
+                typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic)
+                    .Invoke(MessagingCenter.Instance, null);
+                foreach (var target in new object[] { typeof(Connectivity), CrossBluetoothLE.Current, CrossBluetoothLE.Current.Adapter, CrossFirebasePushNotification.Current })
+                {
+                    var type = target as Type ?? target.GetType();
+                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic)
+                                 .Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                        field.SetValue(field.IsStatic ? null : target, null);
                 }
             }
 

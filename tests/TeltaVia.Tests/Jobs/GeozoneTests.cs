@@ -21,7 +21,6 @@ namespace TeltaVia.Tests.Jobs
     public class GeozoneTests
     {
         private readonly AppFixture _app;
-        private int _toastsBefore;
 
         public GeozoneTests(AppFixture app)
         {
@@ -155,7 +154,7 @@ namespace TeltaVia.Tests.Jobs
         /// <summary>Signs in, closes the first-run popups and taps the menu's "Геозоны".</summary>
         private GeozoneListPageViewModel OpenGeozones()
         {
-            _toastsBefore = FirstRun.SignIn(_app);
+            _app.SignIn();
 
             var menu = (MainMenuViewModel)((MainPage)App.Current.MainPage).Flyout.BindingContext;
             _app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Title == Strings.GeozonesTitle));
@@ -166,6 +165,6 @@ namespace TeltaVia.Tests.Jobs
         private JsonObject[] Geozones() => _app.Server.State().Data["geozones"].AsArray().OfType<JsonObject>().ToArray();
 
         /// <summary>The toasts since the sign-in.</summary>
-        private string[] Toasts => _app.Toasts.Skip(_toastsBefore).ToArray();
+        private string[] Toasts => _app.ToastsSinceSignIn().ToArray();
     }
 }

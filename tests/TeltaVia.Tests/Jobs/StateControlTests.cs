@@ -48,24 +48,9 @@ namespace TeltaVia.Tests.Jobs
                     arrange(server);
             }
             app.Login();
-            // A poll while the state tooltip is open can open it a second time; the update page comes last.
-            var updateClosed = false;
-            while (true)
-            {
-                app.WaitUntil(() => app.Page is TooltipStatePage || app.Page is UpdatePage || updateClosed && app.Page is StateView,
-                    "the start-up popups");
-                var page = app.Page;
-                if (page is StateView && updateClosed)
-                    return (HomePage)page.Parent;
-                if (page is TooltipStatePage)
-                    app.Tap(((TooltipStatePageViewModel)page.BindingContext).TooltipOkCommand);
-                else if (page is UpdatePage)
-                {
-                    app.Tap(((UpdatePageViewModel)page.BindingContext).CloseCommand);
-                    updateClosed = true;
-                }
-                app.WaitUntil(() => app.Page != page, "the popup to close");
-            }
+            app.WaitUntil(() => app.Page is TooltipStatePage, "the state hint");
+            app.CloseFirstUsePages();
+            return (HomePage)app.Page.Parent;
         }
 
         /// <summary>Taps the Control tab and closes its tooltip on the first visit (MagicSystems only).</summary>

@@ -31,7 +31,6 @@ namespace TeltaVia.Tests.Jobs
         private static readonly DateTime Today = DateTime.Today;
 
         private readonly AppFixture _app;
-        private int _toastsBefore;
 
         public StatsTests(AppFixture app)
         {
@@ -165,7 +164,7 @@ namespace TeltaVia.Tests.Jobs
         [Fact]
         public void ParameterChartFromTheStateTabOnlyForReadingsWithStatistics()
         {
-            _toastsBefore = FirstRun.SignIn(_app);
+            _app.SignIn();
             var state = _app.ViewModel<StatePageViewModel>();
             ParameterState Reading(string key) => state.DeviceState.ParameterStates.Single(p => p.Key == key);
 
@@ -243,13 +242,13 @@ namespace TeltaVia.Tests.Jobs
 
         private void OpenReports()
         {
-            _toastsBefore = FirstRun.SignIn(_app);
+            _app.SignIn();
             var menu = (MainMenuViewModel)((MainPage)App.Current.MainPage).Flyout.BindingContext;
             _app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Title == Strings.ReportsTitle));
             Assert.IsType<StatsMenuPage>(_app.Page);
         }
 
         /// <summary>The toasts since the sign-in.</summary>
-        private string[] Toasts => _app.Toasts.Skip(_toastsBefore).ToArray();
+        private string[] Toasts => _app.ToastsSinceSignIn().ToArray();
     }
 }
