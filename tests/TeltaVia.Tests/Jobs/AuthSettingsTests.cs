@@ -10,6 +10,7 @@ using TeltaVia.ViewModels;
 using TeltaVia.ViewModels.Settings.Auth;
 using TeltaVia.Views.Settings.Auth;
 using Xunit;
+using static TeltaVia.Tests.Jobs.EventsTests;
 using static TeltaVia.Tests.Jobs.SettingsSteps;
 using EntryCell = AiForms.Renderers.EntryCell;
 

@@ -10,6 +10,7 @@ using TeltaVia.Views;
 using TeltaVia.Views.Settings;
 using TeltaVia.Views.Tooltip;
 using Xamarin.Forms;
+using static TeltaVia.Tests.Jobs.EventsTests;
 
 namespace TeltaVia.Tests.Jobs
 {
@@ -63,22 +64,6 @@ namespace TeltaVia.Tests.Jobs
         public static void Type(this AppFixture app, string text)
         {
             app.Do(() => Find<MaterialEntry>(app.Page).EntryField.Text = text);
-        }
-
-        public static T Find<T>(Element element, Func<T, bool> match = null) where T : Element
-        {
-            if (element is T found && (match == null || match(found)))
-                return found;
-            var children = element switch
-            {
-                ContentPage p => new Element[] { p.Content },
-                RefreshView r => new Element[] { r.Content },
-                ContentView c => new Element[] { c.Content },
-                ScrollView s => new Element[] { s.Content },
-                Layout<View> l => l.Children.ToArray<Element>(),
-                _ => new Element[0]
-            };
-            return children.Where(c => c != null).Select(c => Find(c, match)).FirstOrDefault(c => c != null);
         }
     }
 }

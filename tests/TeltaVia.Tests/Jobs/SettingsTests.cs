@@ -10,6 +10,7 @@ using TeltaVia.ViewModels.Settings;
 using TeltaVia.Views.Settings;
 using Xamarin.Essentials;
 using Xunit;
+using static TeltaVia.Tests.Jobs.EventsTests;
 using static TeltaVia.Tests.Jobs.SettingsSteps;
 using EntryCell = AiForms.Renderers.EntryCell;
 using Slider = Xamarin.Forms.Slider;
