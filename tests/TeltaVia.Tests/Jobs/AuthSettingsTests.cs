@@ -41,12 +41,9 @@ namespace TeltaVia.Tests.Jobs
             var account = _app.ViewModel<AccountSettingsGroupPageViewModel>();
             var cells = Cells(_app.Page);
             Assert.Equal("+7(999)000-11-22", cells.OfType<LabelCell>().Single(c => !(c is CommandCell) && !(c is PickerCell)).Title);
-            _app.Do(() =>
-            {
-                Cell<EntryCell>(cells, "ФИО").ValueText = "Иван Сидоров";
-                Cell<EntryCell>(cells, "E-mail").ValueText = "sidorov@example.com";
-                cells.OfType<PickerCell>().Single().SelectedValue(account.TimeZones.Single(z => z.HoursOffset == 5));
-            });
+            _app.Set(Cell<EntryCell>(cells, "ФИО"), c => c.ValueText = "Иван Сидоров");
+            _app.Set(Cell<EntryCell>(cells, "E-mail"), c => c.ValueText = "sidorov@example.com");
+            _app.Set(cells.OfType<PickerCell>().Single(), c => c.SelectedValue(account.TimeZones.Single(z => z.HoursOffset == 5)));
 
             _app.Answer("Да");
             _app.Tap(account.SaveAccountChangesCommand);

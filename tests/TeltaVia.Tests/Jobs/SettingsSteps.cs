@@ -60,6 +60,22 @@ namespace TeltaVia.Tests.Jobs
             return Find<T>(cell.Content);
         }
 
+        /// <summary>
+        /// Changes a value as a user does, on a control that is enabled: the control, the views and the cell it is in.
+        /// </summary>
+        public static void Set<T>(this AppFixture app, T control, Action<T> change) where T : Element
+        {
+            app.Do(() =>
+            {
+                for (Element element = control; element != null; element = element.Parent)
+                {
+                    if (element is VisualElement { IsEnabled: false } || element is Cell { IsEnabled: false })
+                        throw new InvalidOperationException($"The control is disabled: {element.GetType().Name} of {control.GetType().Name}.");
+                }
+                change(control);
+            });
+        }
+
         /// <summary>Types the text into the page's text field.</summary>
         public static void Type(this AppFixture app, string text)
         {

@@ -42,25 +42,30 @@ namespace TeltaVia.Tests.Jobs
             _app.OpenCell("Охрана");
 
             var cells = Cells(_app.Page);
-            _app.Do(() =>
-            {
-                Content<Switch>(cells, "Автопостановка в охрану").IsToggled = false;
-                Content<Slider>(cells, "Чувствительность датчика удара").Value = 8;
-                Cell<EntryCell>(cells, "Телефон владельца").ValueText = "+79995554433";
-                Cell<EntryCell>(cells, "Подпись в SMS").ValueText = "Моя Веста";
-            });
+            // Set by the server as read-only: it can't be changed.
+            Assert.Throws<System.InvalidOperationException>(() => _app.Set(Content<Switch>(cells, "Сервисный режим"), s => s.IsToggled = true));
+            _app.Set(Content<Switch>(cells, "Автопостановка в охрану"), s => s.IsToggled = false);
+            _app.Set(Content<Slider>(cells, "Чувствительность датчика удара"), s => s.Value = 8);
+            _app.Set(Cell<EntryCell>(cells, "Телефон владельца"), c => c.ValueText = "+79995554433");
+            _app.Set(Cell<EntryCell>(cells, "Подпись в SMS"), c => c.ValueText = "Моя Веста");
             Save();
             Assert.Equal("false", Value("guard_auto"));
             Assert.Equal("8", Value("shock_sens"));
             Assert.Equal("+79995554433", Value("owner_phone"));
             Assert.Equal("Моя Веста", Value("sms_sign"));
             Assert.Equal("60", Value("guard_auto_delay"));
+            Assert.Equal("false", Value("service_mode"));
 
             _app.Do(() => _app.Activity.OnBackPressed());
             _app.OpenCell("Автозапуск");
-            var list = Cell<PickerCell>(Cells(_app.Page), "Режим автозапуска");
-            _app.Do(() => list.SelectedValue(((IEnumerable<SettingsListItem>)list.ItemsSource).Single(i => i.Name == "По температуре")));
+            cells = Cells(_app.Page);
+            _app.Set(Content<Switch>(cells, "Работа двигателя 20 минут"), s => s.IsToggled = true);
+            _app.Set(Content<Slider>(cells, "Время работы подогревателя"), s => s.Value = 30);
+            _app.Set(Cell<PickerCell>(cells, "Режим автозапуска"),
+                list => list.SelectedValue(((IEnumerable<SettingsListItem>)list.ItemsSource).Single(i => i.Name == "По температуре")));
             Save();
+            Assert.Equal("true", Value("az_time"));
+            Assert.Equal("30", Value("heater_time"));
             Assert.Equal("1", Value("az_mode"));
             Assert.Empty(_app.ToastsSinceSignIn());
         }
@@ -81,11 +86,8 @@ namespace TeltaVia.Tests.Jobs
             var delay = Content<Slider>(cells, "Задержка автопостановки");
             var phone = Cell<EntryCell>(cells, "Телефон владельца");
             Assert.True(delay.IsEnabled);
-            _app.Do(() =>
-            {
-                Content<Switch>(cells, "Автопостановка в охрану").IsToggled = false;
-                phone.ValueText = "89995554433";
-            });
+            _app.Set(Content<Switch>(cells, "Автопостановка в охрану"), s => s.IsToggled = false);
+            _app.Set(phone, c => c.ValueText = "89995554433");
             Assert.False(delay.IsEnabled);   // the delay depends on the switch
             Assert.Equal("Введите номер телефона в формате +71234567890", phone.HintText);
 
@@ -107,15 +109,9 @@ namespace TeltaVia.Tests.Jobs
             _app.Do(() => Cell<CommandCell>(Cells(settings), Strings.AddTimerText).SendTapped());
             var timer = _app.ViewModel<SettingsTimerViewModel>();
             var cells = Cells(_app.Page);
-            _app.Do(() =>
-            {
-                Cell<TimePickerCell>(cells, "Время").Time = new System.TimeSpan(1, 15, 0);
-                var period = Cell<PickerCell>(cells, "Повторять");
-                period.SelectedValue(timer.SettingsTimerPeriodList.Single(p => p.Name == "Еженедельно"));
-            });
-            var day = Cell<PickerCell>(cells, "День недели");
-            Assert.True(day.IsEnabled);
-            _app.Do(() => day.SelectedValue(timer.SettingsTimerDayOfWeekList.Single(d => d.Name == "Среда")));
+            _app.Set(Cell<TimePickerCell>(cells, "Время"), c => c.Time = new System.TimeSpan(1, 15, 0));
+            _app.Set(Cell<PickerCell>(cells, "Повторять"), c => c.SelectedValue(timer.SettingsTimerPeriodList.Single(p => p.Name == "Еженедельно")));
+            _app.Set(Cell<PickerCell>(cells, "День недели"), c => c.SelectedValue(timer.SettingsTimerDayOfWeekList.Single(d => d.Name == "Среда")));
             _app.Tap(timer.OkCommand);
             Assert.Same(settings, _app.Page);
             Assert.Equal("Еженедельно, Среда", Cell<CommandCell>(Cells(settings), "01:15").Description);
@@ -145,11 +141,8 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal(new[] { "Тревоги", "Постановка и снятие с охраны", "Запуск и остановка двигателя" }, cells.Select(c => c.Title));
             Assert.Equal(new[] { true, true, false }, cells.Select(c => c.On));
 
-            _app.Do(() =>
-            {
-                cells[0].On = false;
-                cells[2].On = true;
-            });
+            _app.Set(cells[0], c => c.On = false);
+            _app.Set(cells[2], c => c.On = true);
             _app.Do(() => _app.Activity.OnBackPressed());
 
             Assert.IsType<SettingPage>(_app.Page);
@@ -175,14 +168,11 @@ namespace TeltaVia.Tests.Jobs
                 Assert.Equal(5, parameters.Count(c => c.On));   // none chosen: the first five
                 Assert.True(parameters.Where(c => !c.On).All(c => !c.IsEnabled));
 
-                _app.Do(() =>
-                {
-                    Cell<RadioCell>(cells, "Темный фон").SendTapped();
-                    Find<Slider>(cells.OfType<ViewCell>().Single().View).Value = 100;
-                    parameters[0].On = false;
-                });
+                _app.Do(() => Cell<RadioCell>(cells, "Темный фон").SendTapped());
+                _app.Set(Find<Slider>(cells.OfType<ViewCell>().Single().View), s => s.Value = 100);
+                _app.Set(parameters[0], c => c.On = false);
                 Assert.True(parameters.All(c => c.IsEnabled));
-                _app.Do(() => parameters[6].On = true);
+                _app.Set(parameters[6], c => c.On = true);
                 _app.Do(() => _app.Activity.OnBackPressed());
 
                 Assert.Empty(_app.ToastsSinceSignIn());
@@ -211,17 +201,14 @@ namespace TeltaVia.Tests.Jobs
             Assert.True(commands.Count > 4);
             Assert.DoesNotContain(commands, c => c.On);
 
-            _app.Do(() =>
-            {
-                foreach (var command in commands.Take(4))
-                    command.On = true;
-            });
+            foreach (var command in commands.Take(4))
+                _app.Set(command, c => c.On = true);
 
             Assert.True(commands.Skip(4).All(c => !c.IsEnabled));   // no more than four
             _app.WaitUntil(() => Shortcuts().Count == 4, "four shortcuts");
             Assert.Equal(commands.Take(4).Select(c => c.Title), Shortcuts().Select(a => a.Title));
 
-            _app.Do(() => commands[1].On = false);
+            _app.Set(commands[1], c => c.On = false);
             Assert.True(commands.All(c => c.IsEnabled));
             _app.WaitUntil(() => Shortcuts().Count == 3, "three shortcuts");
             Assert.DoesNotContain(commands[1].Title, Shortcuts().Select(a => a.Title));

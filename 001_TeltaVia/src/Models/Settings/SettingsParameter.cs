@@ -6,7 +6,8 @@ namespace TeltaVia.Models.Settings
     /// <summary>
     /// A device setting from the template together with its edited value: BoolValue, DoubleValue,
     /// StringValue or SelectedListValues, depending on Type. Condition names the checkbox that
-    /// enables it.
+    /// enables it. A parameter is enabled unless its condition, the server's Readonly flag or a
+    /// data error says otherwise.
     /// </summary>
     public class SettingsParameter : NotifyPropertyChanged
     {
@@ -14,7 +15,7 @@ namespace TeltaVia.Models.Settings
         private double _doubleValue;
         private string _stringValue;
         private List<SettingsListItem> _selectedListValues;
-        private bool _isEnabled;
+        private bool _isEnabled = true;
         private bool _dataError;
         private bool _isMinimax;
         private string _validationError;
@@ -85,7 +86,7 @@ namespace TeltaVia.Models.Settings
 
         public bool IsEnabled
         {
-            get => _isEnabled;
+            get => _isEnabled && !Readonly;
             set
             {
                 _isEnabled = value;
