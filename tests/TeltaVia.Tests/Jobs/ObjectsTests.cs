@@ -147,6 +147,7 @@ namespace TeltaVia.Tests.Jobs
             }
 
             Assert.True(form.IsCapchaRequired);
+            Assert.DoesNotContain(_app.Stack, p => p is HandleUserActionPage);
             _app.Do(() => form.CapchaCode = Regex.Match(printed.ToString(), @"\[CAPTCHA\] \w+: (\d+)").Groups[1].Value);
             _app.Tap(form.OkCommand);
 

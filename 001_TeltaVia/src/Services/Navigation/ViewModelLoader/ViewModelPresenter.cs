@@ -13,9 +13,9 @@ namespace TeltaVia.Services.Navigation.ViewModelLoader
     /// <summary>
     /// Opens a view model: resolves it and the view keyed to its type from the container, binds
     /// them, shows the view and then initializes the view model. A failed initialization is logged
-    /// and leaves the view open, so the opener goes on (ApiClient throws its 412 exception after
-    /// opening the action page). Remembers the view type of each opened view model, so it can be
-    /// closed by the view model's type.
+    /// and closes the view, so no page that cannot load stays open, and the opener goes on
+    /// (ApiClient throws its 412 exception after opening the action page). Remembers the view type
+    /// of each opened view model, so it can be closed by the view model's type.
     /// </summary>
     public class ViewModelPresenter : IViewModelPresenter
     {
@@ -90,7 +90,7 @@ namespace TeltaVia.Services.Navigation.ViewModelLoader
             return viewModel;
         }
 
-        private static async Task InitializeAsync(BaseViewModel viewModel, Func<Task> initialize)
+        private async Task InitializeAsync(BaseViewModel viewModel, Func<Task> initialize)
         {
             try
             {
@@ -99,6 +99,7 @@ namespace TeltaVia.Services.Navigation.ViewModelLoader
             catch (Exception e)
             {
                 App.Current?._log?.Error($"{viewModel.GetType().Name}.InitializeAsync: Failed, {e.Message}.", e);
+                await CloseViewModelAsync(viewModel.GetType(), false);
             }
         }
 
