@@ -12,9 +12,14 @@ namespace Server
             // GetExtendedObjectsMethod
             app.On(state, "GET", "objects", call => new JsonArray(call.Objects().Select(o => o.DeepClone()).ToArray()));
 
-            // CreateObjectMethod: a new object holding the new device.
+            // CreateObjectMethod: a new object holding the new device; a name sent must not be blank.
             app.On(state, "POST", "objects", call =>
             {
+                if (call.Str("name") is string name && string.IsNullOrWhiteSpace(name))
+                {
+                    throw new ApiFault(400, "Название объекта не может быть пустым");
+                }
+
                 var device = NewDevice(call);
                 var obj = new JsonObject
                 {

@@ -97,12 +97,15 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal("Новый автомобиль", form.Title);
             _app.Do(() =>
             {
-                form.Name = "Рабочая";
+                form.Name = " ";
                 form.Login = "car2";
                 form.Password = "5555";
                 form.PhoneNumber = "79995556677";
             });
 
+            _app.Tap(form.OkCommand);
+            Assert.Equal("Название объекта не может быть пустым", _app.Toasts.Last());
+            _app.Do(() => form.Name = "Рабочая");
             _app.Tap(form.OkCommand);
             Assert.True(form.IsCodeRequired);
             _app.Tap(form.OkCommand);
