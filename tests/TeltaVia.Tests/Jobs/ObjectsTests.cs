@@ -100,8 +100,8 @@ namespace TeltaVia.Tests.Jobs
                 form.Name = " ";
                 form.Login = "car2";
                 form.Password = "5555";
-                form.PhoneNumber = "79995556677";
             });
+            _app.Type("PhoneNumberEntry", "+79995556677");
 
             _app.Tap(form.OkCommand);
             Assert.Equal("Название объекта не может быть пустым", _app.Toasts.Last());
@@ -114,6 +114,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(form.OkCommand);
 
             var car = _app.Server.State().Data["objects"].AsArray().Single(o => (string)o["name"] == "Рабочая");
+            Assert.Equal("79995556677", (string)car["devices"][0]["phoneNumbers"][0]["number"]);
             Assert.Equal((string)car["devices"][0]["id"], Preferences.Get(DeviceIdKey, null));
             Assert.IsType<StateView>(_app.Page);
             Assert.Equal("Рабочая", _app.ViewModel<StatePageViewModel>().VehicleName);
