@@ -130,14 +130,16 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal(37.7, (double)saved["points"][1]["longitude"], 6);
         }
 
+        // On the second account's car (d4, Pandora), placed by the seed at 59.9343, 30.3351.
         [Fact]
         public void NameIsRequiredAndTakesOnlyLatinLettersAndDigits()
         {
-            var list = OpenGeozones();
+            var list = OpenGeozones("79990003344", "password2");
             _app.Tap(list.CreateGeozoneCommand, null);
             var page = Assert.IsType<GeozonePage>(_app.Page);
             var zone = page.GeozonePageViewModel;
             _app.WaitUntil(() => page.Map != null, "the map with the new zone");
+            Assert.Equal(59.9243, zone.Points[0].Latitude, 6);
 
             _app.Tap(zone.SaveGeozoneCommand);
             _app.Do(() => zone.GeozoneName = "Дача 2");
@@ -151,10 +153,10 @@ namespace TeltaVia.Tests.Jobs
             Assert.Single(Geozones());
         }
 
-        /// <summary>Signs in, closes the first-run popups and taps the menu's "Геозоны".</summary>
-        private GeozoneListPageViewModel OpenGeozones()
+        /// <summary>Signs in (the seed account unless another is given), closes the first-run popups and taps the menu's "Геозоны".</summary>
+        private GeozoneListPageViewModel OpenGeozones(string login = AppFixture.SeedLogin, string password = AppFixture.SeedPassword)
         {
-            _app.SignIn();
+            _app.SignIn(login, password);
 
             var menu = (MainMenuViewModel)((MainPage)App.Current.MainPage).Flyout.BindingContext;
             _app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Title == Strings.GeozonesTitle));
