@@ -97,12 +97,15 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal("Новый автомобиль", form.Title);
             _app.Do(() =>
             {
-                form.Name = "Рабочая";
+                form.Name = " ";
                 form.Login = "car2";
                 form.Password = "5555";
-                form.PhoneNumber = "79995556677";
             });
+            _app.Type("PhoneNumberEntry", "+79995556677");
 
+            _app.Tap(form.OkCommand);
+            Assert.Equal("Название объекта не может быть пустым", _app.Toasts.Last());
+            _app.Do(() => form.Name = "Рабочая");
             _app.Tap(form.OkCommand);
             Assert.True(form.IsCodeRequired);
             _app.Tap(form.OkCommand);
@@ -111,6 +114,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(form.OkCommand);
 
             var car = _app.Server.State().Data["objects"].AsArray().Single(o => (string)o["name"] == "Рабочая");
+            Assert.Equal("79995556677", (string)car["devices"][0]["phoneNumbers"][0]["number"]);
             Assert.Equal((string)car["devices"][0]["id"], Preferences.Get(DeviceIdKey, null));
             Assert.IsType<StateView>(_app.Page);
             Assert.Equal("Рабочая", _app.ViewModel<StatePageViewModel>().VehicleName);
@@ -147,6 +151,7 @@ namespace TeltaVia.Tests.Jobs
             }
 
             Assert.True(form.IsCapchaRequired);
+            Assert.DoesNotContain(_app.Stack, p => p is HandleUserActionPage);
             _app.Do(() => form.CapchaCode = Regex.Match(printed.ToString(), @"\[CAPTCHA\] \w+: (\d+)").Groups[1].Value);
             _app.Tap(form.OkCommand);
 
