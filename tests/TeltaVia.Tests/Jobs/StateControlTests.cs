@@ -108,6 +108,8 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal(GuardState.Guard.Name, state.GuardState.Text);
             Assert.Equal("car_blue", ((CarState)state.DeviceState.VehicleState).Body);
             Assert.Equal("9", state.DeviceState.ParameterStates.Single(p => p.Key == "satelites").Value);
+            // The server's "12.6", in the phone's culture.
+            Assert.Equal($"{12.6:0.##}В", state.DeviceState.ParameterStates.Single(p => p.Key == "voltage").Value);
             Assert.Equal(DateTime.Today, state.DeviceTime.Date);
             Assert.True(state.HasNextDevice);
 

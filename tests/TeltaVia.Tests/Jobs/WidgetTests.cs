@@ -154,6 +154,7 @@ namespace TeltaVia.Tests.Jobs
                 Assert.Equal(new[] { "BalanceBlockLinearLayout", "FuelBlockLinearLayout", "VoltageBlockLinearLayout",
                     "ReservedVoltageBlockLinearLayout", "TemperatureOutBlockLinearLayout" }, VisibleIndicators(views));
                 Assert.Equal("42л", views.GetText(Resource.Id.FuelTextView));
+                Assert.Equal($"{12.6:0.##}В", views.GetText(Resource.Id.VoltageTextView));
                 Assert.Equal("18°C", views.GetText(Resource.Id.TemperatureOutTextView));
 
                 // The car's door is opened and the app's session has run out; the user taps the sync time.

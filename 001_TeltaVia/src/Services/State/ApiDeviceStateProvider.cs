@@ -1,6 +1,7 @@
 using MonkeyCache;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -56,11 +57,7 @@ namespace TeltaVia.Services.State
                 if (state?.Value != null)
                 {
                     string value = state.Value;
-                    // Swaps '.' for ',' before parsing, so the parse only accepts the value under
-                    // a culture whose decimal separator is a comma. Under a '.' culture the parse
-                    // can fail or misread the digits, and then the raw value is shown as it came.
-                    value = value.Replace(".", ",");
-                    if (double.TryParse(value, out double doubleValue))
+                    if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out double doubleValue))
                     {
                         // Keeps at most two fractional digits and drops trailing zeros. For
                         // example, 12.500 becomes "12,5" and 13.0 becomes "13", with the unit

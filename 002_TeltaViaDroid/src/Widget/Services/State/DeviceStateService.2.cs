@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -292,11 +293,7 @@ namespace TeltaVia.Droid.Widget.Services.State
 
                 var value = state.Value;
 
-                // A dot becomes a comma before parsing, so the result depends on the current
-                // culture's decimal separator.
-                value = value.Replace(".", ",");
-
-                if (double.TryParse(value, out double parsedValue))
+                if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out double parsedValue))
                 {
                     // Keeps at most two decimals: 12.345 becomes "12,35" in a comma-decimal
                     // culture, and a whole number loses its decimals.
