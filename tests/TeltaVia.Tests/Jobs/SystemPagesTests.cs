@@ -39,6 +39,10 @@ namespace TeltaVia.Tests.Jobs
         public void AboutShowsTheVersionOpensTheContactLinksAndMailsTheSessionLog()
         {
             _app.SignIn();
+            // The car's alarm is removed from the account elsewhere: the next poll of its state fails.
+            lock (_app.Server.State())
+                _app.Server.State().Data["objects"][0]["devices"].AsArray().RemoveAt(0);
+            _app.WaitUntil(() => _app.Toasts.Contains("Устройство не найдено"), "the failed poll");
 
             _app.Choose("AboutId");
 
@@ -55,7 +59,11 @@ namespace TeltaVia.Tests.Jobs
             var mail = (EmailMessage)StandIn.Requests.Last(r => r.Api == "Email.ComposeAsync").Argument;
             Assert.Equal(new[] { "support@vendor.example" }, mail.To);
             Assert.Equal("Vendor session log [" + AppFixture.SeedLogin + "]", mail.Subject);
-            Assert.Contains("App started", File.ReadAllText(mail.Attachments.Single().FullPath));
+            var log = File.ReadAllText(mail.Attachments.Single().FullPath);
+            Assert.Contains("App started", log);
+            // The failure's message and its exception, each an entry of the log.
+            Assert.Matches(@"\tError\t[^\t]*\tУстройство не найдено\r?\n", log);
+            Assert.Matches(@"\tError\t[^\t]*\tTeltaVia\.Api\.Exceptions\.ApiException: Устройство не найдено", log);
         }
 
         private JsonObject MotorbikeDevice => _app.Server.State().Data["objects"].AsArray()

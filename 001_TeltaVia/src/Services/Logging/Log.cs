@@ -48,6 +48,12 @@ namespace TeltaVia.Services.Logging
 
         void WriteLogMessage(string logLevel, string message, Exception e)
         {
+            if (!Enum.TryParse(logLevel, out LogLevels level) || level < LogLevels.Info)
+                return;
+            if (message != null)
+                Write(level, null, message, null, 0);
+            if (e != null)
+                WriteException(level, null, e, null, 0);
         }
 
         /// <summary>
