@@ -51,6 +51,37 @@ namespace TeltaVia.Tests.Jobs
         }
 
         [Fact]
+        public void OpenedOfflineTheServicesAndOrdersShowTheErrorAndAPullOnceOnlineLoadsThem()
+        {
+            StartHome(_app);
+            var menu = (MainMenuViewModel)App.Current.MainMenu.BindingContext;
+            try
+            {
+                _app.Do(() => StandIn.NetworkAccess = NetworkAccess.None);
+                _app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Id == "SimCardServicesId"));
+                var services = _app.ViewModel<SimCardServicesPageViewModel>();
+                Assert.Equal(new[] { "Нет доступа в Интернет." }, _app.ToastsSinceSignIn());
+                Assert.Null(services.SimCardServices);
+                _app.Do(() => StandIn.NetworkAccess = NetworkAccess.Internet);
+                Pull();
+                Assert.Equal(4, services.SimCardServices.Count);
+
+                _app.Do(() => StandIn.NetworkAccess = NetworkAccess.None);
+                _app.Tap(services.GoToSimCardServiceCommand, Service(services, "roaming"));
+                var orders = _app.ViewModel<SimCardOrdersPageViewModel>();
+                Assert.Equal(new[] { "Нет доступа в Интернет.", "Нет доступа в Интернет." }, _app.ToastsSinceSignIn());
+                Assert.Null(orders.SimCardOrders);
+                _app.Do(() => StandIn.NetworkAccess = NetworkAccess.Internet);
+                Pull();
+                Assert.Equal(CarSim, Assert.Single(orders.SimCardOrders).Number);
+            }
+            finally
+            {
+                _app.Do(() => StandIn.NetworkAccess = NetworkAccess.Internet);
+            }
+        }
+
+        [Fact]
         public void ProlongingSimCardsSendsOneOrderEachAndOpensThePaymentPage()
         {
             var services = OpenServices();
@@ -204,6 +235,13 @@ namespace TeltaVia.Tests.Jobs
             var menu = (MainMenuViewModel)App.Current.MainMenu.BindingContext;
             _app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Id == "SimCardServicesId"));
             return _app.ViewModel<SimCardServicesPageViewModel>();
+        }
+
+        /// <summary>The user pulls the page's list down.</summary>
+        private void Pull()
+        {
+            var refresh = EventsTests.Find<RefreshView>(_app.Page);
+            _app.Do(() => ((IElementController)refresh).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true));
         }
 
         private static SimCardService Service(SimCardServicesPageViewModel services, string type)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
@@ -7,9 +8,11 @@ using TeltaVia.Extensions;
 using TeltaVia.Models.SimCard;
 using TeltaVia.Services.Commands;
 using TeltaVia.Services.Device;
+using TeltaVia.Services.Logging;
 using TeltaVia.Services.Navigation.ViewModelLoader;
 using TeltaVia.Services.SimCard;
 using TeltaVia.Services.User;
+using TeltaVia.Services.UserInteraction;
 using TeltaVia.ViewModels.Common;
 
 namespace TeltaVia.ViewModels.SimCard
@@ -24,6 +27,7 @@ namespace TeltaVia.ViewModels.SimCard
         private readonly IViewModelPresenter _viewModelPresenter;
         private readonly IObservableObjectProvider _observableObjectProvider;
         private readonly ICurrentUser _currentUser;
+        private readonly IToastPresenter _toastPresenter;
 
         private bool _isInitialized;
         private SimCardService _currentSimCardService;
@@ -34,12 +38,14 @@ namespace TeltaVia.ViewModels.SimCard
             ISimCardProvider simCardProvider,
             IViewModelPresenter viewModelPresenter,
             IObservableObjectProvider observableObjectProvider,
-            ICurrentUser currentUser)
+            ICurrentUser currentUser,
+            IToastPresenter toastPresenter)
         {
             _simCardProvider = simCardProvider;
             _viewModelPresenter = viewModelPresenter;
             _observableObjectProvider = observableObjectProvider;
             _currentUser = currentUser;
+            _toastPresenter = toastPresenter;
 
             RefreshCommand = new AsyncCommand(RefreshAsync, CanRefresh);
             GoToNewOrderPageCommand = new AsyncCommand(GoToNewOrderPageAsync, CanGoToNewOrderPage);
@@ -115,38 +121,47 @@ namespace TeltaVia.ViewModels.SimCard
 
         private async Task RefreshAsync(CancellationToken ct)
         {
-            IsRefreshViewLoading = true;
-            // Orders are fetched for the current service type only.
-            var orders = await _simCardProvider.GetCurrentUserSimCardOrdersAsync(CurrentSimCardService.ServiceType, ct);
-            var extendedObjects = await _observableObjectProvider.GetObservableObjectsCachedAsync(ct);
-            if (extendedObjects != null)
+            try
             {
-                foreach (var extendedObject in extendedObjects)
+                IsRefreshViewLoading = true;
+                // Orders are fetched for the current service type only.
+                var orders = await _simCardProvider.GetCurrentUserSimCardOrdersAsync(CurrentSimCardService.ServiceType, ct);
+                var extendedObjects = await _observableObjectProvider.GetObservableObjectsCachedAsync(ct);
+                if (extendedObjects != null)
                 {
-                    foreach (var device in extendedObject.Devices)
+                    foreach (var extendedObject in extendedObjects)
                     {
-                        var devicePhone = device?.GetDevicePhone(_currentUser.UserId);
-                        // Every device is compared with every order. An order whose number matches
-                        // no device keeps its ObjectName and hidden-number flag unchanged. When
-                        // several devices match, the last one wins.
-                        foreach (var order in orders)
+                        foreach (var device in extendedObject.Devices)
                         {
-                            // The order number is converted to the API format so it compares equal
-                            // to the device phone.
-                            if (order.Number.ToApiPhoneNumber().Equals(devicePhone))
+                            var devicePhone = device?.GetDevicePhone(_currentUser.UserId);
+                            // Every device is compared with every order. An order whose number matches
+                            // no device keeps its ObjectName and hidden-number flag unchanged. When
+                            // several devices match, the last one wins.
+                            foreach (var order in orders)
                             {
-                                order.ObjectName = extendedObject.Name;
-                                order.IsNotHiddenPhoneNumber = device.CheckIsNotHiddenPhoneNumber();
+                                // The order number is converted to the API format so it compares equal
+                                // to the device phone.
+                                if (order.Number.ToApiPhoneNumber().Equals(devicePhone))
+                                {
+                                    order.ObjectName = extendedObject.Name;
+                                    order.IsNotHiddenPhoneNumber = device.CheckIsNotHiddenPhoneNumber();
+                                }
                             }
                         }
                     }
                 }
-            }
 
-            SimCardOrders = new ObservableCollection<SimCardOrder>(orders);
-            // This is not in a finally block, so if either request throws, the loading flag stays
-            // set and the commands stay disabled.
-            IsRefreshViewLoading = false;
+                SimCardOrders = new ObservableCollection<SimCardOrder>(orders);
+            }
+            catch (Exception e)
+            {
+                _log.Error(this, e);
+                _toastPresenter.ShowToast(e.Message);
+            }
+            finally
+            {
+                IsRefreshViewLoading = false;
+            }
         }
 
         public AsyncCommand GoToNewOrderPageCommand { get; set; }

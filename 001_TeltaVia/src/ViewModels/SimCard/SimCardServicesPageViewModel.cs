@@ -5,8 +5,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using TeltaVia.Models.SimCard;
 using TeltaVia.Services.Commands;
+using TeltaVia.Services.Logging;
 using TeltaVia.Services.Navigation.ViewModelLoader;
 using TeltaVia.Services.SimCard;
+using TeltaVia.Services.UserInteraction;
 using TeltaVia.ViewModels.Common;
 using Xamarin.Essentials;
 
@@ -25,11 +27,13 @@ namespace TeltaVia.ViewModels.SimCard
 
         private readonly ISimCardProvider _simCardProvider;
         private readonly IViewModelPresenter _viewModelPresenter;
+        private readonly IToastPresenter _toastPresenter;
 
-        public SimCardServicesPageViewModel(ISimCardProvider simCardProvider, IViewModelPresenter viewModelPresenter)
+        public SimCardServicesPageViewModel(ISimCardProvider simCardProvider, IViewModelPresenter viewModelPresenter, IToastPresenter toastPresenter)
         {
             _simCardProvider = simCardProvider;
             _viewModelPresenter = viewModelPresenter;
+            _toastPresenter = toastPresenter;
 
             GoToSimCardServiceCommand = new AsyncCommand<SimCardService>(GoToSimCardServiceAsync);
 
@@ -111,17 +115,24 @@ namespace TeltaVia.ViewModels.SimCard
             return !IsRefreshViewLoading;
         }
 
-        /// <summary>
-        /// If the provider throws, IsRefreshViewLoading stays true and CanRefresh keeps refreshing
-        /// blocked.
-        /// </summary>
         private async Task RefreshAsync(CancellationToken ct)
         {
-            IsRefreshViewLoading = true;
-            var simCardServicesArray = await _simCardProvider.GetCurrentUserSimCardServicesAsync(ct);
-            SimCardServices = new ObservableCollection<SimCardService>(simCardServicesArray);
-            HasAvailableServices = SimCardServices.Any();
-            IsRefreshViewLoading = false;
+            try
+            {
+                IsRefreshViewLoading = true;
+                var simCardServicesArray = await _simCardProvider.GetCurrentUserSimCardServicesAsync(ct);
+                SimCardServices = new ObservableCollection<SimCardService>(simCardServicesArray);
+                HasAvailableServices = SimCardServices.Any();
+            }
+            catch (Exception e)
+            {
+                _log.Error(this, e);
+                _toastPresenter.ShowToast(e.Message);
+            }
+            finally
+            {
+                IsRefreshViewLoading = false;
+            }
         }
         #endregion
     }
