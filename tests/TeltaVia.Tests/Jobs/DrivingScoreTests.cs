@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using Server;
 using TeltaVia.Models.DrivingScore;
 using TeltaVia.ViewModels;
 using TeltaVia.ViewModels.DrivingScore;
@@ -45,6 +46,14 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal("1 520", score.Position.Trim());
             Assert.Equal("из 48 210", string.Join(" ", score.UserCount.Split(' ', StringSplitOptions.RemoveEmptyEntries)));
             Assert.False(score.IsLoading);
+
+            // The day's score changes on the server; the user pulls the page down.
+            lock (_app.Server.State())
+                _app.Server.State().Data["drivingScore"]["d1"]["day"]["score"] = 91;
+            var refresh = EventsTests.Find<RefreshView>(_app.Page);
+            _app.Do(() => ((IElementController)refresh).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true));
+            Assert.Equal("91 %", score.Score);
+            Assert.False(refresh.IsRefreshing);
 
             _app.Tap(score.ReferenceCommand);
             Assert.IsType<DrivingScoreReference>(_app.Page);

@@ -200,6 +200,7 @@ public partial class DrivingScorePage : BaseContentPage<DrivingScorePageViewMode
 
         var refreshView = new RefreshView { Content = content };
         refreshView.SetBinding(RefreshView.IsRefreshingProperty, "IsLoading");
+        refreshView.SetBinding(RefreshView.CommandProperty, "UpdateCommand");
 
         Content = refreshView;
     }
