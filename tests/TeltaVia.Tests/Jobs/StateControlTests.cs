@@ -180,6 +180,14 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal("BALANCE", sms.Body);
             Assert.Equal(new[] { "+79991112233" }, sms.Recipients);
             Assert.DoesNotContain("c5", SentCommands(_app));
+
+            // The server hides "Запросить баланс"; the user pulls the list down.
+            lock (server)
+                ((JsonArray)server.Map("commands")["MagicSystems"]).Single(c => (string)c["id"] == "c5")["visible"] = false;
+            var list = EventsTests.Find<Xamarin.Forms.ListView>(_app.Page);
+            _app.Do(() => ((Xamarin.Forms.IListViewController)list).SendRefreshing());
+            Assert.DoesNotContain(control.Commands, c => c.Id == "c5");
+            Assert.False(list.IsRefreshing);
         }
 
         [Fact]

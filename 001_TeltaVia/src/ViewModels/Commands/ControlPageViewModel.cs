@@ -177,6 +177,10 @@ namespace TeltaVia.ViewModels.Commands
             // than from cache.
             _cachingCommandProvider.ClearCache();
             await RefreshAsync(ct);
+            Commands = _commandsList?
+                .Where(c => c.Visible)
+                .Select(c => c.ToViewModel(null))
+                .OrderBy(c => c.Order).ToList();
         }
 
         #endregion
