@@ -158,11 +158,19 @@ namespace TeltaVia.Tests.Jobs
         public void ForgottenPasswordIsReplacedWithTheTextedCode()
         {
             _app.Tap(_app.FirstRun().RestorePasswordCommand);
+            var restore = _app.ViewModel<RestorePasswordPageViewModel>();
             _app.Type("PhoneNumberEntry", "+" + AppFixture.SeedLogin);
+            // A "!" is refused here, with a text that does not offer it.
+            _app.Type("NewPasswordEntry", "newpas2!");
+            _app.Type("ConfirmPasswordEntry", "newpas2!");
+            _app.Click("RestoreButton");
+            Assert.Equal(new[] { "Пароль должен содержать латинские буквы и цифры" }, restore.GetErrors("NewPassword"));
+            Assert.False(restore.CanInputConfirmationCode);
+
             _app.Type("NewPasswordEntry", "newpass2");
             _app.Type("ConfirmPasswordEntry", "newpass2");
             _app.Click("RestoreButton");
-            Assert.True(_app.ViewModel<RestorePasswordPageViewModel>().CanInputConfirmationCode);
+            Assert.True(restore.CanInputConfirmationCode);
 
             _app.Type("ConfirmationCodeEntry", _app.Server.State().LastSmsCode[AppFixture.SeedLogin]);
             _app.Click("ConfirmRestoreButton");
