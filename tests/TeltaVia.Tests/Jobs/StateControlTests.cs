@@ -108,6 +108,8 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal(GuardState.Guard.Name, state.GuardState.Text);
             Assert.Equal("car_blue", ((CarState)state.DeviceState.VehicleState).Body);
             Assert.Equal("9", state.DeviceState.ParameterStates.Single(p => p.Key == "satelites").Value);
+            // The server's "12.6", in the phone's culture.
+            Assert.Equal($"{12.6:0.##}В", state.DeviceState.ParameterStates.Single(p => p.Key == "voltage").Value);
             Assert.Equal(DateTime.Today, state.DeviceTime.Date);
             Assert.True(state.HasNextDevice);
 
@@ -178,6 +180,14 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal("BALANCE", sms.Body);
             Assert.Equal(new[] { "+79991112233" }, sms.Recipients);
             Assert.DoesNotContain("c5", SentCommands(_app));
+
+            // The server hides "Запросить баланс"; the user pulls the list down.
+            lock (server)
+                ((JsonArray)server.Map("commands")["MagicSystems"]).Single(c => (string)c["id"] == "c5")["visible"] = false;
+            var list = EventsTests.Find<Xamarin.Forms.ListView>(_app.Page);
+            _app.Do(() => ((Xamarin.Forms.IListViewController)list).SendRefreshing());
+            Assert.DoesNotContain(control.Commands, c => c.Id == "c5");
+            Assert.False(list.IsRefreshing);
         }
 
         [Fact]
