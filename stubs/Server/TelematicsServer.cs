@@ -40,12 +40,13 @@ namespace Server
 
         /// <summary>
         /// Starts a server in this process on the url (port 0: any free port) and gives the
-        /// address it listens on.
+        /// address it listens on. It watches no configuration file, so that many can run in one
+        /// process.
         /// </summary>
         public static async Task<(WebApplication App, string Url)> StartAsync(string url = "http://127.0.0.1:0",
             string seedPath = null)
         {
-            var app = Build(new[] { "--urls", url }, seedPath);
+            var app = Build(new[] { "--urls", url, "--hostBuilder:reloadConfigOnChange", "false" }, seedPath);
             await app.StartAsync();
             var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()
                 .Addresses.First();
