@@ -61,7 +61,7 @@ namespace TeltaVia.Tests.Jobs
                 Assert.True(dialog.View.FindViewById<RadioButton>(Resource.Id.widgetLight).Checked);
                 _app.Do(() =>
                 {
-                    dialog.View.FindViewById<RadioButton>(Resource.Id.widgetDark).Checked = true;
+                    dialog.View.FindViewById<RadioButton>(Resource.Id.widgetDark).PerformClick();
                     dialog.View.FindViewById<SeekBar>(Resource.Id.widgetOpacity).Progress = 100;
                     dialog.GetButton((int)DialogButtonType.Positive).PerformClick();
                 });

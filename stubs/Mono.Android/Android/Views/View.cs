@@ -89,7 +89,7 @@ namespace Android.Views
             Bottom = b;
         }
 
-        public bool PerformClick()
+        public virtual bool PerformClick()
         {
             Click?.Invoke(this, EventArgs.Empty);
             return Click != null;

@@ -1,4 +1,5 @@
-// Stands in for Android.Widget.RadioButton (Mono.Android): checking one unchecks the others of its RadioGroup.
+// Stands in for Android.Widget.RadioButton (Mono.Android): a click checks it; checking one unchecks the others of its
+// RadioGroup.
 using Android.Content;
 
 namespace Android.Widget
@@ -26,6 +27,13 @@ namespace Android.Widget
                         other._checked = false;
                 }
             }
+        }
+
+        /// <summary>A click checks the button (a checked one stays checked), then runs the click listeners.</summary>
+        public override bool PerformClick()
+        {
+            Checked = true;
+            return base.PerformClick();
         }
     }
 }
