@@ -1,4 +1,5 @@
-// Stand-in for the Rg.Plugins.Popup package: the popup stack, shown at once (no animation).
+// Stand-in for the Rg.Plugins.Popup package: the popup stack, shown at once (no animation); on Android, in the window
+// of the activity given to Popup.Init.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +33,14 @@ namespace Rg.Plugins.Popup.Services
             {
                 throw new InvalidOperationException("The page has already been pushed.");
             }
+
+#if ANDROID
+            // Shown in the window of a destroyed activity, the popup goes with it at once.
+            if (Popup.IsWindowGone)
+            {
+                return Task.CompletedTask;
+            }
+#endif
 
             _popupStack.Add(page);
             page.Parent = Application.Current?.MainPage;

@@ -93,19 +93,10 @@ namespace TeltaVia.Tests
             if (Activity != null)
             {
                 ActivityLauncher.RunOnMainThread(() => Activity.FinishAffinity());
-                // The closed app's late work (hints and pages it routes a second or two after its last load) lands on
-                // the popup stack, which is the process's: it is let come and taken off until none has come for 2 s.
-                var quiet = Stopwatch.StartNew();
-                while (quiet.ElapsedMilliseconds < 2000)
-                {
-                    ActivityLauncher.WaitIdle();
-                    if (PopupNavigation.Instance.PopupStack.Count > 0)
-                    {
-                        ActivityLauncher.RunOnMainThread(() => PopupNavigation.Instance.PopAllAsync(false));
-                        quiet.Restart();
-                    }
-                    Thread.Sleep(50);
-                }
+                // The closed app's work still in flight (hints and pages it routes a second or two after its last load)
+                // runs out before the next start: its popups come to the closed activity and go with it.
+                Thread.Sleep(2000);
+                ActivityLauncher.WaitIdle();
                 // The process ends with its app: what the closed app subscribed to (messages, the network, Bluetooth,
                 // push) tells it nothing of the next one.
                 typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic)

@@ -246,6 +246,7 @@ namespace Android.App
                 activity.OnPause();
                 activity.OnStop();
                 activity.OnDestroy();
+                App.DispatchActivityDestroyed(activity);
                 Activity top;
                 lock (Gate)
                 {
