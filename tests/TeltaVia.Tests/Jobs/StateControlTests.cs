@@ -16,6 +16,8 @@ using TeltaVia.Views.Settings;
 using TeltaVia.Views.State;
 using TeltaVia.Views.Tooltip;
 using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace TeltaVia.Tests.Jobs
@@ -222,7 +224,11 @@ namespace TeltaVia.Tests.Jobs
             Assert.Contains(_app.Lines, l => l.StartsWith("[alert] ") && l.Contains(Strings.QuickCommandsNotFound));
             var settings = _app.ViewModel<ControlCommandSettingsPageViewModel>();
             _app.WaitUntil(() => settings.GroupsCommand != null, "the command groups");
-            _app.Do(() => settings.GroupsCommand.Single(g => g.Key == "engine").IsQuickAccess = true);
+            _app.Do(() =>
+            {
+                settings.GroupsCommand.Single(g => g.Key == "engine").IsQuickAccess = true;
+                settings.GroupsCommand.Single(g => g.Key == "info").IsQuickAccess = true;
+            });
             _app.Do(() => _app.Activity.OnBackPressed());
             _app.WaitUntil(() => _app.Page is StateView, "the State tab");
 
@@ -231,15 +237,26 @@ namespace TeltaVia.Tests.Jobs
             _app.WaitUntil(() => _app.Page is QuickAccessControlPage, "the quick-access commands");
             var quick = _app.ViewModel<QuickAccessControlPageViewModel>();
             _app.WaitUntil(() => quick.Commands.Count > 0, "the quick-access commands");
-            var start = Assert.Single(quick.Commands);
-            Assert.Equal("c101", start.Id);
-            _app.Tap(quick.ExecuteCommand, start);
+            Assert.Equal(new[] { "c101", "c5" }, quick.Commands.Select(c => c.Id));
+            _app.Tap(quick.ExecuteCommand, quick.Commands[0]);
 
             _app.WaitUntil(() => SentCommands(_app).Contains("c101"), "the command on the server");
             Assert.IsType<StateView>(_app.Page);
             _app.WaitUntil(() => state.GuardState.Text == GuardState.AutoStart.Name, "the started engine");
             _app.WaitUntil(() => state.IsEnableAutostartTimer, "the engine's countdown");
             Assert.True(state.CountdownTimer > TimeSpan.Zero);
+
+            // A long press on "Запросить баланс" (it has an SMS form): the SMS app opens with its text to the device.
+            _app.Tap(state.RouteQuickAccessControlCommand);
+            _app.WaitUntil(() => _app.Page is QuickAccessControlPage, "the quick-access commands");
+            var popup = _app.Page;
+            _app.WaitUntil(() => EventsTests.Find<Label>(popup, l => l.Text == "Запросить баланс") != null, "the balance command");
+            var balance = EventsTests.Find<Label>(popup, l => l.Text == "Запросить баланс");
+            var composed = ComposedSms().Length;
+            _app.Do(() => ((PlatformEffect)balance.Effects.Single()).Control.PerformLongClick());
+            _app.WaitUntil(() => ComposedSms().Length > composed, "the SMS composer");
+            Assert.Equal("BALANCE", ComposedSms().Last().Body);
+            Assert.DoesNotContain("c5", SentCommands(_app));
         }
 
         [Fact]

@@ -16,6 +16,8 @@ namespace Android.Views
 
         public event EventHandler Click;
 
+        public event EventHandler<LongClickEventArgs> LongClick;
+
         public Context Context { get; }
 
         public Resources Resources => Context.Resources;
@@ -95,6 +97,17 @@ namespace Android.Views
             return Click != null;
         }
 
+        /// <summary>A long press: the long-click listeners run; true when one handled it.</summary>
+        public bool PerformLongClick()
+        {
+            var handler = LongClick;
+            if (handler == null)
+                return false;
+            var e = new LongClickEventArgs(true);
+            handler(this, e);
+            return e.Handled;
+        }
+
         public T FindViewById<T>(int id) where T : View
         {
             return FindView(id) as T;
@@ -103,6 +116,16 @@ namespace Android.Views
         internal virtual View FindView(int id)
         {
             return Id == id ? this : null;
+        }
+
+        public class LongClickEventArgs : EventArgs
+        {
+            public LongClickEventArgs(bool handled)
+            {
+                Handled = handled;
+            }
+
+            public bool Handled { get; set; }
         }
     }
 }

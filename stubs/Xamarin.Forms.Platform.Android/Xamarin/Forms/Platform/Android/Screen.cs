@@ -117,7 +117,7 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         page.IsPlatformEnabled = true;
                         foreach (var view in page.Descendants().OfType<View>())
-                            view.IsPlatformEnabled = true;
+                            Enable(view);
                         if (Watched.Add(page))
                         {
                             page.PropertyChanged += OnPropertyChanged;
@@ -178,7 +178,15 @@ namespace Xamarin.Forms.Platform.Android
         private static void OnDescendantAdded(object sender, ElementEventArgs e)
         {
             if (e.Element is View view)
-                view.IsPlatformEnabled = true;
+                Enable(view);
+        }
+
+        /// <summary>A view with effects also gets a native view, which they attach to.</summary>
+        private static void Enable(View view)
+        {
+            view.IsPlatformEnabled = true;
+            if (view.Effects.Count > 0 && view.EffectControlProvider == null)
+                view.EffectControlProvider = new ElementView();
         }
 
         private static void OnModalChanged(object sender, ModalEventArgs e)
