@@ -1,7 +1,9 @@
 using Android.App;
+using Android.Content;
 using Android.OS;
 using Autofac;
 using Plugin.CurrentActivity;
+using Plugin.FirebasePushNotification;
 using TeltaVia.Droid.Services;
 using TeltaVia.Droid.Services.WebView;
 using TeltaVia.Droid.Widget;
@@ -54,6 +56,15 @@ namespace TeltaVia.Droid
 
             LoadApplication(app);
             app.Start();
+
+            FirebasePushNotificationManager.ProcessIntent(this, Intent);
+        }
+
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+
+            FirebasePushNotificationManager.ProcessIntent(this, intent);
         }
 
         public override void OnBackPressed()

@@ -68,10 +68,10 @@ namespace TeltaVia.Tests.Jobs
         public void OpenedAlertSwitchesToItsDeviceOnTheEventsTab()
         {
             var home = SignIn();
-            var launcher = LeaveTheApp();
+            LeaveTheApp();
             OpenNotification(new Dictionary<string, object> { { "deviceId", "d2" }, { "type", "alert" } });
-            _app.Do(() => launcher.Finish());                    // the app comes to the front
 
+            Assert.Same(_app.Activity, ActivityLauncher.Activities.Single());   // the app came back to the front
             _app.WaitUntil(() => _app.Page is TooltipEventsPage, "the events tooltip");
             _app.Tap(_app.ViewModel<TooltipEventsPageViewModel>().TooltipOkCommand);
             Assert.IsType<EventsView>(home.CurrentPage);
@@ -92,12 +92,12 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal("d1", Preferences.Get(ActiveDeviceKey, null));
             Assert.IsType<StateView>(home.CurrentPage);
 
-            var launcher = LeaveTheApp();
+            LeaveTheApp();
             OpenNotification(new Dictionary<string, object> { { "type", "alert" } });
             Assert.Equal("d1", Preferences.Get(ActiveDeviceKey, null));
 
+            LeaveTheApp();
             OpenNotification(new Dictionary<string, object> { { "deviceId", "d2" }, { "type", "news" } });
-            _app.Do(() => launcher.Finish());
             Assert.Equal("d2", Preferences.Get(ActiveDeviceKey, null));
             Assert.IsType<StateView>(home.CurrentPage);
             Assert.Same(home, _app.Stack.Single());
@@ -222,14 +222,13 @@ namespace TeltaVia.Tests.Jobs
         }
 
         /// <summary>The home screen comes up over the app, which goes to sleep.</summary>
-        private Activity LeaveTheApp()
+        private void LeaveTheApp()
         {
-            var launcher = ActivityLauncher.Start<Activity>();
+            ActivityLauncher.Start<Activity>();
             _app.WaitIdle();
-            return launcher;
         }
 
-        /// <summary>The user taps a notification of the push service.</summary>
+        /// <summary>The user taps a notification of the push service: it brings the app to the front.</summary>
         private void OpenNotification(IDictionary<string, object> data)
         {
             _app.Do(() => ((FirebasePushNotificationManager)CrossFirebasePushNotification.Current).OpenNotification(data));

@@ -12,7 +12,7 @@ namespace Android.App
 
         public Window Window { get; } = new Window();
 
-        public bool IsFinishing { get; private set; }
+        public bool IsFinishing { get; internal set; }
 
         public Result ResultCode { get; private set; } = Result.Canceled;
 

@@ -35,9 +35,11 @@ namespace Android.App
         private static readonly Dictionary<int, Notification> NotificationMap = new Dictionary<int, Notification>();
         private static readonly Dictionary<string, NotificationChannel> ChannelMap = new Dictionary<string, NotificationChannel>();
         private static int _startId;
+        private static bool _processStarted;
 
-        /// <summary>The application context of the process.</summary>
-        public static Application App { get; } = new Application();
+        /// <summary>The application context of the process: the app's own Application class once the process has
+        /// started (created and started before the first of its components runs), else a plain one.</summary>
+        public static Application App { get; private set; } = new Application();
 
         /// <summary>From AndroidManifest.xml beside the app when there is one, else the entry assembly's name.</summary>
         public static string PackageName => (string)Manifest.Value?.Attribute("package") ?? Assembly.GetEntryAssembly()?.GetName().Name;
@@ -80,6 +82,14 @@ namespace Android.App
         internal static Resources.Theme Theme { get; } = new Resources.Theme();
 
         private static XNamespace AndroidNs => "http://schemas.android.com/apk/res/android";
+
+        /// <summary>The classes of the app: the assembly whose ResourceDesignerAttribute marks the application.</summary>
+        private static IEnumerable<Type> AppClasses => AppDomain.CurrentDomain.GetAssemblies()
+            .Where(a => a.GetCustomAttributes<Android.Runtime.ResourceDesignerAttribute>().Any(r => r.IsApplication))
+            .SelectMany(a => a.GetTypes());
+
+        internal static Type MainLauncherActivity => AppClasses
+            .FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 
         /// <summary>Writes one line of the screen flow to stdout and keeps it in Lines.</summary>
         public static void Print(string line)
@@ -243,17 +253,7 @@ namespace Android.App
         {
             Looper.MainLooper.Post(() =>
             {
-                activity.OnPause();
-                activity.OnStop();
-                activity.OnDestroy();
-                App.DispatchActivityDestroyed(activity);
-                Activity top;
-                lock (Gate)
-                {
-                    ActivityList.Remove(activity);
-                    top = ActivityList.LastOrDefault();
-                }
-                Print("[activity] " + activity.GetType().Name + " finished");
+                var top = Destroy(activity);
                 if (top != null && !top.IsFinishing)
                     top.OnResume();
             });
@@ -355,9 +355,20 @@ namespace Android.App
 
         private static Activity StartActivity(Intent intent)
         {
+            StartProcess();
             Activity top;
             lock (Gate)
                 top = ActivityList.LastOrDefault();
+
+            // A clear-top start of an activity already running finishes the ones above it.
+            if ((intent.Flags & ActivityFlags.ClearTop) != 0 && Activities.Any(a => a.GetType() == intent.ComponentType))
+            {
+                while (top.GetType() != intent.ComponentType)
+                {
+                    top.IsFinishing = true;
+                    top = Destroy(top);
+                }
+            }
 
             // A single-top start of the activity already on top hands it the new intent.
             if (top != null && top.GetType() == intent.ComponentType && (intent.Flags & ActivityFlags.SingleTop) != 0)
@@ -377,11 +388,45 @@ namespace Android.App
             activity.OnCreate(null);
             activity.OnStart();
             activity.OnResume();
+            // The activity below is out of sight now.
+            top?.OnStop();
             return activity;
+        }
+
+        /// <summary>Pauses, stops and destroys the activity and takes it off; returns the activity on top now.</summary>
+        private static Activity Destroy(Activity activity)
+        {
+            activity.OnPause();
+            activity.OnStop();
+            activity.OnDestroy();
+            App.DispatchActivityDestroyed(activity);
+            Activity top;
+            lock (Gate)
+            {
+                ActivityList.Remove(activity);
+                top = ActivityList.LastOrDefault();
+            }
+            Print("[activity] " + activity.GetType().Name + " finished");
+            return top;
+        }
+
+        /// <summary>The app's process starts with the first of its components: its Application class (if it has
+        /// one) is created and started.</summary>
+        private static void StartProcess()
+        {
+            if (_processStarted)
+                return;
+            _processStarted = true;
+            var application = AppClasses.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+            if (application == null)
+                return;
+            App = (Application)Activator.CreateInstance(application, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+            App.OnCreate();
         }
 
         private static void StartService(Intent intent)
         {
+            StartProcess();
             Service service;
             bool created = false;
             lock (Gate)
@@ -401,6 +446,7 @@ namespace Android.App
 
         private static void Deliver(Intent intent)
         {
+            StartProcess();
             if (intent.ComponentType != null)
             {
                 // A receiver named in the manifest gets a new instance for every broadcast.

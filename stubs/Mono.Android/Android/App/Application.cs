@@ -1,6 +1,9 @@
-// Stands in for Android.App.Application (Mono.Android): the process's application context; it tells the lifecycle
-// callbacks registered with it when one of its activities is destroyed.
+// Stands in for Android.App.Application (Mono.Android): the process's application context (the app's own Application
+// class once its process has started, see ActivityLauncher); it tells the lifecycle callbacks registered with it
+// when one of its activities is destroyed.
+using System;
 using System.Collections.Generic;
+using Android.Runtime;
 
 namespace Android.App
 {
@@ -8,7 +11,20 @@ namespace Android.App
     {
         private readonly List<IActivityLifecycleCallbacks> _callbacks = new List<IActivityLifecycleCallbacks>();
 
+        public Application()
+        {
+        }
+
+        protected Application(IntPtr javaReference, JniHandleOwnership transfer)
+        {
+        }
+
         public static Android.Content.Context Context => ActivityLauncher.App;
+
+        /// <summary>The process starts: called before any activity, service or receiver of the app.</summary>
+        public virtual void OnCreate()
+        {
+        }
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
         {

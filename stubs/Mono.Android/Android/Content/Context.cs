@@ -1,6 +1,7 @@
 // Stands in for Android.Content.Context (Mono.Android). Every context of the one app shares the phone's state
 // (kept by Android.App.ActivityLauncher): broadcasts, services and system services go through the launcher.
 using Android.App;
+using Android.Content.PM;
 using Android.Content.Res;
 
 namespace Android.Content
@@ -17,6 +18,8 @@ namespace Android.Content
         public Resources.Theme Theme => ActivityLauncher.Theme;
 
         public string PackageName => ActivityLauncher.PackageName;
+
+        public PackageManager PackageManager { get; } = new PackageManager();
 
         public Context ApplicationContext => Application.Context;
 

@@ -6,6 +6,7 @@ namespace Android.Content
 {
     public class Intent : Java.Lang.Object
     {
+        public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionScreenOn = "android.intent.action.SCREEN_ON";
         public const string ActionScreenOff = "android.intent.action.SCREEN_OFF";
 

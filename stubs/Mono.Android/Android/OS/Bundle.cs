@@ -17,6 +17,16 @@ namespace Android.OS
             return Get(key) is int value ? value : defaultValue;
         }
 
+        public string GetString(string key)
+        {
+            return Get(key) as string;
+        }
+
+        public ICollection<string> KeySet()
+        {
+            return new List<string>(_values.Keys);
+        }
+
         internal object Get(string key)
         {
             return _values.TryGetValue(key, out var value) ? value : null;

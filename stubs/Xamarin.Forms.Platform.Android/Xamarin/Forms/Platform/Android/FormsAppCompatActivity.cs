@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: the activity that hosts the Xamarin.Forms
-// application and passes the activity's lifecycle on to it (start, sleep, resume); destroyed, it takes the pages off
-// the screen.
+// application and passes the activity's lifecycle on to it (start; sleep once the activity is out of sight, resume
+// when it is back); destroyed, it takes the pages off the screen.
 using System;
 using System.Linq;
 
@@ -10,7 +10,7 @@ namespace Xamarin.Forms.Platform.Android
     {
         private Application _application;
         private bool _started;
-        private bool _paused;
+        private bool _stopped;
 
         protected void LoadApplication(Application application)
         {
@@ -55,16 +55,18 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnResume()
         {
             base.OnResume();
-            if (!_paused)
+            if (!_stopped)
                 return;
-            _paused = false;
+            _stopped = false;
             _application?.SendResume();
         }
 
-        protected override void OnPause()
+        protected override void OnStop()
         {
-            base.OnPause();
-            _paused = true;
+            base.OnStop();
+            if (_stopped)
+                return;
+            _stopped = true;
             _application?.SendSleep();
         }
     }
