@@ -96,6 +96,7 @@ namespace TeltaVia
         public async void Start()
         {
             IsActive = true;
+            Xamarin.Essentials.AppActions.OnAppAction += OnAppAction;
 
             var router = IoC.Container.Resolve<IRouter>();
 
@@ -230,6 +231,34 @@ namespace TeltaVia
                 HomePageRouteMessage message = new HomePageRouteMessage { RoutePageType = typeof(EventsView) };
                 await viewModelPresenter.NavigateToRootAsync();
                 MessagingCenter.Instance.Send(this, "HomePageRouteMessage", message);
+            }
+        }
+
+        /// <summary>
+        /// A launcher shortcut (its id is the command's TemplateId) sends its command as a tap on it on the
+        /// Control tab does; a shortcut whose command is gone does nothing.
+        /// </summary>
+        public async void OnAppAction(object sender, AppActionEventArgs e)
+        {
+            // An app whose activity was recreated stays subscribed; only the current one acts.
+            if (Current != this)
+            {
+                return;
+            }
+
+            try
+            {
+                var command = (await IoC.Container.Resolve<ICachingCommandProvider>().GetCommandsAsync(CancellationToken.None))
+                    .FirstOrDefault(c => c.Visible && c.TemplateId == e.AppAction.Id);
+                if (command != null)
+                {
+                    IoC.Container.Resolve<ControlPageViewModel>().ExecuteCommand.Execute(command.ToViewModel());
+                }
+            }
+            catch (Exception ex)
+            {
+                // As the Control tab shows a failed load of the commands.
+                IoC.Container.Resolve<IToastPresenter>().ShowToast(ex.Message);
             }
         }
 

@@ -22,6 +22,7 @@ using Xamarin.Forms.Platform.Android;
 namespace TeltaVia.Droid
 {
     [Activity(Label = "TeltaVia", Theme = "@style/MainTheme", MainLauncher = true)]
+    [IntentFilter(new[] { Xamarin.Essentials.Platform.Intent.ActionAppAction }, Categories = new[] { Intent.CategoryDefault })]
     public class MainActivity : FormsAppCompatActivity
     {
         protected override void OnCreate(Bundle savedInstanceState)
@@ -60,10 +61,18 @@ namespace TeltaVia.Droid
             FirebasePushNotificationManager.ProcessIntent(this, Intent);
         }
 
+        protected override void OnResume()
+        {
+            base.OnResume();
+
+            Xamarin.Essentials.Platform.OnResume(this);
+        }
+
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
 
+            Xamarin.Essentials.Platform.OnNewIntent(intent);
             FirebasePushNotificationManager.ProcessIntent(this, intent);
         }
 

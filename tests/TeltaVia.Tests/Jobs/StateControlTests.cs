@@ -15,6 +15,7 @@ using TeltaVia.Views.Commands;
 using TeltaVia.Views.Settings;
 using TeltaVia.Views.State;
 using TeltaVia.Views.Tooltip;
+using Android.App;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -209,6 +210,28 @@ namespace TeltaVia.Tests.Jobs
             var server = _app.Server.State();
             lock (server)
                 Assert.False((bool)MainStates("d1")["guard"]);
+        }
+
+        [Fact]
+        public void ALauncherShortcutOpensTheAppAndSendsItsCommandAsTheControlTabDoes()
+        {
+            _app.SignIn();
+            _app.OpenSettings();
+            _app.OpenCell(Strings.AppActionsPageTitle);
+            _app.WaitUntil(() => !_app.ViewModel<AppActionsSettingsPageViewModel>().IsRefreshViewLoading, "the commands");
+            _app.Do(() => SettingsSteps.Cell<AiForms.Renderers.SwitchCell>(SettingsSteps.Cells(_app.Page), "Снять").On = true);
+            _app.WaitUntil(() => ActivityLauncher.Shortcuts.Count == 1, "the shortcut on the home screen");
+
+            // The shortcut starts the app anew; "Снять с охраны" needs the C-code, which the C-code page asks for.
+            ActivityLauncher.TapShortcut(ActivityLauncher.Shortcuts.Single(s => s.ShortLabel == "Снять").Id);
+            _app.WaitUntil(() => _app.Page is CCodePage, "the C-code page");
+            var ccode = _app.ViewModel<CCodePageViewModel>();
+            _app.Do(() => ccode.CCode = "123456");
+            _app.Tap(ccode.OkCommand);
+
+            _app.WaitUntil(() => SentCommands(_app).Contains("c202"), "the command on the server");
+            _app.WaitUntil(() => _app.Toasts.Contains(Strings.CommandSentMessage), "the sent toast");
+            Assert.Equal(new[] { "c202" }, SentCommands(_app));
         }
 
         [Fact]

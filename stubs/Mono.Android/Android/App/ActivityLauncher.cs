@@ -10,6 +10,7 @@ using System.Threading;
 using System.Xml.Linq;
 using Android.Appwidget;
 using Android.Content;
+using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
 using Android.Widget;
@@ -22,6 +23,7 @@ namespace Android.App
         private static readonly Lazy<XElement> Manifest = new Lazy<XElement>(LoadManifest);
         private static readonly AlarmManager AlarmManager = new AlarmManager();
         private static readonly NotificationManager NotificationManager = new NotificationManager();
+        private static readonly ShortcutManager ShortcutManager = new ShortcutManager();
 
         private static readonly List<string> LineList = new List<string>();
         private static readonly List<string> ToastList = new List<string>();
@@ -34,6 +36,7 @@ namespace Android.App
         private static readonly List<Alarm> AlarmList = new List<Alarm>();
         private static readonly Dictionary<int, Notification> NotificationMap = new Dictionary<int, Notification>();
         private static readonly Dictionary<string, NotificationChannel> ChannelMap = new Dictionary<string, NotificationChannel>();
+        private static readonly List<ShortcutInfo> ShortcutList = new List<ShortcutInfo>();
         private static int _startId;
         private static bool _processStarted;
 
@@ -75,6 +78,9 @@ namespace Android.App
 
         public static IReadOnlyDictionary<string, NotificationChannel> NotificationChannels { get { lock (Gate) return new Dictionary<string, NotificationChannel>(ChannelMap); } }
 
+        /// <summary>The app's shortcuts the launcher shows (its dynamic shortcuts).</summary>
+        public static IReadOnlyList<ShortcutInfo> Shortcuts => Snapshot(ShortcutList);
+
         internal static AssetManager Assets { get; } = new AssetManager();
 
         internal static Resources Resources { get; } = new Resources();
@@ -103,6 +109,23 @@ namespace Android.App
         public static TActivity Start<TActivity>(Intent intent = null) where TActivity : Activity
         {
             return (TActivity)RunOnMainThread(() => StartActivity(intent ?? new Intent(App, typeof(TActivity))));
+        }
+
+        /// <summary>A tap on the app's shortcut on the home screen: the app's running activities are finished and the
+        /// shortcut's intent starts anew (a task of its own); then waits until the main thread is idle.</summary>
+        public static void TapShortcut(string id)
+        {
+            var shortcut = Shortcuts.Single(s => s.Id == id);
+            RunOnMainThread(() =>
+            {
+                foreach (var activity in Activities.Reverse())
+                {
+                    activity.IsFinishing = true;
+                    Destroy(activity);
+                }
+                StartActivity(shortcut.Intent);
+            });
+            WaitIdle();
         }
 
         /// <summary>Delivers a broadcast as the system does and waits until the main thread is idle.</summary>
@@ -265,7 +288,17 @@ namespace Android.App
             {
                 case Context.AlarmService: return AlarmManager;
                 case Context.NotificationService: return NotificationManager;
+                case Context.ShortcutService: return ShortcutManager;
                 default: return null;
+            }
+        }
+
+        internal static void SetShortcuts(IEnumerable<ShortcutInfo> shortcuts)
+        {
+            lock (Gate)
+            {
+                ShortcutList.Clear();
+                ShortcutList.AddRange(shortcuts);
             }
         }
 
@@ -356,14 +389,17 @@ namespace Android.App
         private static Activity StartActivity(Intent intent)
         {
             StartProcess();
+            // An intent naming no class starts the app's activity whose intent filter has its action.
+            var type = intent.ComponentType ?? AppClasses.First(t => typeof(Activity).IsAssignableFrom(t)
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
             Activity top;
             lock (Gate)
                 top = ActivityList.LastOrDefault();
 
             // A clear-top start of an activity already running finishes the ones above it.
-            if ((intent.Flags & ActivityFlags.ClearTop) != 0 && Activities.Any(a => a.GetType() == intent.ComponentType))
+            if ((intent.Flags & ActivityFlags.ClearTop) != 0 && Activities.Any(a => a.GetType() == type))
             {
-                while (top.GetType() != intent.ComponentType)
+                while (top.GetType() != type)
                 {
                     top.IsFinishing = true;
                     top = Destroy(top);
@@ -371,7 +407,7 @@ namespace Android.App
             }
 
             // A single-top start of the activity already on top hands it the new intent.
-            if (top != null && top.GetType() == intent.ComponentType && (intent.Flags & ActivityFlags.SingleTop) != 0)
+            if (top != null && top.GetType() == type && (intent.Flags & ActivityFlags.SingleTop) != 0)
             {
                 top.OnPause();
                 top.OnNewIntent(intent);
@@ -380,11 +416,11 @@ namespace Android.App
             }
 
             top?.OnPause();
-            var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
+            var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
             lock (Gate)
                 ActivityList.Add(activity);
-            Print("[activity] " + intent.ComponentType.Name);
+            Print("[activity] " + type.Name);
             activity.OnCreate(null);
             activity.OnStart();
             activity.OnResume();

@@ -10,6 +10,7 @@ namespace Android.Content
     {
         public const string AlarmService = "alarm";
         public const string NotificationService = "notification";
+        public const string ShortcutService = "shortcut";
 
         public AssetManager Assets => ActivityLauncher.Assets;
 

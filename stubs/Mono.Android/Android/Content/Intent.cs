@@ -7,6 +7,7 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionMain = "android.intent.action.MAIN";
+        public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string ActionScreenOn = "android.intent.action.SCREEN_ON";
         public const string ActionScreenOff = "android.intent.action.SCREEN_OFF";
 

@@ -12,5 +12,7 @@ namespace Android.Content
         }
 
         public string[] Actions { get; }
+
+        public string[] Categories { get; set; }
     }
 }
