@@ -1,6 +1,7 @@
 // Stands in for the Android OS itself (activity manager, home screen, alarm and notification services): it creates
 // activities, services and receivers, runs their lifecycle on the main thread (Android.OS.Looper.MainLooper) and
-// keeps what the app shows (lines printed, toasts, dialogs, widget views, notifications, alarms) for a run to read.
+// keeps what the app shows (lines printed, toasts, dialogs, widget views, notifications, alarms, shortcuts) for a run
+// to read.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -118,7 +119,7 @@ namespace Android.App
             var shortcut = Shortcuts.Single(s => s.Id == id);
             RunOnMainThread(() =>
             {
-                foreach (var activity in Activities.Reverse())
+                foreach (var activity in Activities.Reverse().Where(a => !a.IsFinishing))
                 {
                     activity.IsFinishing = true;
                     Destroy(activity);
