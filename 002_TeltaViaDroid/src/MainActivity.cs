@@ -1,7 +1,9 @@
 using Android.App;
+using Android.Content;
 using Android.OS;
 using Autofac;
 using Plugin.CurrentActivity;
+using Plugin.FirebasePushNotification;
 using TeltaVia.Droid.Services;
 using TeltaVia.Droid.Services.WebView;
 using TeltaVia.Droid.Widget;
@@ -20,6 +22,7 @@ using Xamarin.Forms.Platform.Android;
 namespace TeltaVia.Droid
 {
     [Activity(Label = "TeltaVia", Theme = "@style/MainTheme", MainLauncher = true)]
+    [IntentFilter(new[] { Xamarin.Essentials.Platform.Intent.ActionAppAction }, Categories = new[] { Intent.CategoryDefault })]
     public class MainActivity : FormsAppCompatActivity
     {
         protected override void OnCreate(Bundle savedInstanceState)
@@ -29,6 +32,7 @@ namespace TeltaVia.Droid
             Forms.Init(this, savedInstanceState);
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
             CrossCurrentActivity.Current.Init(this, savedInstanceState);
+            Rg.Plugins.Popup.Popup.Init(this);
             Xamarin.FormsGoogleMaps.Init(this, savedInstanceState, new PlatformConfig
             {
                 BitmapDescriptorFactory = new CachingNativeBitmapDescriptorFactory()
@@ -53,6 +57,23 @@ namespace TeltaVia.Droid
 
             LoadApplication(app);
             app.Start();
+
+            FirebasePushNotificationManager.ProcessIntent(this, Intent);
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+
+            Xamarin.Essentials.Platform.OnResume(this);
+        }
+
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+
+            Xamarin.Essentials.Platform.OnNewIntent(intent);
+            FirebasePushNotificationManager.ProcessIntent(this, intent);
         }
 
         public override void OnBackPressed()

@@ -1,6 +1,7 @@
 // Stands in for the Android OS itself (activity manager, home screen, alarm and notification services): it creates
 // activities, services and receivers, runs their lifecycle on the main thread (Android.OS.Looper.MainLooper) and
-// keeps what the app shows (lines printed, toasts, dialogs, widget views, notifications, alarms) for a run to read.
+// keeps what the app shows (lines printed, toasts, dialogs, widget views, notifications, alarms, shortcuts) for a run
+// to read.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +11,7 @@ using System.Threading;
 using System.Xml.Linq;
 using Android.Appwidget;
 using Android.Content;
+using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
 using Android.Widget;
@@ -22,6 +24,7 @@ namespace Android.App
         private static readonly Lazy<XElement> Manifest = new Lazy<XElement>(LoadManifest);
         private static readonly AlarmManager AlarmManager = new AlarmManager();
         private static readonly NotificationManager NotificationManager = new NotificationManager();
+        private static readonly ShortcutManager ShortcutManager = new ShortcutManager();
 
         private static readonly List<string> LineList = new List<string>();
         private static readonly List<string> ToastList = new List<string>();
@@ -34,10 +37,13 @@ namespace Android.App
         private static readonly List<Alarm> AlarmList = new List<Alarm>();
         private static readonly Dictionary<int, Notification> NotificationMap = new Dictionary<int, Notification>();
         private static readonly Dictionary<string, NotificationChannel> ChannelMap = new Dictionary<string, NotificationChannel>();
+        private static readonly List<ShortcutInfo> ShortcutList = new List<ShortcutInfo>();
         private static int _startId;
+        private static bool _processStarted;
 
-        /// <summary>The application context of the process.</summary>
-        public static Application App { get; } = new Application();
+        /// <summary>The application context of the process: the app's own Application class once the process has
+        /// started (created and started before the first of its components runs), else a plain one.</summary>
+        public static Application App { get; private set; } = new Application();
 
         /// <summary>From AndroidManifest.xml beside the app when there is one, else the entry assembly's name.</summary>
         public static string PackageName => (string)Manifest.Value?.Attribute("package") ?? Assembly.GetEntryAssembly()?.GetName().Name;
@@ -73,6 +79,9 @@ namespace Android.App
 
         public static IReadOnlyDictionary<string, NotificationChannel> NotificationChannels { get { lock (Gate) return new Dictionary<string, NotificationChannel>(ChannelMap); } }
 
+        /// <summary>The app's shortcuts the launcher shows (its dynamic shortcuts).</summary>
+        public static IReadOnlyList<ShortcutInfo> Shortcuts => Snapshot(ShortcutList);
+
         internal static AssetManager Assets { get; } = new AssetManager();
 
         internal static Resources Resources { get; } = new Resources();
@@ -80,6 +89,14 @@ namespace Android.App
         internal static Resources.Theme Theme { get; } = new Resources.Theme();
 
         private static XNamespace AndroidNs => "http://schemas.android.com/apk/res/android";
+
+        /// <summary>The classes of the app: the assembly whose ResourceDesignerAttribute marks the application.</summary>
+        private static IEnumerable<Type> AppClasses => AppDomain.CurrentDomain.GetAssemblies()
+            .Where(a => a.GetCustomAttributes<Android.Runtime.ResourceDesignerAttribute>().Any(r => r.IsApplication))
+            .SelectMany(a => a.GetTypes());
+
+        internal static Type MainLauncherActivity => AppClasses
+            .FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 
         /// <summary>Writes one line of the screen flow to stdout and keeps it in Lines.</summary>
         public static void Print(string line)
@@ -93,6 +110,23 @@ namespace Android.App
         public static TActivity Start<TActivity>(Intent intent = null) where TActivity : Activity
         {
             return (TActivity)RunOnMainThread(() => StartActivity(intent ?? new Intent(App, typeof(TActivity))));
+        }
+
+        /// <summary>A tap on the app's shortcut on the home screen: the app's running activities are finished and the
+        /// shortcut's intent starts anew (a task of its own); then waits until the main thread is idle.</summary>
+        public static void TapShortcut(string id)
+        {
+            var shortcut = Shortcuts.Single(s => s.Id == id);
+            RunOnMainThread(() =>
+            {
+                foreach (var activity in Activities.Reverse().Where(a => !a.IsFinishing))
+                {
+                    activity.IsFinishing = true;
+                    Destroy(activity);
+                }
+                StartActivity(shortcut.Intent);
+            });
+            WaitIdle();
         }
 
         /// <summary>Delivers a broadcast as the system does and waits until the main thread is idle.</summary>
@@ -243,16 +277,7 @@ namespace Android.App
         {
             Looper.MainLooper.Post(() =>
             {
-                activity.OnPause();
-                activity.OnStop();
-                activity.OnDestroy();
-                Activity top;
-                lock (Gate)
-                {
-                    ActivityList.Remove(activity);
-                    top = ActivityList.LastOrDefault();
-                }
-                Print("[activity] " + activity.GetType().Name + " finished");
+                var top = Destroy(activity);
                 if (top != null && !top.IsFinishing)
                     top.OnResume();
             });
@@ -264,7 +289,17 @@ namespace Android.App
             {
                 case Context.AlarmService: return AlarmManager;
                 case Context.NotificationService: return NotificationManager;
+                case Context.ShortcutService: return ShortcutManager;
                 default: return null;
+            }
+        }
+
+        internal static void SetShortcuts(IEnumerable<ShortcutInfo> shortcuts)
+        {
+            lock (Gate)
+            {
+                ShortcutList.Clear();
+                ShortcutList.AddRange(shortcuts);
             }
         }
 
@@ -354,12 +389,26 @@ namespace Android.App
 
         private static Activity StartActivity(Intent intent)
         {
+            StartProcess();
+            // An intent naming no class starts the app's activity whose intent filter has its action.
+            var type = intent.ComponentType ?? AppClasses.First(t => typeof(Activity).IsAssignableFrom(t)
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
             Activity top;
             lock (Gate)
                 top = ActivityList.LastOrDefault();
 
+            // A clear-top start of an activity already running finishes the ones above it.
+            if ((intent.Flags & ActivityFlags.ClearTop) != 0 && Activities.Any(a => a.GetType() == type))
+            {
+                while (top.GetType() != type)
+                {
+                    top.IsFinishing = true;
+                    top = Destroy(top);
+                }
+            }
+
             // A single-top start of the activity already on top hands it the new intent.
-            if (top != null && top.GetType() == intent.ComponentType && (intent.Flags & ActivityFlags.SingleTop) != 0)
+            if (top != null && top.GetType() == type && (intent.Flags & ActivityFlags.SingleTop) != 0)
             {
                 top.OnPause();
                 top.OnNewIntent(intent);
@@ -368,19 +417,53 @@ namespace Android.App
             }
 
             top?.OnPause();
-            var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
+            var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
             lock (Gate)
                 ActivityList.Add(activity);
-            Print("[activity] " + intent.ComponentType.Name);
+            Print("[activity] " + type.Name);
             activity.OnCreate(null);
             activity.OnStart();
             activity.OnResume();
+            // The activity below is out of sight now.
+            top?.OnStop();
             return activity;
+        }
+
+        /// <summary>Pauses, stops and destroys the activity and takes it off; returns the activity on top now.</summary>
+        private static Activity Destroy(Activity activity)
+        {
+            activity.OnPause();
+            activity.OnStop();
+            activity.OnDestroy();
+            App.DispatchActivityDestroyed(activity);
+            Activity top;
+            lock (Gate)
+            {
+                ActivityList.Remove(activity);
+                top = ActivityList.LastOrDefault();
+            }
+            Print("[activity] " + activity.GetType().Name + " finished");
+            return top;
+        }
+
+        /// <summary>The app's process starts with the first of its components: its Application class (if it has
+        /// one) is created and started.</summary>
+        private static void StartProcess()
+        {
+            if (_processStarted)
+                return;
+            _processStarted = true;
+            var application = AppClasses.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+            if (application == null)
+                return;
+            App = (Application)Activator.CreateInstance(application, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+            App.OnCreate();
         }
 
         private static void StartService(Intent intent)
         {
+            StartProcess();
             Service service;
             bool created = false;
             lock (Gate)
@@ -400,6 +483,7 @@ namespace Android.App
 
         private static void Deliver(Intent intent)
         {
+            StartProcess();
             if (intent.ComponentType != null)
             {
                 // A receiver named in the manifest gets a new instance for every broadcast.
