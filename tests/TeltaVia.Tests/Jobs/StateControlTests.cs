@@ -229,7 +229,7 @@ namespace TeltaVia.Tests.Jobs
             _app.OpenSettings();
             _app.OpenCell(Strings.AppActionsPageTitle);
             _app.WaitUntil(() => !_app.ViewModel<AppActionsSettingsPageViewModel>().IsRefreshViewLoading, "the commands");
-            _app.Do(() => SettingsSteps.Cell<AiForms.Renderers.SwitchCell>(SettingsSteps.Cells(_app.Page), "Снять").On = true);
+            _app.Set(SettingsSteps.Cell<AiForms.Renderers.SwitchCell>(SettingsSteps.Cells(_app.Page), "Снять"), c => c.On = true);
             _app.WaitUntil(() => ActivityLauncher.Shortcuts.Count == 1, "the shortcut on the home screen");
 
             // The shortcut starts the app anew; "Снять с охраны" needs the C-code, which the C-code page asks for.
