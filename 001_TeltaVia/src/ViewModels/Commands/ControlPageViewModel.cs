@@ -96,12 +96,8 @@ namespace TeltaVia.ViewModels.Commands
             }
 
             // Built on every resume, even without a refresh, so the list matches the cached
-            // commands; quick-access callbacks are not wired (null). A null command list leaves
-            // Commands null.
-            Commands = _commandsList?
-                .Where(c => c.Visible)
-                .Select(c => c.ToViewModel(null))
-                .OrderBy(c => c.Order).ToList();
+            // commands.
+            BuildCommands();
 
             await base.ResumeAsync();
             
@@ -177,6 +173,15 @@ namespace TeltaVia.ViewModels.Commands
             // than from cache.
             _cachingCommandProvider.ClearCache();
             await RefreshAsync(ct);
+            BuildCommands();
+        }
+
+        /// <summary>
+        /// The visible commands in order; quick-access callbacks are not wired (null). A null
+        /// command list leaves Commands null.
+        /// </summary>
+        private void BuildCommands()
+        {
             Commands = _commandsList?
                 .Where(c => c.Visible)
                 .Select(c => c.ToViewModel(null))
