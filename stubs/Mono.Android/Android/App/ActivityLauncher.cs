@@ -119,12 +119,9 @@ namespace Android.App
             var shortcut = Shortcuts.Single(s => s.Id == id);
             RunOnMainThread(() =>
             {
-                foreach (var activity in Activities.Reverse().Where(a => !a.IsFinishing))
-                {
-                    activity.IsFinishing = true;
-                    Destroy(activity);
-                }
-                StartActivity(shortcut.Intent);
+                foreach (var activity in Activities.Reverse())
+                    activity.Finish();
+                PostStartActivity(shortcut.Intent);
             });
             WaitIdle();
         }
