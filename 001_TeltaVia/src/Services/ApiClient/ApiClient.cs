@@ -34,6 +34,7 @@ namespace TeltaVia.Services.ApiClient
         private readonly ICurrentUser _currentUser;
         private readonly IRouter _router;
         private readonly IViewModelPresenter _viewModelPresenter;
+        private static readonly AsyncLocal<bool> _isUnauthorizedRetry = new AsyncLocal<bool>();
 
         public ApiClient(IAsyncPolicy requestPolicy,
             ICurrentUser currentUser,
@@ -122,6 +123,11 @@ namespace TeltaVia.Services.ApiClient
             switch (httpResponseMessage.StatusCode)
             {
                 case HttpStatusCode.Unauthorized:
+                    if (_isUnauthorizedRetry.Value)
+                    {
+                        break;
+                    }
+                    _isUnauthorizedRetry.Value = true;
                     // Silent re-login is tried only if the user chose PIN login or a remembered
                     // password, and the saved username and password are both non-blank.
                     if (_currentUser.IsAltAuthByPin || _currentUser.RememberPassword)
@@ -143,8 +149,8 @@ namespace TeltaVia.Services.ApiClient
                                 await _router.RouteToLoginAsync().ConfigureAwait(false);
                             }
 
-                            // The retry has no limit. If the server keeps answering 401, the
-                            // method recurses again and again.
+                            // The request is sent again once. If the server answers 401 again, the
+                            // ApiError handling below is used.
                             return await SendAsync<TRequest, TResponse>(httpMethod, path, body, ct,
                                 needTokenAuthentication, hasResponse).ConfigureAwait(false);
                         }
