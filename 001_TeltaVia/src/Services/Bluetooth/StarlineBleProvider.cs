@@ -204,9 +204,11 @@ namespace TeltaVia.Services.Bluetooth
                 _logger.Log($"Ошибка при взаимодействии с устройством: {exception.Message}");
             }
 
-            // Cancels the other parallel connect attempts once one device has been handled,
-            // whether it was accepted or not.
-            _cancellationTokenSource.Cancel();
+            // Cancels the other parallel connect attempts once one device has been accepted.
+            if (e.Device.Equals(_connectedDevice))
+            {
+                _cancellationTokenSource.Cancel();
+            }
         }
 
         private async Task SetupConnection()
@@ -350,7 +352,13 @@ namespace TeltaVia.Services.Bluetooth
 
                 _logger.Log($"Найдено устройств: {tasks.Count}");
 
-                await Task.WhenAll(tasks);
+                try
+                {
+                    await Task.WhenAll(tasks);
+                }
+                catch (OperationCanceledException) when (_cancellationTokenSource.IsCancellationRequested)
+                {
+                }
 
                 _logger.Log("Опрос сопряжённых устройств закончен");
             }
