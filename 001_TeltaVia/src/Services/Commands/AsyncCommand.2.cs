@@ -11,7 +11,7 @@ namespace TeltaVia.Services.Commands
     /// ICommand that runs an async action with a new cancellation token on each Execute;
     /// CancelCommand cancels the run in progress.
     /// </summary>
-    public class AsyncCommand : ICommand
+    public class AsyncCommand : ICommand, System.ComponentModel.INotifyPropertyChanged
     {
         private readonly Func<object, CancellationToken, Task> _action;
         private readonly Func<object, bool> _canExecute;
@@ -86,6 +86,10 @@ namespace TeltaVia.Services.Commands
                     _cancellationTokenSource = tokenSource;
                     await ExecuteAsync(parameter, tokenSource.Token);
                 }
+            }
+            catch (OperationCanceledException)
+            {
+                // A canceled run ends quietly.
             }
             finally
             {
