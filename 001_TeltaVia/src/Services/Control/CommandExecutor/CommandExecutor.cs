@@ -94,10 +94,9 @@ namespace TeltaVia.Services.Control.CommandExecutor
                             // The "{phone}" placeholder in the call template is replaced with the
                             // number in SMS format.
                             var phoneBody = command.Call.Replace("{phone}", phone.ToSmsPhoneNumber());
-                            // The dialer opens asynchronously on the main thread, so true is
-                            // returned before it opens. Exceptions thrown inside the lambda are
-                            // not caught by this try.
-                            MainThread.BeginInvokeOnMainThread(() =>
+                            // The dialer opens on the main thread and is awaited, so exceptions
+                            // thrown inside the lambda are caught by this try.
+                            await MainThread.InvokeOnMainThreadAsync(() =>
                             {
                                 PhoneDialer.Open(phoneBody);
                             });
