@@ -282,6 +282,10 @@ namespace TeltaVia.Services.Device
             {
                 PhoneNumber = device.GetDevicePhone(_currentUser.UserId);
             }
+            else
+            {
+                PhoneNumber = null;
+            }
 
             InitializeNextDevice(extendedObject, device);
 
