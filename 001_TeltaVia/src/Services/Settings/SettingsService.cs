@@ -78,13 +78,32 @@ namespace TeltaVia.Services.Settings
                 throw new NoSelectedVehicleException();
             }
 
-            // Settings are not written to the cache after a save, so the next PreferCache read can
-            // return the values from before the save until the items key expires.
+            // Saved values are merged into the cached items after the save, so the next PreferCache
+            // read returns them.
             await _putSettingsMethod.ExecuteAsync(new PutSettingsMethod.Request
             {
                 DeviceId = _activeDevice.DeviceId,
                 Settings = settingsItems.Select(SettingsItemReverseMapping).ToList()
             }, ct);
+
+            var cachedItems = GetSettingsItemsFromCache();
+            if (cachedItems != null)
+            {
+                foreach (var item in settingsItems.Where(i => i != null))
+                {
+                    var cachedItem = cachedItems.FirstOrDefault(c => c != null && c.Code == item.Code);
+                    if (cachedItem != null)
+                    {
+                        cachedItem.Value = item.Value;
+                    }
+                    else
+                    {
+                        cachedItems.Add(SettingsItemReverseMapping(item));
+                    }
+                }
+
+                SaveSettingsItemsToCache(cachedItems);
+            }
         }
 
         public async Task<SettingsTimer[]> GetSettingsTimersAsync(SettingsSyncType settingsSyncType, CancellationToken ct)
@@ -370,7 +389,7 @@ namespace TeltaVia.Services.Settings
             // Autofon path gets here.
             SaveSettingsItemsToCache(settingsItems);
 
-            Api.Shared.Settings.SettingsTemplate settingsTemplate = null;
+            Api.Shared.Settings.SettingsTemplate settingsTemplate = updated.HasValue ? GetSettingsTemplateFromCache() : null;
 
             if (response?.SettingsTemplate != null)
             {
