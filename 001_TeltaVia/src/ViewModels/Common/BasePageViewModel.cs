@@ -53,11 +53,21 @@ namespace TeltaVia.ViewModels.Common
         public virtual Task PauseAsync()
         {
             _log.Debug(this);
+            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
+            _starlineBleProvider.BluetoothStateChanged -= StarlineBleProviderOnBluetoothStateChanged;
+            _starlineBleProvider.OnDeviceConnectedStateChanged -= StarlineBleProviderOnOnDeviceConnectedStateChanged;
             return Task.FromResult(true);
         }
         public virtual Task ResumeAsync()
         {
             _log.Debug(this);
+            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
+            Connectivity.ConnectivityChanged += OnConnectivityChanged;
+            _starlineBleProvider.BluetoothStateChanged -= StarlineBleProviderOnBluetoothStateChanged;
+            _starlineBleProvider.BluetoothStateChanged += StarlineBleProviderOnBluetoothStateChanged;
+            _starlineBleProvider.OnDeviceConnectedStateChanged -= StarlineBleProviderOnOnDeviceConnectedStateChanged;
+            _starlineBleProvider.OnDeviceConnectedStateChanged += StarlineBleProviderOnOnDeviceConnectedStateChanged;
+            DoConnectivityData();
             return Task.FromResult(true);
         }
 

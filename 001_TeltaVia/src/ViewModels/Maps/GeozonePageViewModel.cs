@@ -67,6 +67,7 @@ namespace TeltaVia.ViewModels.Maps
 
         public override async Task ResumeAsync()
         {
+            await base.ResumeAsync();
             try
             {
                 // A null geozone means create mode: a new zone with no id, an empty name, SMS and

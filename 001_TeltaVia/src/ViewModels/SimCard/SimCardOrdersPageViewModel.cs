@@ -71,6 +71,7 @@ namespace TeltaVia.ViewModels.SimCard
         /// </summary>
         public override async Task ResumeAsync()
         {
+            await base.ResumeAsync();
             if (!_isInitialized)
             {
                 _isInitialized = true;
