@@ -214,6 +214,8 @@ namespace TeltaVia.ViewModels
             var result = GetValidator().Validate(this);
             if (result.IsValid)
             {
+                _errors.Clear();
+                OnErrorsChanged(new DataErrorsChangedEventArgs(null));
                 return true;
             }
             // Replaces all earlier errors at once. ToDictionary throws on a duplicate property
