@@ -226,15 +226,15 @@ namespace TeltaVia.ViewModels.DrivingScore
  
         /// <summary>
         /// Setting this starts a reload without waiting for it, fire-and-forget, and the
-        /// cancellation token cannot stop it. The command receives null as its parameter, not the
-        /// new Selection value.
+        /// cancellation token cannot stop it. The command receives the new Selection value as its
+        /// parameter.
         /// </summary>
         public PeriodType Selection { 
             get => _selection;
             set {
                 _selection = value;
                 OnPropertyChanged(nameof(Selection));
-                UpdateCommand.ExecuteAsync(null,CancellationToken.None);
+                UpdateCommand.ExecuteAsync(value,CancellationToken.None);
             }
         }
     }
