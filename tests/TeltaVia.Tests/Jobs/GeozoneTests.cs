@@ -153,6 +153,22 @@ namespace TeltaVia.Tests.Jobs
             Assert.Single(Geozones());
         }
 
+        // With no known position of the car a new zone has nowhere to go: an error toast and no map.
+        [Fact]
+        public void NewZoneWithoutACarPositionShowsTheErrorAndNoMap()
+        {
+            var list = OpenGeozones();
+            _app.Server.State().Data["positions"].AsObject().Remove("d1");
+            _app.Tap(list.CreateGeozoneCommand, null);
+            var page = Assert.IsType<GeozonePage>(_app.Page);
+
+            _app.WaitUntil(() => Toasts.Length > 0, "the error toast");
+            _app.WaitIdle();
+            Assert.Null(page.Map);
+            Assert.Null(page.GeozonePageViewModel.Points);
+            Assert.Same(page, _app.Page);
+        }
+
         /// <summary>Signs in (the seed account unless another is given), closes the first-run popups and taps the menu's "Геозоны".</summary>
         private GeozoneListPageViewModel OpenGeozones(string login = AppFixture.SeedLogin, string password = AppFixture.SeedPassword)
         {

@@ -184,7 +184,7 @@ namespace TeltaVia.ViewModels.Maps
                 ct,
                 new NamedParameter("geozone", _geozone));
 
-        public Coordinate[] Points => _geozone.Points;
+        public Coordinate[] Points => _geozone?.Points;
 
         /// <summary>
         /// Moves the rectangle so its centre is at newCenter while keeping its size. Example:
