@@ -106,7 +106,7 @@ namespace TeltaVia.Tests.Jobs
             _app.Tap(trips.SelectTrackCommand, trips.Tracks[0]);
             var track = _app.ViewModel<TrackPageViewModel>();
             _app.WaitUntil(() => track.Map?.Polylines.Count > 0, "the trip drawn");
-            Assert.Equal(new[] { Color.Green, Color.Orange, Color.Green }, track.Map.Polylines.Select(p => p.StrokeColor));
+            Assert.Equal(new[] { Color.Green, Color.Orange }, track.Map.Polylines.Select(p => p.StrokeColor));
             Assert.Equal(37.65, track.Map.Polylines[1].Positions[0].Longitude);
 
             _app.Do(() => _app.Activity.OnBackPressed());

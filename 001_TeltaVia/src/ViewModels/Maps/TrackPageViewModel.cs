@@ -126,7 +126,8 @@ namespace TeltaVia.ViewModels.Maps
                     {
                         // Close current polyline
                         polyline.Positions.Add(new Position(trackItem.Latitude, trackItem.Longitude));
-                        Map.Polylines.Add(polyline);
+                        if (polyline.Positions.Count > 1)
+                            Map.Polylines.Add(polyline);
                         
                         // Start the next polyline
                         polyline = new Polyline
@@ -142,7 +143,8 @@ namespace TeltaVia.ViewModels.Maps
                 }
 
                 // Add last polyline
-                Map.Polylines.Add(polyline);
+                if (polyline.Positions.Count > 1)
+                    Map.Polylines.Add(polyline);
             }
             catch (Exception exception)
             {
