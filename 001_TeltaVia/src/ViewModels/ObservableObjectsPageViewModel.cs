@@ -219,7 +219,18 @@ namespace TeltaVia.ViewModels
                 obj.IsSelected = obj.DeviceId == device.DeviceId;
 
             // This sync type clears all data tied to the previous active device.
-            await _activeDevice.SynchronizeActiveDeviceAsync(ActiveDeviceSynchronizeType.UpdateAndClearAllActiveDeviceDependentData, ct, device.DeviceId);
+            try
+            {
+                await _activeDevice.SynchronizeActiveDeviceAsync(ActiveDeviceSynchronizeType.UpdateAndClearAllActiveDeviceDependentData, ct, device.DeviceId);
+            }
+            catch (Exception e)
+            {
+                _log.Error($"SelectDevice: Failed, {e.Message}.", e);
+                _toastPresenter.ShowToast(e.Message);
+                foreach(var obj in ObjectOrDevices)
+                    obj.IsSelected = obj.DeviceId == _activeDevice.DeviceId;
+                return;
+            }
             await RefreshObjectOrDevicesCollection(ct);
             
         }
