@@ -82,15 +82,20 @@ namespace TeltaVia.ViewModels.Settings
         {
             IsRefreshViewLoading = true;
 
-            if (_isInitialized)
+            try
             {
-                _cachingCommandProvider.ClearCache();
+                if (_isInitialized)
+                {
+                    _cachingCommandProvider.ClearCache();
+                }
+                // The lines after this continue on the captured context, so bound properties change on the UI thread.
+                var commands = (await _cachingCommandProvider.GetCommandsAsync(ct)).Where(command => command.Visible);
+                Commands = new ObservableCollection<CommandViewModel>(commands.Select(command => command.ToViewModel(QuickAccessChanged)));
             }
-            // ConfigureAwait(false) means the lines after this can run off the UI thread.
-            var commands = (await _cachingCommandProvider.GetCommandsAsync(ct).ConfigureAwait(false)).Where(command => command.Visible);
-            Commands = new ObservableCollection<CommandViewModel>(commands.Select(command => command.ToViewModel(QuickAccessChanged)));
-
-            IsRefreshViewLoading = false;
+            finally
+            {
+                IsRefreshViewLoading = false;
+            }
         }
 
         /// <summary>
