@@ -184,7 +184,11 @@ namespace TeltaVia.ViewModels.Settings
             {
                 // This check comes before the assignment, so exactly ParameterStatesLimitation
                 // readings are turned on when enough exist.
-                if (checkedStates == ParameterStatesLimitation) return;
+                if (checkedStates == ParameterStatesLimitation)
+                {
+                    parameterState.IsDisabled = true;
+                    continue;
+                }
                 parameterState.IsVisibleInWidget = true;
                 checkedStates++;
             }
