@@ -140,9 +140,9 @@ namespace TeltaVia.ViewModels.State
                                     else
                                     {
                                         // FirstOrDefault returns null when no command's condition
-                                        // matches the main state, and that null is added to the
-                                        // list as well.
-                                        commandSource.Add(group.FirstOrDefault(c =>
+                                        // matches the main state, and then nothing is added to
+                                        // the list.
+                                        var matchedCommand = group.FirstOrDefault(c =>
                                         {
                                             // A condition name that is missing from the main state
                                             // counts as not matching and is not an error.
@@ -152,7 +152,11 @@ namespace TeltaVia.ViewModels.State
                                             }
 
                                             return false;
-                                        }));
+                                        });
+                                        if (matchedCommand != null)
+                                        {
+                                            commandSource.Add(matchedCommand);
+                                        }
                                         break;
                                     }
                                 }
