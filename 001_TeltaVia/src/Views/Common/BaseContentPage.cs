@@ -69,7 +69,7 @@ namespace TeltaVia.Views.Common
 
             // The view model's title replaces PageTitle once resuming finishes, but only when it
             // is not blank.
-            SetTitle(ViewModel.InternalTitle);
+            Device.BeginInvokeOnMainThread(() => SetTitle(ViewModel?.InternalTitle));
         }
 
         private void SetTitle(string title)
