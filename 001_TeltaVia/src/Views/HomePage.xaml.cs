@@ -93,6 +93,8 @@ namespace TeltaVia.Views
             }
             catch (Exception exc)
             {
+                _onAppearingExecuting = false;
+                System.Diagnostics.Debug.WriteLine(exc);
                 
             }
         }
