@@ -46,8 +46,10 @@ namespace TeltaVia.Views
             // Index 0 is CloseButton from the XAML, so only the three added rows are positioned.
             for (int i = 1; i < TypesLayout.Children.Count; i++)
             {
-                var x = CloseButton.X - TypesLayout.Children[i].Width + ItemButtonRightMargin;
-                y -= TypesLayout.Children[i].Height + 16;
+                TypesLayout.Children[i].IsVisible = true;
+                var size = TypesLayout.Children[i].Measure(double.PositiveInfinity, double.PositiveInfinity).Request;
+                var x = CloseButton.X - size.Width + ItemButtonRightMargin;
+                y -= size.Height + 16;
                 TypesLayout.Children[i].TranslationX = x;
                 // Each row starts at the close button's height and slides up to its slot, so the
                 // rows fan out from the button.
