@@ -126,7 +126,7 @@ namespace TeltaVia.Views
 					new NavigationParameters(parentValues))
 				.ContinueWith(response =>
 				{
-					ViewModel.IsBusy = false;
+					MainThread.BeginInvokeOnMainThread(() => ViewModel.IsBusy = false);
 
 					Analytics.TrackEvent("Device stats");
 				});
