@@ -124,7 +124,7 @@ namespace TeltaVia.Views
             {
                 View = new StackLayout
                 {
-                    Orientation = StackOrientation.Horizontal,
+                    Orientation = StackOrientation.Vertical,
                     Spacing = 0,
                     Children =
                     {
