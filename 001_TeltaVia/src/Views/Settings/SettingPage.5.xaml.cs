@@ -153,10 +153,12 @@ namespace TeltaVia.Views.Settings {
                     return result;
                 }
                 // XAML resources may hold a different type than asked for, for example a double
-                // for a GridLength, so an op_Implicit on the value's type returning exactly T is
-                // tried before the plain cast.
+                // for a GridLength, so an op_Implicit on the value's type or on T returning exactly T
+                // and accepting the value is tried before the plain cast.
                 var implicitOperator = value?.GetType().GetRuntimeMethods()
-                    .FirstOrDefault(method => method.IsStatic && method.Name == "op_Implicit" && method.ReturnType == typeof(T));
+                    .Concat(typeof(T).GetRuntimeMethods())
+                    .FirstOrDefault(method => method.IsStatic && method.Name == "op_Implicit" && method.ReturnType == typeof(T)
+                        && method.GetParameters()[0].ParameterType.GetTypeInfo().IsAssignableFrom(value.GetType().GetTypeInfo()));
                 if (implicitOperator != null) {
                     return (T)implicitOperator.Invoke(null, new[] { value });
                 }
