@@ -460,6 +460,9 @@ namespace TeltaVia.Views.Stats
             var skScale = SkCanvasView.CanvasSize.Width / (float) SkCanvasView.Width;
             var canvasX = skScale * (float) args.Location.X;
 
+            // Nothing has been painted yet, so there are no point coordinates to compare with.
+            if (_visibleData == null || _firstDataItem == null) return;
+
             // Touches left of the first point or right of the last point pin the pointer to that
             // end point.
             if (canvasX < _firstDataItem.CoordinateX)
