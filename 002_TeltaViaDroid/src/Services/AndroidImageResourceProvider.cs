@@ -25,6 +25,7 @@ namespace TeltaVia.Droid.Services
             var bitmap = BitmapFactory.DecodeResource(_resources,resourceId);
             var stream = new MemoryStream();
             bitmap.Compress(Bitmap.CompressFormat.Png, 0, stream);
+            stream.Position = 0;
 
             return stream;
         }
