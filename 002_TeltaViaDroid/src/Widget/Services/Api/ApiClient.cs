@@ -22,6 +22,8 @@ namespace TeltaVia.Droid.Widget.Services.Api
 
         private IAsyncPolicy _requestPolicy;
 
+        private readonly AsyncLocal<bool> _isReauthenticating = new AsyncLocal<bool>();
+
         public ApiClient(AppDataService appDataService)
         {
             _appDataService = appDataService;
@@ -109,7 +111,7 @@ namespace TeltaVia.Droid.Widget.Services.Api
                     return deserializer.Deserialize<TResponse>(json);
                 }
 
-                if (responseMessage.StatusCode == HttpStatusCode.Unauthorized)
+                if (responseMessage.StatusCode == HttpStatusCode.Unauthorized && !_isReauthenticating.Value)
                 {
                     var username = _appDataService.Username;
                     var password = await _appDataService.GetPasswordAsync().ConfigureAwait(false);
@@ -125,6 +127,7 @@ namespace TeltaVia.Droid.Widget.Services.Api
                         });
                     }
 
+                    _isReauthenticating.Value = true;
                     var authenticateResponse = await _authenticateUserMethod
                         .ExecuteAsync(new AuthenticateUserMethod.Request()
                         {
