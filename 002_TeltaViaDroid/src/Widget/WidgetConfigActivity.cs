@@ -32,8 +32,8 @@ namespace TeltaVia.Droid.Widget
             var name = new ComponentName(this, Class.FromType(typeof(Widget)).Name);
             var ids = AppWidgetManager.GetAppWidgetIds(name);
 
-            // When more than one instance already exists, shows a limit dialog and deletes every
-            // widget id, including the one being configured.
+            // When more than one instance already exists, shows a limit dialog and deletes the
+            // widget id being configured.
             if (ids.Length > 1)
             {
                 var dialog = new AlertDialog.Builder(this);
@@ -47,7 +47,8 @@ namespace TeltaVia.Droid.Widget
                 var host = new AppWidgetHost(this, 1);
                 foreach (var id in ids)
                 {
-                    host.DeleteAppWidgetId(id);
+                    if (id == Intent.Extras?.GetInt("appWidgetId", 0))
+                        host.DeleteAppWidgetId(id);
                 }
             }
             else

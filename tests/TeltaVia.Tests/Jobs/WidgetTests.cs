@@ -98,7 +98,7 @@ namespace TeltaVia.Tests.Jobs
         }
 
         [Fact]
-        public void ASecondWidgetShowsTheLimitDialogAndBothAreRemoved()
+        public void ASecondWidgetShowsTheLimitDialogAndOnlyItIsRemoved()
         {
             _app.SignIn();
             var first = ActivityLauncher.AddWidget<Widget>();
@@ -110,9 +110,8 @@ namespace TeltaVia.Tests.Jobs
                 var dialog = ActivityLauncher.Dialogs.Last();
                 Assert.Equal("Можно добавить только один виджет", dialog.Title);
                 Assert.Null(dialog.GetButton((int)DialogButtonType.Positive));
-                Assert.Empty(AppWidgetManager.GetInstance(ActivityLauncher.App).GetAppWidgetIds(
+                Assert.Equal(new[] { first }, AppWidgetManager.GetInstance(ActivityLauncher.App).GetAppWidgetIds(
                     new ComponentName(ActivityLauncher.App, Java.Lang.Class.FromType(typeof(Widget)).Name)));
-                Assert.DoesNotContain(ActivityLauncher.Services, s => s is WidgetService);
 
                 _app.Do(() => dialog.GetButton((int)DialogButtonType.Negative).PerformClick());
                 Assert.Equal(Result.Canceled, config.ResultCode);
