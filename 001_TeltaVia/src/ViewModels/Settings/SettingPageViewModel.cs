@@ -1072,8 +1072,7 @@ namespace TeltaVia.ViewModels.Settings
                 {
                     IsTimersVisible = true;
 
-                    // ConfigureAwait(false) means the setters below may run off the UI thread.
-                    var settingsTimers = await _settingsService.GetSettingsTimersAsync(timersSyncType, ct).ConfigureAwait(false);
+                    var settingsTimers = await _settingsService.GetSettingsTimersAsync(timersSyncType, ct);
                     _originalSettingsTimers = settingsTimers;
                     _originalSettingsTimers = _originalSettingsTimers?
                         .Where(settingsTimer => settingsTimer.Type.Equals(_currentSettingTimerGroup.Type))

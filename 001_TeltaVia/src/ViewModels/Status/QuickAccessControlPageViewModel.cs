@@ -92,8 +92,8 @@ namespace TeltaVia.ViewModels.State
         {
             try
             {
-                var commands = (await _commandProvider.GetCommandsAsync(ct).ConfigureAwait(false)).ToList();
-                var groupCommands = (await _commandProvider.GetGroupCommandsAsync(ct).ConfigureAwait(false)).ToList();
+                var commands = (await _commandProvider.GetCommandsAsync(ct)).ToList();
+                var groupCommands = (await _commandProvider.GetGroupCommandsAsync(ct)).ToList();
 
                 var deviceState = DeviceState;
                 
@@ -101,7 +101,7 @@ namespace TeltaVia.ViewModels.State
                 {
                     // The fetched state is used only for this pass and is not stored in
                     // DeviceState, so a refresh without a passed state asks the provider again.
-                    deviceState = await _deviceStateProvider.GetDeviceStateAsync(_activeDevice.DeviceId, ct, true).ConfigureAwait(false);
+                    deviceState = await _deviceStateProvider.GetDeviceStateAsync(_activeDevice.DeviceId, ct, true);
                 }
 
                 var commandSource = new List<CommandViewModel>();
