@@ -17,7 +17,7 @@ namespace TeltaVia.Views
             InitializeComponent();
         }
 
-        // The layout is built in code by __InitComponentRuntime (AltAuthPage.2.xaml.cs), which
+        // The layout is built in code by __InitComponentRuntime (AltAuthPage.Layout.xaml.cs), which
         // fills these named elements.
         private Frame Pin0, Pin1, Pin2, Pin3;
         private Grid Pins;
