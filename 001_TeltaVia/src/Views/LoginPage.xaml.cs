@@ -20,7 +20,7 @@ namespace TeltaVia.Views
 			InitializeComponent();
 		}
 
-		// The layout is built in code by CreateContent (LoginPage.2.xaml.cs), which fills
+		// The layout is built in code by CreateContent (LoginPage.Layout.xaml.cs), which fills
 		// UsernameEntry.
 		private BorderlessEntry UsernameEntry;
 
