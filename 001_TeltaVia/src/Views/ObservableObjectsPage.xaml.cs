@@ -25,7 +25,7 @@ namespace TeltaVia.Views
             _openSemaphore = new SemaphoreSlim(1);
         }
 
-        // InitializeComponent (ObservableObjectsPage.2.xaml.cs) builds the page in code and fills
+        // InitializeComponent (ObservableObjectsPage.Layout.xaml.cs) builds the page in code and fills
         // these; the three row templates come from the other pieces.
         private ObservableObjectsPage This;
         private Image OpenButton;
