@@ -25,7 +25,7 @@ namespace TeltaVia.Views.Settings
             InitializeComponent();
         }
 
-        // Cell templates for the resources below; their bodies are in the SettingPage.N pieces.
+        // Cell templates for the resources below; their bodies are in the other SettingPage.*.xaml.cs files.
         private object LoadSettingsNodeTemplate() => CreateSettingsNodeTemplate().CreateContent();
 
         private object LoadCheckBoxCellTemplate() => CreateBoolParameterCell();
