@@ -105,15 +105,15 @@ namespace TeltaVia.Services.User
         public async Task<string> GetPasswordAsync()
         {
             // Reads the explicit "Password" key; the widget copy stored on set is not read here.
-            var xx = _permanentLocalSettings.GetProperty<string>(this, null, "Password");
+            var storedPassword = _permanentLocalSettings.GetProperty<string>(this, null, "Password");
             // A missing value yields null instead of trying to decode it.
-            if (xx is null)
+            if (storedPassword is null)
             {
                 return null;
             }
 
             // Stored text must be valid Base64, otherwise this throws a FormatException.
-            var bytes = FromBase64String(xx);
+            var bytes = FromBase64String(storedPassword);
             // Continuation may resume off the caller's context.
             var unsecure = await _cryptor.DecryptAsync(StrongCipherKey, bytes).ConfigureAwait(continueOnCapturedContext: false);
             return Encoding.UTF8.GetString(unsecure);
@@ -162,13 +162,13 @@ namespace TeltaVia.Services.User
         public async Task<string> GetPinAsync()
         {
             // Handled like the password, but without a widget copy.
-            var xx = _permanentLocalSettings.GetProperty<string>(this, null, "Pin");
-            if (xx is null)
+            var storedPin = _permanentLocalSettings.GetProperty<string>(this, null, "Pin");
+            if (storedPin is null)
             {
                 return null;
             }
 
-            var bytes = FromBase64String(xx);
+            var bytes = FromBase64String(storedPin);
             var unsecure = await _cryptor.DecryptAsync(StrongCipherKey, bytes);
             return Encoding.UTF8.GetString(unsecure);
         }
