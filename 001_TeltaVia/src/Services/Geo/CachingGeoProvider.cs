@@ -157,9 +157,9 @@ namespace TeltaVia.Services.Geo
             // Drops the time of day, so the request covers 00:00:00 to 23:59:59 of that calendar
             // day, both ends inclusive. Day 5 March gives From 5 March 00:00:00 and To 5 March
             // 23:59:59.
-            var date2 = new DateTime(date.Year, date.Month, date.Day);
-            var fromTimestamp = date2.ToUnixTimestamp();
-            var toTimestamp = date2.AddDays(1).AddSeconds(-1).ToUnixTimestamp();
+            var startOfDay = new DateTime(date.Year, date.Month, date.Day);
+            var fromTimestamp = startOfDay.ToUnixTimestamp();
+            var toTimestamp = startOfDay.AddDays(1).AddSeconds(-1).ToUnixTimestamp();
 
 
             Track[] tracksMapped = null;

@@ -30,8 +30,7 @@ namespace TeltaVia.Services.Events.EventProvider
         /// </summary>
         private string GetKey(DateTime date)
         {
-            var date2 = date.Date;
-            return $"{nameof(Event)}s_" + date2.ToString(DayFormat);
+            return $"{nameof(Event)}s_" + date.Date.ToString(DayFormat);
         }
 
         /// <summary>
