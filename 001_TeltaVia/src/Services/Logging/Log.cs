@@ -64,12 +64,12 @@ namespace TeltaVia.Services.Logging
             int lineNumber)
         {
             // A null caller leaves the type name empty.
-            var message1 =
+            var entry =
                 string.Format("{0:T}\t{1}\t{2}::{3}:{4}\t{5}", DateTime.UtcNow, logLevel, caller?.GetType().Name,
                     callerMemberName, lineNumber, message);
 
             // Entries pile up in memory until ClearSessionLogs is called.
-            _logStorage.Append(message1);
+            _logStorage.Append(entry);
             _logStorage.AppendLine();
         }
 

@@ -78,7 +78,7 @@ namespace TeltaVia.ViewModels.Commands
                 OnDeviceSelected);
         }
 
-        private void OnDeviceSelected(IActiveDevice arg1, DeviceSelectedMessage message)
+        private void OnDeviceSelected(IActiveDevice activeDevice, DeviceSelectedMessage message)
         {
           ShouldRefresh = true;
         }

@@ -1265,8 +1265,8 @@ namespace TeltaVia.ViewModels.Settings
             {
                 _blockSaveSettingsCommand = true;
                 var vm = await _viewModelPresenter.OpenViewModelAsync(typeof(SettingsTimerViewModel), ct, settingsTimer);
-                if (vm is SettingsTimerViewModel viewModel1)
-                    return await viewModel1.ResultSource.GetResultAsync();
+                if (vm is SettingsTimerViewModel timerViewModel)
+                    return await timerViewModel.ResultSource.GetResultAsync();
             }
             finally
             {
