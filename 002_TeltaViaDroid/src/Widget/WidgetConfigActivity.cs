@@ -54,27 +54,27 @@ namespace TeltaVia.Droid.Widget
             else
             {
                 var layoutInflater = LayoutInflater.From(this);
-                var dialog2 = new AlertDialog.Builder(this);
-                dialog2.SetTitle(Resource.String.widget_config_settings_title);
-                dialog2.SetPositiveButton(Resource.String.apply, HandlerOk);
-                dialog2.SetNegativeButton(Resource.String.cancel, HandlerCancel);
+                var configDialog = new AlertDialog.Builder(this);
+                configDialog.SetTitle(Resource.String.widget_config_settings_title);
+                configDialog.SetPositiveButton(Resource.String.apply, HandlerOk);
+                configDialog.SetNegativeButton(Resource.String.cancel, HandlerCancel);
 
                 ConfigLayout = layoutInflater.Inflate(Resource.Layout.widgetconfiglayout, null);
                 // Preselects the saved theme; with no saved theme the layout's default radio state
                 // stays.
                 if (!string.IsNullOrWhiteSpace(AppDataService.WidgetTheme))
                 {
-                    var raidoWidgetLight = ConfigLayout.FindViewById<RadioButton>(Resource.Id.widgetLight);
+                    var radioWidgetLight = ConfigLayout.FindViewById<RadioButton>(Resource.Id.widgetLight);
                     var radioWidgetDark = ConfigLayout.FindViewById<RadioButton>(Resource.Id.widgetDark);
                     var theme = AppDataService.WidgetTheme;
                     if (theme.Equals(Widget.WidgetThemeLight))
                     {
-                        raidoWidgetLight.Checked = true;
+                        radioWidgetLight.Checked = true;
                         radioWidgetDark.Checked = false;
                     }
                     else if (theme.Equals(Widget.WidgetThemeDark))
                     {
-                        raidoWidgetLight.Checked = false;
+                        radioWidgetLight.Checked = false;
                         radioWidgetDark.Checked = true;
                     }
                 }
@@ -82,10 +82,10 @@ namespace TeltaVia.Droid.Widget
                 // The seek bar value is the stored opacity, later read by the widget as
                 // ExtraOpacity.
                 seekBar.Progress = AppDataService.WidgetBackgroundOpacity;
-                dialog2.SetView(ConfigLayout);
-                dialog2.SetCancelable(false);
-                dialog2.Create();
-                dialog2.Show();
+                configDialog.SetView(ConfigLayout);
+                configDialog.SetCancelable(false);
+                configDialog.Create();
+                configDialog.Show();
             }
 
             var extras = Intent.Extras;
@@ -113,10 +113,10 @@ namespace TeltaVia.Droid.Widget
 
         private void SaveWidgetSetting()
         {
-            var raidoWidgetLight = ConfigLayout.FindViewById<RadioButton>(Resource.Id.widgetLight);
+            var radioWidgetLight = ConfigLayout.FindViewById<RadioButton>(Resource.Id.widgetLight);
             var radioWidgetDark = ConfigLayout.FindViewById<RadioButton>(Resource.Id.widgetDark);
             // If neither radio is checked, the stored theme is left as it was.
-            if (raidoWidgetLight.Checked)
+            if (radioWidgetLight.Checked)
             {
                 AppDataService.WidgetTheme = Widget.WidgetThemeLight;
             }
