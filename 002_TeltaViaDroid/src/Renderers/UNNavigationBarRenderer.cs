@@ -72,7 +72,7 @@ namespace TeltaVia.Droid.Renderers
 
 				if (Context is Android.App.Activity activity)
 				{
-					var window = ((Android.App.Activity)Context).Window;
+					var window = activity.Window;
 					// A translucent status bar lets the toolbar draw beneath it.
 					window.AddFlags(WindowManagerFlags.TranslucentStatus);
 					window.ClearFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
@@ -164,23 +164,23 @@ namespace TeltaVia.Droid.Renderers
 			// Keeps the toolbar above page content, which is laid out under it.
 			view.BringToFront();
 			VisualElementRendererOnLayout(changed, l, t, r, b);
-			int num = ActionBarHeight();
+			int actionBarHeight = ActionBarHeight();
 			// A height change after the first layout rebuilds the toolbar, so the reference is
 			// read again.
-			if (num != _lastActionBarHeight && _lastActionBarHeight > 0)
+			if (actionBarHeight != _lastActionBarHeight && _lastActionBarHeight > 0)
 			{
 				typeof(NavigationPageRenderer).GetMethod("ResetToolbar")?.Invoke(this, new object[] { });
 				view = _toolbar;
 			}
-			_lastActionBarHeight = num;
-			view.Measure(MakeMeasureSpec(r - l, MeasureSpecMode.Exactly), MakeMeasureSpec(num, MeasureSpecMode.Exactly));
-			int num2 = ToolbarVisible ? num : 0;
+			_lastActionBarHeight = actionBarHeight;
+			view.Measure(MakeMeasureSpec(r - l, MeasureSpecMode.Exactly), MakeMeasureSpec(actionBarHeight, MeasureSpecMode.Exactly));
+			int toolbarHeight = ToolbarVisible ? actionBarHeight : 0;
 			// E.g. 1920 px tall, 0 padding, 210 px bar gives a 1710 px content area, converted to
 			// device units below.
-			int num3 = b - t - ContainerPadding - num2;
-			PageController.ContainerArea = new Rectangle(0.0, 0.0, Context.FromPixels(r - l), Context.FromPixels(num3));
-			((Page)Element).ForceLayout();
-			bool flag = false;
+			int containerHeight = b - t - ContainerPadding - toolbarHeight;
+			PageController.ContainerArea = new Rectangle(0.0, 0.0, Context.FromPixels(r - l), Context.FromPixels(containerHeight));
+			Element.ForceLayout();
+			bool laidOutChild = false;
 			for (int i = 0; i < this.ChildCount; i++)
 			{
 				Android.Views.View childAt = this.GetChildAt(i);
@@ -193,26 +193,26 @@ namespace TeltaVia.Droid.Renderers
 				}
 				if (NavigationPage.GetHasNavigationBar(page))
 				{
-					view.Layout(0, 0, r - l, num);
-					childAt.Layout(0, num + ContainerPadding, r, b);
+					view.Layout(0, 0, r - l, actionBarHeight);
+					childAt.Layout(0, actionBarHeight + ContainerPadding, r, b);
 				}
 				else
 				{
 					// Pages without a navigation bar push the toolbar 1000 px above the screen
 					// instead of hiding it.
-					view.Layout(0, -1000, r, num - 1000);
+					view.Layout(0, -1000, r, actionBarHeight - 1000);
 					childAt.Layout(0, ContainerPadding, r, b);
 				}
-				flag = true;
+				laidOutChild = true;
 			}
-			if (!flag)
+			if (!laidOutChild)
 			{
 				if (ToolbarVisible)
 				{
-					view.Layout(0, 0, r - l, num);
+					view.Layout(0, 0, r - l, actionBarHeight);
 					return;
 				}
-				view.Layout(0, -1000, r, num - 1000);
+				view.Layout(0, -1000, r, actionBarHeight - 1000);
 			}
 		}
 	}
