@@ -7,7 +7,7 @@ using Xamarin.Forms.Internals;
 
 namespace TeltaVia.Views.Settings {
     public partial class SettingPage : global::TeltaVia.Views.Common.BaseContentPage<global::TeltaVia.ViewModels.Settings.SettingPageViewModel> {
-        private sealed partial class bj {
+        private sealed partial class RangeCellBuilder {
             /// <summary>
             /// Builds one slider row: name label, slider with value and unit in a grid, then a
             /// description label. Every binding without an explicit source resolves against the

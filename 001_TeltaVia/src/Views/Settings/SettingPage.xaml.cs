@@ -30,7 +30,7 @@ namespace TeltaVia.Views.Settings
 
         private object LoadCheckBoxCellTemplate() => CreateBoolParameterCell();
 
-        private object LoadRangeCellTemplate() => new bj { parentValues = new object[] { this } }.LoadDataTemplate();
+        private object LoadRangeCellTemplate() => new RangeCellBuilder { parentValues = new object[] { this } }.LoadDataTemplate();
 
         private object LoadListCellTemplate() => CreateListCellTemplate().CreateContent();
 
@@ -46,7 +46,7 @@ namespace TeltaVia.Views.Settings
 
         private object LoadSettingsTimerTemplate() => CreateTimerCellTemplate().CreateContent();
 
-        private sealed partial class bj
+        private sealed partial class RangeCellBuilder
         {
             /// <summary>
             /// Elements whose resources the range cell searches before the application's.
