@@ -84,7 +84,7 @@ namespace TeltaVia.Services.Bluetooth.Handlers
 
         public void Handle(byte[] data, DeviceState state)
         {
-            BitArray bitData, sensorsData, principalStateData, arm1Data, ignData, doorsData;
+            BitArray bitData, sensorsData, principalStateData, webastoData, ignData, flags3Data;
 
             // For example, perimeter byte 0x22 sets Door (bit 1) and Ign (bit 5) and clears the
             // rest.
@@ -117,10 +117,10 @@ namespace TeltaVia.Services.Bluetooth.Handlers
             state.AlarmStates.Ign = state.MainStates.Alarm && principalStateData.Get(IGN_INDEX);
             state.AlarmStates.Trunk = state.MainStates.Alarm && principalStateData.Get(TRUNK_INDEX);
 
-            arm1Data = new BitArray(new byte[] { data[DIAG_DATA_WEBASTO_STATE_INDEX] });
+            webastoData = new BitArray(new byte[] { data[DIAG_DATA_WEBASTO_STATE_INDEX] });
             // On only when bit 0 is set and bit 1 is clear. For example, 0x01 turns it on, and
             // 0x03 turns it off.
-            state.MainStates.Webasto = arm1Data.Get(0) && !arm1Data.Get(1);
+            state.MainStates.Webasto = webastoData.Get(0) && !webastoData.Get(1);
 
             ignData = new BitArray(new byte[] { data[DIAG_DATA_ENGINE_STATE_INDEX] });
             // Same rule as the webasto byte: bit 0 set and bit 1 clear. For example, 0x01 turns
@@ -131,8 +131,8 @@ namespace TeltaVia.Services.Bluetooth.Handlers
             state.MainStates.Hijack = bitData.Get(FLAG_ANTI_HIJACK);
             state.MainStates.Neutral = bitData.Get(FLAG_NEUTRAL);
 
-            doorsData = new BitArray(new byte[] { data[DIAG_DATA_FLAGS_INDEX3] });
-            state.MainStates.HandsFree = doorsData.Get(FLAG_HANDS_FREE);
+            flags3Data = new BitArray(new byte[] { data[DIAG_DATA_FLAGS_INDEX3] });
+            state.MainStates.HandsFree = flags3Data.Get(FLAG_HANDS_FREE);
         }
 
         public bool IsApropriate(byte[] data)
