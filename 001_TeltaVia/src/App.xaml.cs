@@ -201,7 +201,7 @@ namespace TeltaVia
             await IoC.Container.Resolve<IRouter>().RouteToAltAuthAsync("Authentication");
         }
 
-        public async void OnNotificationOpened(object s, FirebasePushNotificationResponseEventArgs p)
+        public async void OnNotificationOpened(object sender, FirebasePushNotificationResponseEventArgs e)
         {
             // An app whose activity was recreated stays subscribed; only the current one acts.
             if (IsActive == true || Current != this)
@@ -209,7 +209,7 @@ namespace TeltaVia
                 return;
             }
 
-            var deviceId = p.Data.FirstOrDefault(pair => pair.Key == "deviceId").Value?.ToString();
+            var deviceId = e.Data.FirstOrDefault(pair => pair.Key == "deviceId").Value?.ToString();
             if (string.IsNullOrWhiteSpace(deviceId))
             {
                 return;
@@ -218,7 +218,7 @@ namespace TeltaVia
             var activeDevice = IoC.Container.Resolve<IActiveDevice>();
             await activeDevice.SynchronizeActiveDeviceAsync(ActiveDeviceSynchronizeType.UpdateAndClearAllActiveDeviceDependentData, CancellationToken.None, deviceId);
 
-            var type = p.Data.FirstOrDefault(pair => pair.Key == "type").Value?.ToString();
+            var type = e.Data.FirstOrDefault(pair => pair.Key == "type").Value?.ToString();
             if (string.IsNullOrWhiteSpace(type))
             {
                 return;

@@ -133,7 +133,7 @@ namespace TeltaVia.ViewModels
             // A fresh source per attempt; the connection-state handler cancels whichever one is
             // current.
             _cts = new CancellationTokenSource();
-            var _token = _cts.Token;
+            var token = _cts.Token;
 
             try
             {
@@ -143,7 +143,7 @@ namespace TeltaVia.ViewModels
                 // through to the failure message below.
                 await Task.WhenAll(
                     _starlineBleProvider.ConnectAsync(_activeDevice?.Device?.SerialNumber),
-                    Task.Delay(_connectionTimeoutInMilliseconds, _token)
+                    Task.Delay(_connectionTimeoutInMilliseconds, token)
                 );
             }
             catch (ApplicationException applicationException)

@@ -343,11 +343,11 @@ namespace TeltaVia.Services.Settings
 
                     return (settingsTemplateCache, settingsItemsCache, true, null);
                 case SettingsSyncType.CacheOnly:
-                    var settingsTemplate_ = GetSettingsTemplateFromCache();
+                    var cachedSettingsTemplate = GetSettingsTemplateFromCache();
 
-                    var settingsItems_ = GetSettingsItemsFromCache();
+                    var cachedSettingsItems = GetSettingsItemsFromCache();
 
-                    return (settingsTemplate_, settingsItems_, true, null);
+                    return (cachedSettingsTemplate, cachedSettingsItems, true, null);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(settingsSyncType), settingsSyncType, null);
             }

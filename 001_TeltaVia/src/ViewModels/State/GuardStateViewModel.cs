@@ -48,27 +48,27 @@ namespace TeltaVia.ViewModels.State
             }
             else
             {
-                var ga1 = guardStates.ElementAtOrDefault(0);
-                if (ga1 != null)
+                var state1 = guardStates.ElementAtOrDefault(0);
+                if (state1 != null)
                 {
                     // With several states each shows Icon2 when it has one and Icon1 otherwise;
                     // only the first four get icons, yet the text lists every name.
-                    Icon1 = ga1.HasIcon2 ? ga1.Icon2.Icon : ga1.Icon1.Icon;
+                    Icon1 = state1.HasIcon2 ? state1.Icon2.Icon : state1.Icon1.Icon;
                 }
-                var ga2 = guardStates.ElementAtOrDefault(1);
-                if (ga2 != null)
+                var state2 = guardStates.ElementAtOrDefault(1);
+                if (state2 != null)
                 {
-                    Icon2 = ga2.HasIcon2 ? ga2.Icon2.Icon : ga2.Icon1.Icon;
+                    Icon2 = state2.HasIcon2 ? state2.Icon2.Icon : state2.Icon1.Icon;
                 }
-                var ga3 = guardStates.ElementAtOrDefault(2);
-                if (ga3 != null)
+                var state3 = guardStates.ElementAtOrDefault(2);
+                if (state3 != null)
                 {
-                    Icon3 = ga3.HasIcon2 ? ga3.Icon2.Icon : ga3.Icon1.Icon;
+                    Icon3 = state3.HasIcon2 ? state3.Icon2.Icon : state3.Icon1.Icon;
                 }
-                var ga4 = guardStates.ElementAtOrDefault(3);
-                if (ga4 != null)
+                var state4 = guardStates.ElementAtOrDefault(3);
+                if (state4 != null)
                 {
-                    Icon4 = ga4.HasIcon2 ? ga4.Icon2.Icon : ga4.Icon1.Icon;
+                    Icon4 = state4.HasIcon2 ? state4.Icon2.Icon : state4.Icon1.Icon;
                 }
                 Text = string.Join(", ", guardStates.Select(g => g.Name));
             }
