@@ -93,26 +93,25 @@ namespace TeltaVia.Views.Stats
         private void DrawOnPaintSurface(SKPaintSurfaceEventArgs args, IReadOnlyList<StatsSummaryEntry> dataList, SKColor colorDiagram, SKCanvasView chartView)
         {
             var info = args.Info;
-            var c = args.Surface;
-            var canvas = c.Canvas;
+            var canvas = args.Surface.Canvas;
             void DrawColumnDateText()
             {
-                float dl;
+                float startPoint;
                 if (_dataListCount > 1)
                 {
                     // With more than one entry, the first column centre sits half a slot in from
                     // the left padding. For example, at scale 1 with Width 300 and 3 entries: 289
                     // / 8 + 5.5 ≈ 41.6.
-                    dl = (info.Width - (ChartPaddingLeft + ChartPaddingRight)) / ((_dataListCount + 1) * 2) +
+                    startPoint = (info.Width - (ChartPaddingLeft + ChartPaddingRight)) / ((_dataListCount + 1) * 2) +
                          ChartPaddingLeft;
 
                     // Centres are spread evenly between the first and the mirrored last position.
                     // In the same example: (300 - 83.25) / 2 ≈ 108.4.
-                    _delXForDistance = (info.Width - (dl + dl)) / (_dataListCount - 1);
+                    _delXForDistance = (info.Width - (startPoint + startPoint)) / (_dataListCount - 1);
                 }
                 else
                 {
-                    dl = (info.Width - (ChartPaddingLeft + ChartPaddingRight)) / 2;
+                    startPoint = (info.Width - (ChartPaddingLeft + ChartPaddingRight)) / 2;
                 }
 
                 for (var i = 0; i < _dataListCount; i++)
@@ -124,27 +123,27 @@ namespace TeltaVia.Views.Stats
                     {
                         label[0] += "-";
                         label[0] = label[0].Replace(" ", "");
-                        canvas.DrawText(label[0], dl, info.Height - ChartPaddingText, TextPaint);
-                        canvas.DrawText(label[1] + "  ", dl,
+                        canvas.DrawText(label[0], startPoint, info.Height - ChartPaddingText, TextPaint);
+                        canvas.DrawText(label[1] + "  ", startPoint,
                             info.Height, TextPaint);
                     }
                     else
                     {
-                        canvas.DrawText(label[0], dl, info.Height - ChartPaddingText, TextPaint);
+                        canvas.DrawText(label[0], startPoint, info.Height - ChartPaddingText, TextPaint);
 
                     }
 
-                    dl += _delXForDistance;
+                    startPoint += _delXForDistance;
                 }
             }
 
             void DrawColumnChart()
             {
-                foreach (var t in dataList)
+                foreach (var entry in dataList)
                 {
-                    if (t.Value > _maxDataValue)
+                    if (entry.Value > _maxDataValue)
                     {
-                        _maxDataValue = t.Value;
+                        _maxDataValue = entry.Value;
                     }
                 }
 
@@ -167,42 +166,42 @@ namespace TeltaVia.Views.Stats
                     startPoint = (info.Width - (ChartPaddingLeft + ChartPaddingRight)) / 2;
                 }
 
-                var pathBlue = new SKPath();
+                var barsPath = new SKPath();
 
                 ChartPaint.Color = colorDiagram;
 
                 // The outline starts and ends on the baseline, so closing it runs along the bottom
                 // and every bar joins one region.
                 var chartPointStart = new SKPoint(startPoint - delX / 2, info.Height - ChartPaddingBottom);
-                pathBlue.MoveTo(chartPointStart);
+                barsPath.MoveTo(chartPointStart);
                 for (var i = 0; i < _dataListCount; i++)
                 {
                     // Bar height is the value's fraction of the maximum times the height left
                     // after top and bottom padding.
-                    var a = dataList[i].Value / _maxDataValue;
-                    pathBlue.LineTo(startPoint - delX / 2, info.Height - ChartPaddingBottom);
-                    pathBlue.LineTo(startPoint - delX / 2,
+                    var valueRatio = dataList[i].Value / _maxDataValue;
+                    barsPath.LineTo(startPoint - delX / 2, info.Height - ChartPaddingBottom);
+                    barsPath.LineTo(startPoint - delX / 2,
                         ChartPaddingTop + (info.Height - _sumChartPaddingVertical
-                                                       - (info.Height - _sumChartPaddingVertical) * a));
-                    pathBlue.LineTo(startPoint + delX / 2,
+                                                       - (info.Height - _sumChartPaddingVertical) * valueRatio));
+                    barsPath.LineTo(startPoint + delX / 2,
                         ChartPaddingTop + (info.Height - _sumChartPaddingVertical
-                                                       - (info.Height - _sumChartPaddingVertical) * a));
-                    pathBlue.LineTo(startPoint + delX / 2, info.Height - ChartPaddingBottom);
+                                                       - (info.Height - _sumChartPaddingVertical) * valueRatio));
+                    barsPath.LineTo(startPoint + delX / 2, info.Height - ChartPaddingBottom);
                     startPoint += _delXForDistance;
                 }
 
-                pathBlue.LineTo(chartPointStart);
+                barsPath.LineTo(chartPointStart);
 
 
                 // The stroke is drawn first. The same path then serves as a clip so the gradient
                 // fills only the bars.
-                canvas.DrawPath(pathBlue, ChartPaint);
-                pathBlue.Close();
+                canvas.DrawPath(barsPath, ChartPaint);
+                barsPath.Close();
 
 
                 canvas.Save();
-                pathBlue.GetTightBounds(out var bounds);
-                canvas.ClipPath(pathBlue, SKClipOperation.Intersect);
+                barsPath.GetTightBounds(out var bounds);
+                canvas.ClipPath(barsPath, SKClipOperation.Intersect);
 
                 using (var shader = new SKPaint())
                 {
@@ -248,8 +247,8 @@ namespace TeltaVia.Views.Stats
                 {
                     // A value below 40% of the maximum counts as a short column. For example, with
                     // a maximum of 100, the threshold is 40.
-                    var middlePointOfMax = _maxDataValue / 2.5f;
-                    if (dataList[i].Value < middlePointOfMax)
+                    var shortColumnThreshold = _maxDataValue / 2.5f;
+                    if (dataList[i].Value < shortColumnThreshold)
                     {
                         // A short column's label starts close to the vertical middle of the
                         // canvas, above the bar.

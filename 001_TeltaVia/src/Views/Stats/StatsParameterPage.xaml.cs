@@ -182,8 +182,7 @@ namespace TeltaVia.Views.Stats
             if (StatsParameterPageViewModel?.StatsParameterItems == null ||
                 StatsParameterPageViewModel?.StatsParameterItems.Count == 0) return;
 
-            var surface = e.Surface;
-            var canvas = surface.Canvas;
+            var canvas = e.Surface.Canvas;
 
             void DrawAxes()
             {
@@ -220,9 +219,8 @@ namespace TeltaVia.Views.Stats
                 }
 
                 // X labels and rulers
-                var calendar = DateTime.Today;
                 // Only the hour-of-day is used for the labels, so the base date does not matter.
-                var firstTime = calendar.AddHours(LowerValue);
+                var firstTime = DateTime.Today.AddHours(LowerValue);
 
                 for (var i = 0; i < 7; ++i)
                 {
