@@ -19,8 +19,7 @@ namespace TeltaVia.Services.Bluetooth.Handlers
         public bool IsApropriate(byte[] data)
         {
             // An empty packet is rejected before byte 0 is read, so it cannot throw.
-            var dataAny = data.Any();
-            return dataAny && data[PACKAGE_NUMBER_INDEX] == PACKAGE_NUMBER;
+            return data.Any() && data[PACKAGE_NUMBER_INDEX] == PACKAGE_NUMBER;
         }
     }
 }
