@@ -318,15 +318,15 @@ namespace TeltaVia.Droid.Widget
         {
             CreateNotificationChannel();
 
-            var notificationBulder = new NotificationCompat.Builder(context, WidgetNotificationChannelId)
+            var notificationBuilder = new NotificationCompat.Builder(context, WidgetNotificationChannelId)
                 .SetContentTitle("Виджет Автодозор")
                 .SetContentText("Сервис для работы виджета Автодозор")
                 .SetContentIntent(BuildIntentToLaunchMainActivity())
                 .SetOngoing(true);
 
-            notificationBulder.SetSmallIcon(Resource.Drawable.logo_widget);
+            notificationBuilder.SetSmallIcon(Resource.Drawable.logo_widget);
 
-            var notification = notificationBulder.Build();
+            var notification = notificationBuilder.Build();
 
             // Must run within a few seconds of StartForegroundService on Android O and up, or the
             // system stops the app.

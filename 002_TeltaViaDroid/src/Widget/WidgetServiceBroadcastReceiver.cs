@@ -44,17 +44,17 @@ namespace TeltaVia.Droid.Widget
         // The action is copied but not the extras; the service handles each action without them.
         private void SendIntentBack(Context context, Intent intent)
         {
-            var intendRestart = new Intent(context, typeof(WidgetService));
-            intendRestart.SetAction(intent.Action);
+            var intentRestart = new Intent(context, typeof(WidgetService));
+            intentRestart.SetAction(intent.Action);
             // From Android O a receiver may not start a background service directly, so a
             // foreground-service start is used.
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
             {
-                context.StartForegroundService(intendRestart);
+                context.StartForegroundService(intentRestart);
             }
             else
             {
-                context.StartService(intendRestart);
+                context.StartService(intentRestart);
             }
         }
     }

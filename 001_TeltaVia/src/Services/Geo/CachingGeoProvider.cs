@@ -335,9 +335,9 @@ namespace TeltaVia.Services.Geo
         public async Task<Geozone[]> GetGeozones(CancellationToken ct)
         {
             var request = new GetGeozonesMethod.Request { ProviderAccountId = _activeDevice.ProviderAccountId };
-            var geozongesResponse = await _getGeozonesMethod.ExecuteAsync(request, ct);
+            var geozonesResponse = await _getGeozonesMethod.ExecuteAsync(request, ct);
 
-            return geozongesResponse?.Select(MapGeozone).ToArray();
+            return geozonesResponse?.Select(MapGeozone).ToArray();
         }
 
         public async Task UpdateGeozone(Geozone geozone, CancellationToken ct)

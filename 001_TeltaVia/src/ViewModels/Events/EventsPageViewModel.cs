@@ -284,16 +284,16 @@ namespace TeltaVia.ViewModels.Events
                 _isRefreshing = true;
 
                 // With no date chosen the refresh falls back to today.
-                var occuredAt = OccurredAt ?? DateTime.Today;
+                var occurredAt = OccurredAt ?? DateTime.Today;
 
                 if (HasInternetConnection)
                 {
                     // The invalidate is not awaited, so the fetch below may start before it
                     // completes.
-                    _eventProvider.InvalidateAsync(occuredAt);
+                    _eventProvider.InvalidateAsync(occurredAt);
                 }
 
-                var events = await _eventProvider.GetEventsAsync(occuredAt, ct);
+                var events = await _eventProvider.GetEventsAsync(occurredAt, ct);
 
                 // Times are shifted by the current user's hour offset each time the events are
                 // loaded.

@@ -31,18 +31,18 @@ namespace TeltaVia.ViewModels.Stats
       var deviceStateResponse = await _deviceStateProvider.GetDeviceStateResponseFromCacheAsync(ct);
       var parameters = _deviceStateProvider.GetParameterStates(deviceStateResponse.AdditionalStates);
 
-      var paremetersesWithoutActions = new ObservableCollection<ParameterState>();
+      var parametersWithoutActions = new ObservableCollection<ParameterState>();
 
       foreach (var parameter in parameters)
       {
         // Only parameters with a MagicSystemsType are listed; the rest are left out of the menu.
         if (parameter.MagicSystemsType != null)
         {
-          paremetersesWithoutActions.Add(parameter);
+          parametersWithoutActions.Add(parameter);
         }
       }
 
-      Parameters = new ObservableCollection<ParameterState>(paremetersesWithoutActions);
+      Parameters = new ObservableCollection<ParameterState>(parametersWithoutActions);
     }
 
     private ObservableCollection<ParameterState> _parameters;

@@ -436,9 +436,9 @@ namespace TeltaVia.ViewModels.Settings.Auth
 				// stops the change.
 				if (string.IsNullOrWhiteSpace(ccode))
 				{
-					var blankCCONE = await _router.RouteAsync<string>(Routes.CCode(true, true), ct);
+					var enteredCcode = await _router.RouteAsync<string>(Routes.CCode(true, true), ct);
 
-					if (string.IsNullOrWhiteSpace(blankCCONE))
+					if (string.IsNullOrWhiteSpace(enteredCcode))
 						return;
 
 					await Task.Delay(500, ct);
@@ -483,11 +483,11 @@ namespace TeltaVia.ViewModels.Settings.Auth
 				await _ccodeService.SaveCcodeAsync("");
 
 				// A null result leaves the stored code empty, as set just above.
-				var blankCCONE = await _router.RouteAsync<string>(Routes.CCode(true, false), ct);
+				var enteredCcode = await _router.RouteAsync<string>(Routes.CCode(true, false), ct);
 
-				if (blankCCONE != null)
+				if (enteredCcode != null)
 				{
-					await _ccodeService.SaveCcodeAsync(blankCCONE);
+					await _ccodeService.SaveCcodeAsync(enteredCcode);
 
 					_toastPresenter.ShowToast("Предыдущий C-код сброшен. Новый C-код сохранен");
 				}
