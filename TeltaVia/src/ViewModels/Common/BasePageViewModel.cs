@@ -17,21 +17,28 @@ namespace TeltaVia.ViewModels.Common
         
         public BasePageViewModel()
         {
-            // Removing the handler before adding it keeps this instance from subscribing twice.
-            // The events are static or long-lived, so they keep a reference to every page that
-            // subscribed.
-            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
-            Connectivity.ConnectivityChanged += OnConnectivityChanged;
-            
             // Resolved from the global container rather than injected, so derived classes do not
             // have to pass it in their constructors.
             _starlineBleProvider = IoC.Container.Resolve<IStarlineBleProvider>();
+            SubscribeToConnectivityEvents();
+        }
+
+        /// <summary>
+        /// Subscribes to the network and Bluetooth events and refreshes the state at once. The
+        /// events are static or long-lived and keep a reference to the page, so PauseAsync
+        /// unsubscribes and ResumeAsync subscribes again.
+        /// </summary>
+        private void SubscribeToConnectivityEvents()
+        {
+            // Removing the handler before adding it keeps this instance from subscribing twice.
+            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
+            Connectivity.ConnectivityChanged += OnConnectivityChanged;
             _starlineBleProvider.BluetoothStateChanged -= StarlineBleProviderOnBluetoothStateChanged;
             _starlineBleProvider.BluetoothStateChanged += StarlineBleProviderOnBluetoothStateChanged;
             _starlineBleProvider.OnDeviceConnectedStateChanged -= StarlineBleProviderOnOnDeviceConnectedStateChanged;
             _starlineBleProvider.OnDeviceConnectedStateChanged += StarlineBleProviderOnOnDeviceConnectedStateChanged;
             
-            // Runs once here so the state is correct before any event has been raised.
+            // Runs here so the state is correct before any event has been raised.
             DoConnectivityData();
         }
 
@@ -61,13 +68,7 @@ namespace TeltaVia.ViewModels.Common
         public virtual Task ResumeAsync()
         {
             _log.Debug(this);
-            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
-            Connectivity.ConnectivityChanged += OnConnectivityChanged;
-            _starlineBleProvider.BluetoothStateChanged -= StarlineBleProviderOnBluetoothStateChanged;
-            _starlineBleProvider.BluetoothStateChanged += StarlineBleProviderOnBluetoothStateChanged;
-            _starlineBleProvider.OnDeviceConnectedStateChanged -= StarlineBleProviderOnOnDeviceConnectedStateChanged;
-            _starlineBleProvider.OnDeviceConnectedStateChanged += StarlineBleProviderOnOnDeviceConnectedStateChanged;
-            DoConnectivityData();
+            SubscribeToConnectivityEvents();
             return Task.FromResult(true);
         }
 
