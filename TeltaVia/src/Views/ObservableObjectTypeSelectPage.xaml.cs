@@ -54,7 +54,6 @@ namespace TeltaVia.Views
                 // Each row starts at the close button's height and slides up to its slot, so the
                 // rows fan out from the button.
                 TypesLayout.Children[i].TranslationY = CloseButton.Y;
-                TypesLayout.Children[i].IsVisible = true;
                 tasks.Add(TypesLayout.Children[i].TranslateTo(x, y, AnimationDuration / 2, Easing.Linear));
             }
 
