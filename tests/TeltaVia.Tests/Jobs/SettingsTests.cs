@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using AiForms.Renderers;
 using Android.App;
 using Server;
@@ -129,6 +130,61 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal(1, (int)saved["dayOfWeek"]);
             Assert.Equal("EveryWeek", (string)saved["period"]);
             Assert.Equal("Time", (string)saved["type"]);
+        }
+
+        [Fact]
+        public void TimersOfASaveThatFailedOfflineStayAsShownAndAPullOnceOnlineReloadsThem()
+        {
+            _app.SignIn();
+            _app.OpenSettings();
+            _app.OpenCell("Автозапуск");
+            var settings = _app.ViewModel<SettingPageViewModel>();
+            _app.Do(() => Cell<CommandCell>(Cells(_app.Page), Strings.AddTimerText).SendTapped());
+            _app.Set(Cell<TimePickerCell>(Cells(_app.Page), "Время"), c => c.Time = new System.TimeSpan(1, 15, 0));
+            _app.Tap(_app.ViewModel<SettingsTimerViewModel>().OkCommand);
+            try
+            {
+                _app.Do(() => StandIn.NetworkAccess = NetworkAccess.None);
+                Save();
+            }
+            finally
+            {
+                _app.Do(() => StandIn.NetworkAccess = NetworkAccess.Internet);
+            }
+
+            Assert.Equal(new[] { "Нет доступа в Интернет." }, _app.ToastsSinceSignIn());
+            Assert.Equal(new[] { "10:30", "01:15" }, settings.SettingsTimers.Select(t => t.TimeText));
+            _app.Pull();
+            Assert.Equal(new[] { "10:30" }, settings.SettingsTimers.Select(t => t.TimeText));
+        }
+
+        // The slider shows the stored value inverted within its range and times the factor; the switch it depends on
+        // sends its off value.
+        [Fact]
+        public void RangeWithAnOffValueAFactorAndInversionShowsAndSavesTheStoredValue()
+        {
+            _app.SignIn();
+            var heater = _app.Server.State().Data["settingsTemplates"][0]["parameters"].AsArray()
+                .Single(p => (string)p["code"] == "heater_time");
+            heater["condition"] = new JsonObject { ["code"] = "az_time", ["value"] = "false" };
+            heater["disabledValue"] = 0;
+            heater["valueFactor"] = 2;
+            heater["valueInverse"] = true;
+            _app.OpenSettings();
+            _app.OpenCell("Автозапуск");
+            var cells = Cells(_app.Page);
+            var heaterTime = Content<Slider>(cells, "Время работы подогревателя");
+            Assert.Equal(100, heaterTime.Value);   // 20 in 10..60 is 50 inverted
+            Assert.False(_app.Page.ToolbarItems.Single().Command.CanExecute(null));
+
+            _app.Set(heaterTime, s => s.Value = 60);
+            Save();
+            Assert.Equal("40", Value("heater_time"));
+            _app.Set(Content<Switch>(Cells(_app.Page), "Работа двигателя 20 минут"), s => s.IsToggled = true);
+            Save();
+            Assert.Equal("0", Value("heater_time"));
+            Assert.True(Content<Switch>(Cells(_app.Page), "Работа двигателя 20 минут").IsToggled);
+            Assert.False(Content<Slider>(Cells(_app.Page), "Время работы подогревателя").IsEnabled);
         }
 
         [Fact]

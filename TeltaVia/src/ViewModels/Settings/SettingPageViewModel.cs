@@ -108,9 +108,13 @@ namespace TeltaVia.ViewModels.Settings
             // The first pass reads only the cache so the screen fills quickly. A second pass
             // follows only when the cache was read successfully but has expired.
             var settingsData = await PrepareSettingsNode(_nodeId, SettingsSyncType.CacheOnly, SettingsSyncType.CacheOnly, ct);
-            // A null result returns early, so IsRefreshViewLoading and _isInitializing stay true.
+            // A null result returns early, with loading over so a pull can try again.
             if (settingsData == null)
+            {
+                IsRefreshViewLoading = false;
+                _isInitializing = false;
                 return;
+            }
 
             if (settingsData.Success && settingsData.IsSettingsItemsCacheExpired)
                 await PrepareSettingsNode(_nodeId, SettingsSyncType.PreferCache, SettingsSyncType.PreferCache, ct);
@@ -577,18 +581,14 @@ namespace TeltaVia.ViewModels.Settings
                     {
                         // Timers are shown shifted by +HoursOffset (see ProcessTimers), so the
                         // negated offset shifts them back before sending. PrepareSettingsTimers
-                        // changes the SettingsTimers objects in place, and PrepareSettingsNode
-                        // then replaces that collection.
-                        changedTimers = PrepareSettingsTimers(changedTimers, (-1)*(int)_currentUser.HoursOffset);
+                        // changes the objects it gets in place, so it gets copies: the shown
+                        // timers stay as they are if the save fails.
+                        changedTimers = PrepareSettingsTimers(CloneTimers(changedTimers).ToArray(), (-1)*(int)_currentUser.HoursOffset);
                         await _settingsService.SaveSettingsTimersAsync(changedTimers, ct);
                     }
 
                     await PrepareSettingsNode(_nodeId, settingsSyncType, SettingsSyncType.CacheOnly, ct);
                     SaveSettingsCommand.ChangeCanExecute();
-
-                    // Stays true if the save throws, which keeps pull-to-refresh blocked on this
-                    // instance afterwards.
-                    _blockRefreshCommand = false;
                 }
             }
             catch (Exception e)
@@ -598,6 +598,7 @@ namespace TeltaVia.ViewModels.Settings
             }
             finally
             {
+                _blockRefreshCommand = false;
                 IsRefreshViewLoading = false;
             }
         }
@@ -650,12 +651,14 @@ namespace TeltaVia.ViewModels.Settings
                     continue;
 
                 // For a range with a DisabledValue, the condition toggle is derived from the
-                // stored value: the toggle is on when the value equals DisabledValue, and the
-                // slider then resets to MinValue.
+                // stored value: the toggle is on when the value equals DisabledValue, and only
+                // then does the slider reset to MinValue.
                 if (settingsParameter.DisabledValue != null)
                 {
-                    conditionSettingsParameter.BoolValue = settingsParameter.DisabledValue.Equals(settingsParameter.DoubleValue);
-                    settingsParameter.DoubleValue = settingsParameter.MinValue.GetValueOrDefault();
+                    conditionSettingsParameter.BoolValue = settingsParameter.DisabledValue.Equals(
+                        double.Parse(settingsParameter.SettingsItem.Value, NumberStyles.Any, CultureInfo.InvariantCulture));
+                    if (conditionSettingsParameter.BoolValue)
+                        settingsParameter.DoubleValue = settingsParameter.MinValue.GetValueOrDefault();
                 }
                 SetIsEnadled(settingsParameter, conditionSettingsParameter);
                 conditionSettingsParameter.PropertyChanged += (sender, propertyChangedEventArgs) =>
@@ -929,6 +932,20 @@ namespace TeltaVia.ViewModels.Settings
                         // new value counts as changed.
                         double.TryParse(settingsItem.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var currentDouble);
 
+                        // Divides the display value by the factor to get back the stored unit.
+                        if (settingsParameter.ValueFactor != null)
+                            newDoubleValue = settingsParameter.DoubleValue / settingsParameter.ValueFactor.Value;
+
+                        // Uses DoubleValue directly, so for inverted parameters this replaces the
+                        // factor result computed above: the mirror is taken within the scaled
+                        // range, and the factor is then divided out.
+                        if (settingsParameter.ValueInverse)
+                            newDoubleValue = (+settingsParameter.MaxValue.GetValueOrDefault()
+                                             - settingsParameter.MinValue.GetValueOrDefault()
+                                             - settingsParameter.DoubleValue
+                                             + 2*settingsParameter.MinValue.GetValueOrDefault())
+                                             / settingsParameter.ValueFactor.GetValueOrDefault(1);
+
                         // When the condition toggle does not match Condition.Value, the parameter
                         // is sent as DisabledValue instead of its slider value.
                         if (settingsParameter.DisabledValue != null && settingsParameter.Condition != null)
@@ -946,19 +963,6 @@ namespace TeltaVia.ViewModels.Settings
                                     .ToLower()))
                                 newDoubleValue = settingsParameter.DisabledValue.GetValueOrDefault();
                         }
-
-                        // Divides the display value by the factor to get back the stored unit.
-                        // This also replaces a DisabledValue chosen just above.
-                        if (settingsParameter.ValueFactor != null)
-                            newDoubleValue = settingsParameter.DoubleValue / settingsParameter.ValueFactor.Value;
-
-                        // Uses DoubleValue directly, so for inverted parameters this replaces the
-                        // DisabledValue and factor results computed above.
-                        if (settingsParameter.ValueInverse)
-                            newDoubleValue = +settingsParameter.MaxValue.GetValueOrDefault()
-                                             - settingsParameter.MinValue.GetValueOrDefault()
-                                             - settingsParameter.DoubleValue
-                                             + 2*settingsParameter.MinValue.GetValueOrDefault();
 
                         // Exact double equality. Values that round-trip through the factor can
                         // differ by rounding and then count as a change.
