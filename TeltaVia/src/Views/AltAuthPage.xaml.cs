@@ -83,6 +83,17 @@ namespace TeltaVia.Views
                     // The last leg leaves the dots at +5, so this recentres them.
                     Pins.TranslationX = 0;
                 }
+                else
+                {
+                    Pin0.BorderColor = Color.Default;
+                    Pin0.BackgroundColor = Color.Default;
+                    Pin1.BorderColor = Color.Default;
+                    Pin1.BackgroundColor = Color.Default;
+                    Pin2.BorderColor = Color.Default;
+                    Pin2.BackgroundColor = Color.Default;
+                    Pin3.BorderColor = Color.Default;
+                    Pin3.BackgroundColor = Color.Default;
+                }
             }
         }
 

@@ -204,7 +204,9 @@ namespace TeltaVia.Tests.Jobs
             Assert.False(unlock.CheckFingerprintCommand.CanExecute(null));   // no sensor on the stand-in
             _app.TypePin("1111");
             Assert.Equal("Неправильный код. Попробуйте еще раз", unlock.AltAuthMessage);
-            _app.TypePin("1234");
+            _app.TypePin("1");   // a new attempt: the dots are red no longer
+            Assert.NotEqual(Xamarin.Forms.Color.Red, EventsTests.Find<Xamarin.Forms.Frame>(_app.Page).BackgroundColor);
+            _app.TypePin("234");
             WaitForStateOf("Лада Веста");
             Assert.DoesNotContain(_app.Stack, p => p is AltAuthPage);
 
