@@ -518,12 +518,12 @@ namespace TeltaVia.ViewModels.Maps
         )
         {
             // Each click alternates between showing and hiding the user's position. Setting
-            // Handled stops the map's default my-location behaviour.
+            // Handled before the first await stops the map's default my-location behaviour.
+            eventArgs.Handled = true;
             MyLocationToggleFlag = !MyLocationToggleFlag;
             // A failed or denied lookup gives null, so the toggle is on but no user pin is drawn.
             CurrentPosition = MyLocationToggleFlag ? await GetCurrentPosition() : null;
             UpdateMap();
-            eventArgs.Handled = true;
         }
 
         #endregion
