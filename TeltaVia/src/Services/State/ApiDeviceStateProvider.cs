@@ -507,9 +507,12 @@ namespace TeltaVia.Services.State
             }
             _log.Debug("Get device state from API");
             var response = await GetDeviceStateResponseAsync(deviceId, ct);
+            // A blank device id gives no response and no state.
+            if (response == null)
+            {
+                return null;
+            }
             _log.Debug("Update state cache");
-            // The API result is cached even when it is null, for example when the device id is
-            // blank.
             _cache.Add(DeviceStateKey, response);
             return ToDeviceState(response, VehicleType.Car);
         }
