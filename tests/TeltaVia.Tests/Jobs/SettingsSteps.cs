@@ -42,14 +42,6 @@ namespace TeltaVia.Tests.Jobs
             app.WaitUntil(() => app.Page is SettingPage && !app.ViewModel<SettingPageViewModel>().IsRefreshViewLoading, "the settings");
         }
 
-        /// <summary>Pulls the settings list down and waits for the load it starts.</summary>
-        public static void Pull(this AppFixture app)
-        {
-            var refresh = Find<RefreshView>(app.Page);
-            app.Do(() => ((IElementController)refresh).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true));
-            app.WaitSettingsLoaded();
-        }
-
         /// <summary>The cells of the page's settings list, section by section.</summary>
         public static List<Cell> Cells(Page page)
         {

@@ -155,6 +155,7 @@ namespace TeltaVia.Tests.Jobs
             Assert.Equal(new[] { "Нет доступа в Интернет." }, _app.ToastsSinceSignIn());
             Assert.Equal(new[] { "10:30", "01:15" }, settings.SettingsTimers.Select(t => t.TimeText));
             _app.Pull();
+            _app.WaitSettingsLoaded();
             Assert.Equal(new[] { "10:30" }, settings.SettingsTimers.Select(t => t.TimeText));
         }
 

@@ -11,7 +11,7 @@ namespace TeltaVia.Tests.Jobs
 {
     /// <summary>
     /// Steps the sign-in and system-page tests share: a user signed in with the seed account, the main menu, typing
-    /// into the fields of the page shown and clicking its named buttons.
+    /// into the fields of the page shown, clicking its named buttons and pulling its list down.
     /// </summary>
     internal static class SignInSteps
     {
@@ -42,6 +42,13 @@ namespace TeltaVia.Tests.Jobs
         {
             var page = app.Page;
             app.Do(() => ((IButtonController)page.FindByName<Button>(buttonName)).SendClicked());
+        }
+
+        /// <summary>The user pulls the page's list down.</summary>
+        public static void Pull(this AppFixture app)
+        {
+            var refresh = EventsTests.Find<RefreshView>(app.Page);
+            app.Do(() => ((IElementController)refresh).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true));
         }
 
         /// <summary>Taps the digits on the PIN keypad.</summary>

@@ -63,7 +63,7 @@ namespace TeltaVia.Tests.Jobs
                 Assert.Equal(new[] { "Нет доступа в Интернет." }, _app.ToastsSinceSignIn());
                 Assert.Null(services.SimCardServices);
                 _app.Do(() => StandIn.NetworkAccess = NetworkAccess.Internet);
-                Pull();
+                _app.Pull();
                 Assert.Equal(4, services.SimCardServices.Count);
 
                 _app.Do(() => StandIn.NetworkAccess = NetworkAccess.None);
@@ -72,7 +72,7 @@ namespace TeltaVia.Tests.Jobs
                 Assert.Equal(new[] { "Нет доступа в Интернет.", "Нет доступа в Интернет." }, _app.ToastsSinceSignIn());
                 Assert.Null(orders.SimCardOrders);
                 _app.Do(() => StandIn.NetworkAccess = NetworkAccess.Internet);
-                Pull();
+                _app.Pull();
                 Assert.Equal(CarSim, Assert.Single(orders.SimCardOrders).Number);
             }
             finally
@@ -235,13 +235,6 @@ namespace TeltaVia.Tests.Jobs
             var menu = (MainMenuViewModel)App.Current.MainMenu.BindingContext;
             _app.Tap(menu.SelectItemCommand, menu.Items.Single(i => i.Id == "SimCardServicesId"));
             return _app.ViewModel<SimCardServicesPageViewModel>();
-        }
-
-        /// <summary>The user pulls the page's list down.</summary>
-        private void Pull()
-        {
-            var refresh = EventsTests.Find<RefreshView>(_app.Page);
-            _app.Do(() => ((IElementController)refresh).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true));
         }
 
         private static SimCardService Service(SimCardServicesPageViewModel services, string type)
